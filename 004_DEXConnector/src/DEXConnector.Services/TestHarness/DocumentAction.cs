@@ -1,0 +1,7 @@
+namespace BaseRevitConnector.TestHarness;
+public enum DocumentAction
+{
+    Open,
+    Close,
+    New
+}

@@ -1,0 +1,7 @@
+namespace RevitConnector.RevitAPI.Enums;
+
+public enum RevitElementCreationModeForImport
+{
+    OneElementPerType,
+    OneElementPerTopLevelChild,
+}

@@ -1,0 +1,10 @@
+namespace RevitConnector.RevitAPI.Enums;
+
+public enum RevitStorageType
+{
+    None,
+    Integer,
+    Double,
+    String,
+    ElementId,
+}

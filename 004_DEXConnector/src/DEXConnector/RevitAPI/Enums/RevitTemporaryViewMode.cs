@@ -1,0 +1,6 @@
+namespace RevitConnector.RevitAPI.Enums;
+
+public enum RevitTemporaryViewMode
+{
+    TemporaryHideIsolate = 0
+}

@@ -1,0 +1,30 @@
+namespace RevitConnector.RevitAPI.Enums;
+
+public enum RevitViewType
+{
+    Undefined = 0,
+    FloorPlan = 1,
+    EngineeringPlan = 115,
+    AreaPlan = 116,
+    CeilingPlan = 2,
+    Elevation = 3,
+    Section = 117,
+    Detail = 118,
+    ThreeD = 4,
+    Schedule = 5,
+    DraftingView = 10,
+    DrawingSheet = 6,
+    Legend = 11,
+    Report = 8,
+    ProjectBrowser = 7,
+    SystemBrowser = 12,
+    CostReport = 119,
+    LoadsReport = 120,
+    PresureLossReport = 121,
+    PanelSchedule = 123,
+    ColumnSchedule = 122,
+    Walkthrough = 124,
+    Rendering = 125,
+    SystemsAnalysisReport = 126,
+    Internal = 214,
+}

@@ -1,0 +1,7 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IDocumentClosingEventArgs
+{
+  IRevitDocument RevitDocument { get; }
+  T GetNativeElement<T>();
+}

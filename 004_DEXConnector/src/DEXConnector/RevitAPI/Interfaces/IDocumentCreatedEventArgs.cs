@@ -1,0 +1,6 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IDocumentCreatedEventArgs
+{
+    T GetNativeElement<T>();
+}

@@ -1,0 +1,8 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IDocumentReloadedLatestEventArgs
+{
+    IRevitDocument RevitDocument { get; }
+
+    T GetNativeElement<T>();
+}

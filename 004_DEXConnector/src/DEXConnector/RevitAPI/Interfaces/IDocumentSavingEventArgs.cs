@@ -1,0 +1,6 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IDocumentSavingEventArgs
+{
+    T GetNativeElement<T>();
+}

@@ -1,0 +1,10 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitApplication
+{
+    IRevitUIDocument ActiveUIDocument { get; }
+
+    nint MainWindowHandle { get; }
+
+    T GetNativeElement<T>();
+}

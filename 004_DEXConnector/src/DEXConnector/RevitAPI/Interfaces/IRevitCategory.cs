@@ -1,0 +1,10 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitCategory
+{
+    IRevitElementId Id { get; }
+
+    string Name { get; }
+
+    T GetNativeElement<T>();
+}

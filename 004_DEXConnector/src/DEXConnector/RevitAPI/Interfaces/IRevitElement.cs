@@ -1,0 +1,20 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitElement
+{
+    IRevitElementId Id { get; }
+    IRevitElementId GroupId { get; }
+    string Name { get; }
+    string UniqueId { get; }
+    bool IsGroup { get; } 
+
+    bool IsInGroup();
+
+    bool Pinned { get; }
+
+    IXYZProxy GetBoundingBoxMin();
+
+    (IXYZProxy translation, IXYZProxy xVec, IXYZProxy yVec, IXYZProxy zvec)? GetFirstGeometryInstanceTransform();
+
+    T GetNativeElement<T>();
+}

@@ -1,0 +1,10 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitElementId
+{
+    long Value { get; }
+
+    string ToString();
+
+    T GetNativeElement<T>();
+}

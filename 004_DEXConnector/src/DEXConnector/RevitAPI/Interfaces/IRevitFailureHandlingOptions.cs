@@ -1,0 +1,11 @@
+using RevitConnector.UI;
+using System;
+
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitFailureHandlingOptions
+{
+    Action SetFailuresPreprocessor(IConnectorUiManager connectorUiManager);
+
+    T GetNativeElement<T>();
+}

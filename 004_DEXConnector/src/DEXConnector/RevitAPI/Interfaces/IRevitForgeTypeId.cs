@@ -1,0 +1,8 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitForgeTypeId
+{
+    string TypeId { get; }
+
+    T GetNativeElement<T>();
+}

@@ -1,0 +1,8 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitFormatOptions
+{
+    IRevitForgeTypeId GetUnitTypeId();
+
+    T GetNativeElement<T>();
+}

@@ -1,0 +1,8 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitUnits
+{
+    IRevitFormatOptions GetFormatOptions(IRevitForgeTypeId specType);
+
+    T GetNativeElement<T>();
+}

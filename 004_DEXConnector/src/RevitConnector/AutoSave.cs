@@ -1,0 +1,6 @@
+namespace RevitConnector;
+
+public class AutoSave
+{
+    public bool IsAutoSave { get; set; }
+}

@@ -1,0 +1,13 @@
+namespace Autodesk.GeometryUtilities.Internal
+{
+    internal enum SourceType
+    {
+        FDX,
+        OBJ,
+        SMB,
+        STEP,
+        TTMESH,
+        IFC,
+        UNKNOWN
+    };
+}

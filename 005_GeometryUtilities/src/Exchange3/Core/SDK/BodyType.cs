@@ -1,0 +1,8 @@
+namespace Autodesk.GeometryUtilities.SDK
+{
+    public enum BodyType
+    {
+        BREP,
+        MESH
+    }
+}

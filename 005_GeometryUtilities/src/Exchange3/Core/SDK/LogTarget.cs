@@ -1,0 +1,9 @@
+namespace Autodesk.GeometryUtilities.SDK
+{
+    public enum LogTarget
+    {
+        None,
+        Console,
+        File
+    }
+}

@@ -1,0 +1,7 @@
+namespace Autodesk.GeometryUtilities.ConversionAPI
+{
+    public class TTMESHOptions
+    {
+        public bool AddColorToTritonMesh { get; set; } = true;
+    }
+}

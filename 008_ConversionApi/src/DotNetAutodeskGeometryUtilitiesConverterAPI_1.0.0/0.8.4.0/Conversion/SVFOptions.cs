@@ -1,0 +1,7 @@
+namespace Autodesk.GeometryUtilities.ConversionAPI
+{
+    public class SVFOptions
+    {
+        public float[] ViewData { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
+{
+    public class BRep : BinaryGeometry
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
+{
+    public class Mesh : BinaryGeometry
+    {
+        public Mesh()
+        {
+        }
+    }
+}

@@ -1,0 +1,114 @@
+using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry;
+using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
+using Autodesk.Newtonsoft.Json;
+using Autodesk.Newtonsoft.Json.Linq;
+using System;
+
+namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
+{
+    /// <summary>
+    /// Design Point component wrapper class
+    /// </summary>
+    public class DesignPoint : Geometry.Geometry
+    {
+        /// <summary>
+        /// The Data component as the DesignPoint data type
+        /// </summary>
+        /// <remarks>
+        /// Overrides the Base.Data object
+        /// </remarks>
+        public new DX.DesignPoint Data
+        {
+            get => (DX.DesignPoint)base.Data;
+            set => base.Data = value;
+        }
+
+        /// <summary>
+        /// The DesignPoint has the static Type ID.
+        /// </summary>
+        public override TypeId TypeId => DXTypes.Ids.DesignPoint;
+
+        /// <summary>
+        /// Default constructor.
+        /// </summary>
+        public DesignPoint() { }
+
+        /// <summary>
+        /// Constructor based on the JSON text
+        /// </summary>
+        /// <param name="json"></param>
+        public DesignPoint(string json) { Parse(json); }
+
+        /// <summary>
+        /// Constructor base on already parsed JToken
+        /// </summary>
+        /// <param name="version"></param>
+        /// <param name="jsonToken"></param>
+        public DesignPoint(string version, JToken jsonToken) { Parse(version, jsonToken); }
+
+        /// <summary>
+        /// Parser utility - de-serialize to the Data component from JSON.
+        /// </summary>
+        /// <exception cref="JSONParseException"></exception>
+        internal override void ParseChangeSetJSON(string version, JToken jsonToken)
+        {
+            if (version == "1.0.0" || version == "2.0.0")
+            {
+                try
+                {
+                    var pointPair = ((JObject)jsonToken["geometry"]).LookupTypedProperty(DXTypes.Ids.Point);
+                    var point = new Geometry.Point(pointPair.PropName, pointPair.JToken["position"]);
+                    Data = new DX.DesignPoint(point.Data.Position);
+                }
+                catch (Exception e)
+                {
+                    throw new JSONParseException("Error parsing design point JSON.", e);
+                }
+            }
+            else
+            {
+                throw new JSONVersionException("Unknown version parsing \"" + this.GetType().Name + "\" JSON.");
+            }
+        }
+
+        /// <summary>
+        /// Parser utility - serialize from the Data component to JSON.
+        /// </summary>
+        /// <returns></returns>
+        /// <exception cref="JSONSerializeException"></exception>
+        internal override JObject ToChangeSetJSON(bool includeTypeId = false)
+        {
+            if (Data == null)
+            {
+                throw new JSONSerializeException("Null data object on serialization.");
+            }
+
+            var p = new Geometry.Point() { Data = Data.Geometry } ;
+
+            return new JObject
+            {
+                ["geometry"] = new JObject
+                {
+                    [DXTypes.Ids.Point.FullId] = new JObject
+                    {
+                        ["position"] = p.ToChangeSetJSON()
+                    }
+                }
+            }.ConditionallyType(this.TypeId, includeTypeId);
+        }
+
+        public override bool Equals(object obj)
+        {
+            if (!(obj is DesignPoint dp))
+            {
+                return false;
+            }
+            return Data == dp.Data;
+        }
+
+        public override void Validate()
+        {
+            ((PrimitivesAPI.Geometry)Data).Validate();
+        }
+    }
+}

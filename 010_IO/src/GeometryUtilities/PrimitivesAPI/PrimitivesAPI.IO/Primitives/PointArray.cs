@@ -1,0 +1,30 @@
+using System;
+using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry;
+using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
+using Autodesk.Newtonsoft.Json.Linq;
+
+namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
+{
+    /// <summary>
+    /// Array container of IO Points.
+    /// </summary>
+    class PointArray : GeometryArray<Geometry.Point>
+    {
+        /// <summary>
+        /// Default constructor.
+        /// </summary>
+        public PointArray() : base() { }
+
+        /// <summary>
+        /// Parse to this container from the JSON token for a Geometry or Point array.
+        /// </summary>
+        /// <param name="jsonToken"></param>
+        /// <param name="propName"></param>
+        public PointArray(JToken jsonToken, string propName) : base(jsonToken, propName) { }
+
+        /// <summary>
+        /// Static accessor for the Geometry Container Property name
+        /// </summary>
+        public static string PropertyName => DXTypes.Ids.Point.FullArrayId;
+    }
+}

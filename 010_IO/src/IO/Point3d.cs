@@ -1,0 +1,110 @@
+using System;
+using Autodesk.Newtonsoft.Json.Linq;
+using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components;
+using PrimitivesAPI = Autodesk.GeometryUtilities.PrimitivesAPI;
+using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
+
+namespace Autodesk.GeometryUtilities.PrimitivesAPI
+{
+    namespace IO
+    {
+        namespace Math
+        {
+            /// <summary>
+            /// Wraps a Math::Point class within an IO context.
+            /// </summary>
+            public class Point3d : Base
+            {
+                public Point3d() : base() { }
+                public Point3d(string json) : base() { Parse(json); }
+                public Point3d(string version, JToken jsonToken) : base() { Parse(version, jsonToken); }
+
+                public PrimitivesAPI.Point3d Data { get { return (PrimitivesAPI.Point3d)base.Data; } set { base.Data = value; } }
+
+                public override TypeId TypeId { get { return DXTypes.Ids.Point3d; } }
+
+                internal override void ParseChangeSetJSON(string version, JToken jsonToken)
+                {
+                    switch (version)
+                    {
+                        case "1.0.0":
+                        case "2.0.0":
+                            try
+                            {
+                                Data = new PrimitivesAPI.Point3d()
+                                {
+                                    X = (double)jsonToken[DXTypes.Ids.Float64.FullId]["x"],
+                                    Y = (double)jsonToken[DXTypes.Ids.Float64.FullId]["y"],
+                                    Z = (double)jsonToken[DXTypes.Ids.Float64.FullId]["z"],
+                                };
+                            }
+                            catch (Exception e)
+                            {
+                                throw new JSONParseException("Error parsing point3d JSON.", e);
+                            }
+                            break;
+                        default:
+                            throw new JSONVersionException("Unknown version parsing \"" + this.GetType().Name + "\" JSON.");
+                    }
+                }
+
+                internal override void ParseAPSJSON(JToken jsonToken)
+                {
+                    try
+                    {
+                        Data = new PrimitivesAPI.Point3d()
+                        {
+                            X = (double)jsonToken["x"],
+                            Y = (double)jsonToken["y"],
+                            Z = (double)jsonToken["z"],
+                        };
+                    }
+                    catch (Exception e)
+                    {
+                        throw new JSONParseException("Error parsing point3d JSON.", e);
+                    }
+                }
+
+                internal override JObject ToChangeSetJSON(bool includeTypeId = false)
+                {
+                    if (Data == null)
+                    {
+                        throw new JSONSerializeException("Null data object on serialization.");
+                    }
+                    return new JObject()
+                    {
+                        [DXTypes.Ids.Float64.FullId] = new JObject()
+                        {
+                            ["x"] = Data.X,
+                            ["y"] = Data.Y,
+                            ["z"] = Data.Z,
+                        }
+                    }.ConditionallyType(TypeId, includeTypeId);
+                }
+
+                internal override JObject ToAPSJSON(bool includeTypeId = false)
+                {
+                    if (Data == null)
+                    {
+                        throw new JSONSerializeException("Null data object on serialization.");
+                    }
+                    return new JObject()
+                    {
+                        ["x"] = Data.X,
+                        ["y"] = Data.Y,
+                        ["z"] = Data.Z,
+                    }.ConditionallyType(TypeId, includeTypeId);
+                }
+
+                public override bool Equals(object obj)
+                {
+                    Point3d other = obj as Point3d;
+                    if (other == null) return false;
+                    return Data == other.Data;
+                }
+
+                public bool IsValid { get { return (Data != null && Data.IsValid); } }
+            }
+        }
+    }
+}

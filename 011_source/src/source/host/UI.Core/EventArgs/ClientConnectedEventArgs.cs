@@ -1,0 +1,9 @@
+using System;
+
+namespace Autodesk.DataExchange.UI.Core.EventArgs
+{
+	internal class ClientConnectedEventArgs : System.EventArgs
+	{
+		public ClientConnectedEventArgs() { }
+    }
+}

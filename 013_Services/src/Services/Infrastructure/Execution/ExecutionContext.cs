@@ -1,0 +1,90 @@
+using Grpc.Core;
+
+#nullable enable
+
+namespace Autodesk.GeometryUtilitiesService.Services.Infrastructure;
+
+/// <summary>
+/// Execution context that runs a single-parameter closure, action(CancellationToken) → T,
+/// with thread-safety and cancellation-token management.
+/// The GeometryUtilities SDK is NOT thread-safe, so all calls go through a single Lock.
+/// </summary>
+public sealed class ExecutionContext
+{
+    private readonly System.Threading.Lock _lock = new();
+    private readonly object _ctsLock = new();
+    private volatile System.Threading.CancellationTokenSource? _activeCts;
+
+    public CancellationToken BeginCancellableOperation(ServerCallContext context)
+    {
+        lock (_ctsLock)
+        {
+            _activeCts?.Dispose();
+            _activeCts = CancellationTokenSource.CreateLinkedTokenSource(context.CancellationToken);
+            return _activeCts.Token;
+        }
+    }
+
+    public void EndCancellableOperation(CancellationTokenSource cts)
+    {
+        lock (_ctsLock)
+        {
+            if (ReferenceEquals(_activeCts, cts))
+                _activeCts = null;
+        }
+        try
+        {
+            cts.Dispose();
+        }
+        catch (ObjectDisposedException)
+        {
+        }
+    }
+
+    public void CancelActiveOperation()
+    {
+        CancellationTokenSource? cts;
+        lock (_ctsLock)
+            cts = _activeCts;
+
+        try
+        {
+            cts?.Cancel();
+        }
+        catch (ObjectDisposedException)
+        {
+        }
+    }
+
+    public Task<T> Execute<T>(Func<CancellationToken, T> action, Func<Exception, T> onError, ServerCallContext context)
+    {
+        var ct = BeginCancellableOperation(context);
+        CancellationTokenSource? cts;
+        lock (_ctsLock) { cts = _activeCts; }
+
+        try
+        {
+            ct.ThrowIfCancellationRequested();
+            using (_lock.EnterScope())
+            {
+                var result = action(ct);
+                return Task.FromResult(result);
+            }
+        }
+        catch (OperationCanceledException)
+        {
+            var cancelResult = onError(new OperationCanceledException("Translation was cancelled"));
+            return Task.FromResult(cancelResult);
+        }
+        catch (Exception ex)
+        {
+            var result = onError(ex);
+            return Task.FromResult(result);
+        }
+        finally
+        {
+            if (cts is not null)
+                EndCancellableOperation(cts);
+        }
+    }
+}
