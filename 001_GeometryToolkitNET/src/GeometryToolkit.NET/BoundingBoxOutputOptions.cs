@@ -1,6 +1,6 @@
 using Autodesk.NativeInterop;
 using Autodesk.GeometryUtilities.PrimitivesAPI;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using static Autodesk.GeometryUtilities.PrimitivesAPI.BoundingBox3d;
 
 namespace Autodesk.GeometryToolkit;

@@ -1,6 +1,6 @@
 using System.Linq;
 using Autodesk.GeometryUtilities.PrimitivesAPI;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Autodesk.GeometryToolkit;
 

@@ -1,10 +1,15 @@
 using Autodesk.NativeInterop;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Autodesk.GeometryToolkit;
 
 public class SATOutputOptions : OutputOptions
 {
+  public SATOutputOptions() : base()
+  {
+    Type = Options.FormatType.SAT;
+  }
+
   public string? FilePath { get; set; }
   public bool IsText { get; set; }
 

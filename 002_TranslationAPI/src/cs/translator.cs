@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Autodesk.NativeInterop;
 using static Autodesk.NativeInterop.Options;
 using System.Linq;

@@ -7,7 +7,10 @@ namespace Autodesk.NativeInterop
             Debug,
             Info,
             Warning,
-            Error
+            Error,
+            All = Debug,
+            INFO = Info,
+            ERROR = Error
         }
         public enum Target
         {

@@ -1,4 +1,4 @@
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 namespace Autodesk.NativeInterop
 {
     public abstract class Options
@@ -23,7 +23,13 @@ namespace Autodesk.NativeInterop
             MESHAPI,
             BREPAPI,
             QUERY_debugchecksum,
-            QUERY_boundingbox
+            QUERY_boundingbox,
+            BREP = BREPAPI,
+            MESH = MESHAPI,
+            BOUNDINGBOX = QUERY_boundingbox,
+            DEBUGCHECKSUM = QUERY_debugchecksum,
+            DXUpdate = DX_UPDATE,
+            InventorFile = INVENTORFILE
         }
 
         public abstract void Validate();

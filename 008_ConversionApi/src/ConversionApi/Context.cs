@@ -1,5 +1,5 @@
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using System.IO;
 
 namespace Autodesk.GeometryUtilities.ConversionAPI

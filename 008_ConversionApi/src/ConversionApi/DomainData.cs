@@ -1,6 +1,6 @@
 using System;
 
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 using Autodesk.GeometryUtilities.ConversionAPI;
 using Autodesk.GeometryUtilities.ConversionAPI.Exceptions;

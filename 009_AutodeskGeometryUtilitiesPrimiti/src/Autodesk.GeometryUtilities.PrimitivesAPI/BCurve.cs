@@ -94,9 +94,9 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override int GetHashCode() => base.GetHashCode() ^ Degree.GetHashCode() ^ Knots.GetHashCode() ^ ControlPoints.GetHashCode() ^ Weights.GetHashCode();
 
-        public static bool operator ==(BCurve left, BCurve right) => left.Equals(right);
+        public static bool operator ==(BCurve left, BCurve right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(BCurve left, BCurve right) => !left.Equals(right);
+        public static bool operator !=(BCurve left, BCurve right) => !(left == right);
 
         public override void Validate()
         {

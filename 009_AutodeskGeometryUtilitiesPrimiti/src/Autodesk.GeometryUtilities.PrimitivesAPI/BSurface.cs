@@ -142,9 +142,9 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override int GetHashCode() => base.GetHashCode() ^ UDegree.GetHashCode() ^ VDegree.GetHashCode() ^ UKnots.GetHashCode() ^ VKnots.GetHashCode() ^ ControlPoints.GetHashCode() ^ Weights.GetHashCode();
 
-        public static bool operator ==(BSurface left, BSurface right) => left.Equals(right);
+        public static bool operator ==(BSurface left, BSurface right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(BSurface left, BSurface right) => !left.Equals(right);
+        public static bool operator !=(BSurface left, BSurface right) => !(left == right);
 
         public override void Validate()
         {

@@ -86,8 +86,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public bool IsValid { get { return Min.IsValid && Max.IsValid; } }
 
-        public static bool operator ==(BoundingBox3d left, BoundingBox3d right) => left.Equals(right);
+        public static bool operator ==(BoundingBox3d left, BoundingBox3d right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(BoundingBox3d left, BoundingBox3d right) => !left.Equals(right);
+        public static bool operator !=(BoundingBox3d left, BoundingBox3d right) => !(left == right);
     }
 }

@@ -54,9 +54,9 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         public override bool Equals(object obj) => Equals(obj as Circle);
 
         public override int GetHashCode() => base.GetHashCode() ^ Center.GetHashCode() ^ Normal.GetHashCode() ^ Radius.GetHashCode();
-        public static bool operator ==(Circle left, Circle right) => left.Equals(right);
+        public static bool operator ==(Circle left, Circle right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(Circle left, Circle right) => !left.Equals(right);
+        public static bool operator !=(Circle left, Circle right) => !(left == right);
 
         public override void Validate()
         {

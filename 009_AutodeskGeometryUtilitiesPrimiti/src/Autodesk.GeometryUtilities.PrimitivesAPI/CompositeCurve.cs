@@ -37,9 +37,9 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override int GetHashCode() => base.GetHashCode() ^ Curves.GetHashCode();
 
-        public static bool operator ==(CompositeCurve left, CompositeCurve right) => left.Equals(right);
+        public static bool operator ==(CompositeCurve left, CompositeCurve right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(CompositeCurve left, CompositeCurve right) => !left.Equals(right);
+        public static bool operator !=(CompositeCurve left, CompositeCurve right) => !(left == right);
 
         public IEnumerator<Curve> GetEnumerator()
         {

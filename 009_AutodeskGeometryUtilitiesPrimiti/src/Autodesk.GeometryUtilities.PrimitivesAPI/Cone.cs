@@ -74,9 +74,9 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override int GetHashCode() => base.GetHashCode() ^ Center.GetHashCode() ^ Axis.GetHashCode() ^ Radius.GetHashCode() ^ Angle.GetHashCode() ^ Scale.GetHashCode();
 
-        public static bool operator ==(Cone left, Cone right) => left.Equals(right);
+        public static bool operator ==(Cone left, Cone right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(Cone left, Cone right) => !left.Equals(right);
+        public static bool operator !=(Cone left, Cone right) => !(left == right);
 
         public override void Validate()
         {

@@ -59,9 +59,9 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override int GetHashCode() => base.GetHashCode() ^ Center.GetHashCode() ^ Axis.GetHashCode() ^ Radius.GetHashCode() ^ GenCoordScale.GetHashCode();
 
-        public static bool operator ==(Cylinder left, Cylinder right) => left.Equals(right);
+        public static bool operator ==(Cylinder left, Cylinder right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(Cylinder left, Cylinder right) => !left.Equals(right);
+        public static bool operator !=(Cylinder left, Cylinder right) => !(left == right);
 
         public override void Validate()
         {

@@ -63,9 +63,9 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override int GetHashCode() => base.GetHashCode() ^ Center.GetHashCode() ^ Normal.GetHashCode() ^ MajorRadius.GetHashCode() ^ RadiusRatio.GetHashCode();
 
-        public static bool operator ==(Ellipse left, Ellipse right) => left.Equals(right);
+        public static bool operator ==(Ellipse left, Ellipse right) => left is null ? right is null : left.Equals(right);
 
-        public static bool operator !=(Ellipse left, Ellipse right) => !left.Equals(right);
+        public static bool operator !=(Ellipse left, Ellipse right) => !(left == right);
 
         public override void Validate()
         {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI

@@ -1,5 +1,5 @@
 using System;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components;
 using PrimitivesAPI = Autodesk.GeometryUtilities.PrimitivesAPI;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;

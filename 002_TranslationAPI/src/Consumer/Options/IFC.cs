@@ -1,6 +1,6 @@
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Autodesk.NativeInterop;
-using Autodesk.NativeInterop.Options;
+using static Autodesk.NativeInterop.Options;
 using System;
 
 namespace Autodesk.DesignTranslator

@@ -1,6 +1,6 @@
 using Autodesk.NativeInterop;
-using Autodesk.NativeInterop.Options;
-using Autodesk.Newtonsoft.Json.Linq;
+using static Autodesk.NativeInterop.Options;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;

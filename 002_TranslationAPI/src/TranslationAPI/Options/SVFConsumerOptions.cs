@@ -1,7 +1,7 @@
 using Autodesk.NativeInterop;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using System;
-using Autodesk.NativeInterop.Options;
+using static Autodesk.NativeInterop.Options;
 using System.Numerics;
 
 namespace Autodesk.DesignTranslator

@@ -1,8 +1,8 @@
 using Autodesk.NativeInterop;
-using Autodesk.NativeInterop.Options;
-using Autodesk.Newtonsoft.Json;
-using Autodesk.Newtonsoft.Json.Converters;
-using Autodesk.Newtonsoft.Json.Linq;
+using static Autodesk.NativeInterop.Options;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,4 +1,4 @@
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Autodesk.GeometryUtilities.Config;
 using Autodesk.GeometryUtilities.Resources;
 using Autodesk.GeometryUtilities.SDK;

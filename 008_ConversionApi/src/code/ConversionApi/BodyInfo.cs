@@ -9,7 +9,7 @@ using System.Collections.Concurrent;
 using System.Text.RegularExpressions;
 using Autodesk.GeometryUtilities.ConversionAPI.Exceptions;
 using Autodesk.GeometryUtilities.ConversionAPI.Resources;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Autodesk.GeometryUtilities.PrimitivesAPI;
 
 namespace Autodesk.GeometryUtilities.ConversionAPI

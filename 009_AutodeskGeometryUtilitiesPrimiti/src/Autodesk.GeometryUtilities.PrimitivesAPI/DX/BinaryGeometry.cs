@@ -73,7 +73,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
         /// <param name="right">Right <see cref="BinaryGeometry"/>.</param>
         public static bool operator ==(BinaryGeometry left, BinaryGeometry right)
         {
-            return left.Equals(right);
+            return left is null ? right is null : left.Equals(right);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
         /// <param name="right">Right <see cref="BinaryGeometry"/>.</param>
         public static bool operator != (BinaryGeometry left, BinaryGeometry right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         #endregion

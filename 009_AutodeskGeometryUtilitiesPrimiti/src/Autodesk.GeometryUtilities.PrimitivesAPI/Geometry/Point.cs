@@ -88,7 +88,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right point.</param>
         public static bool operator ==(Point left, Point right)
         {
-            return left.Equals(right);
+            return left is null ? right is null : left.Equals(right);
         }
 
         /// <summary>
@@ -99,7 +99,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right point.</param>
         public static bool operator !=(Point left, Point right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         #endregion

@@ -1,7 +1,7 @@
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math;
-using Autodesk.Newtonsoft.Json;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using Point3dValue = Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math.Point3d;
 using VectorValue = Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math.Vector3d;

@@ -1,6 +1,6 @@
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
-using Autodesk.Newtonsoft.Json;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 
 

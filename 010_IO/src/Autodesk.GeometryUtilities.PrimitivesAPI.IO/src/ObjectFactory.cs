@@ -6,7 +6,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON
     using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design;
     using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry;
     using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math;
-    using Autodesk.Newtonsoft.Json.Linq;
+    using Newtonsoft.Json.Linq;
     using System.Collections.Generic;
     using RDK = Autodesk.GeometryUtilities.PrimitivesAPI;
 

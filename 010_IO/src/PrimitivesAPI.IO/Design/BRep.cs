@@ -1,6 +1,6 @@
 using Autodesk.GeometryUtilities.PrimitivesAPI.DX;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using System.Security;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design

@@ -2,7 +2,7 @@ using Autodesk.GeometryUtilities.PrimitivesAPI.DX;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using System;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design

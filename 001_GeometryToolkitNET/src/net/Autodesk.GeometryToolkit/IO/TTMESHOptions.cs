@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Autodesk.NativeInterop;
-using Autodesk.NativeInterop.Options;
+using static Autodesk.NativeInterop.Options;
 
 namespace Autodesk.GeometryToolkit
 {

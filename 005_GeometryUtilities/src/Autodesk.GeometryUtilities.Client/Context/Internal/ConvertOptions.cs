@@ -3,7 +3,7 @@ using Autodesk.GeometryUtilities.Config;
 using Autodesk.GeometryUtilities.PrimitivesAPI;
 using Autodesk.GeometryUtilities.SDK;
 using Autodesk.NativeInterop;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Unit = Autodesk.NativeInterop.UnitType;
 
 namespace Autodesk.GeometryUtilities.Internal;

@@ -12,7 +12,7 @@ using Autodesk.GeometryUtilities.PrimitivesAPI;
 using Autodesk.GeometryUtilities.Resources;
 using Autodesk.GeometryUtilities.SDK;
 using Autodesk.NativeInterop;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using FDX.Proto;
 using Google.Protobuf.Collections;
 using static Autodesk.GeometryUtilities.Config.Context;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.GeometryUtilities.ConversionAPI.Exceptions;
-using Autodesk.Newtonsoft.Json;
+using Newtonsoft.Json;
 using GeometryUtilities.ConversionAPI;
 
 namespace Autodesk.GeometryUtilities.ConversionAPI;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Autodesk.GeometryUtilities.ConversionAPI;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 using Autodesk.GeometryUtilities.ConversionAPI.Exceptions;
 using Autodesk.GeometryUtilities.ConversionAPI.Internal;

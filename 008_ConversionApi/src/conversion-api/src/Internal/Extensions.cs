@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Autodesk.GeometryUtilities.PrimitivesAPI;
-using Autodesk.Newtonsoft.Json;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.IO;
 using Autodesk.DesignTranslator;
 

@@ -87,7 +87,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
         /// <param name="right">Right <see cref="DesignPoint"/>.</param>
         public static bool operator ==(DesignPoint left, DesignPoint right)
         {
-            return left.Equals(right);
+            return left is null ? right is null : left.Equals(right);
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
         /// <param name="right">Right <see cref="DesignPoint"/>.</param>
         public static bool operator != (DesignPoint left, DesignPoint right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         #endregion

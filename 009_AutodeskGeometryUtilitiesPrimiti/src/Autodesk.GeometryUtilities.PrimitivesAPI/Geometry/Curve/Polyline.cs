@@ -77,7 +77,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right Polyline.</param>
         public static bool operator ==(Polyline left, Polyline right)
         {
-            return left.Equals(right);
+            return left is null ? right is null : left.Equals(right);
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right Polyline.</param>
         public static bool operator !=(Polyline left, Polyline right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         #endregion
@@ -99,6 +99,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         public override void Validate()
         {
             base.Validate();
+            if (Points.Count == 0)
+                throw new ValidateGeometryException("Polyline has no points.");
             foreach (Point3d point in Points)
             {
                 if (!point.IsValid)

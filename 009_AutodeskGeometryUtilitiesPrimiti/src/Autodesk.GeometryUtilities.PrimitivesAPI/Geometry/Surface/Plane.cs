@@ -109,7 +109,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right plane.</param>
         public static bool operator ==(Plane left, Plane right)
         {
-            return left.Equals(right);
+            return left is null ? right is null : left.Equals(right);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right plane.</param>
         public static bool operator !=(Plane left, Plane right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         #endregion

@@ -108,7 +108,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right sphere.</param>
         public static bool operator ==(Sphere left, Sphere right)
         {
-            return left.Equals(right);
+            return left is null ? right is null : left.Equals(right);
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right sphere.</param>
         public static bool operator != (Sphere left, Sphere right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         #endregion

@@ -137,7 +137,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right torus.</param>
         public static bool operator ==(Torus left, Torus right)
         {
-            return left.Equals(right);
+            return left is null ? right is null : left.Equals(right);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// <param name="right">Right torus.</param>
         public static bool operator != (Torus left, Torus right)
         {
-            return !left.Equals(right);
+            return !(left == right);
         }
 
         #endregion

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using JSON = Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON.DXTypes;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
 {

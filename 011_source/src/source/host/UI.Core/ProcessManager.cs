@@ -1,7 +1,7 @@
 using Autodesk.DataExchange.Core.Interface;
 using Autodesk.DataExchange.UI.Core.Interfaces;
 using Autodesk.DataExchange.UI.Utilities;
-using Autodesk.Newtonsoft.Json;
+using Newtonsoft.Json;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -135,10 +135,10 @@ namespace Autodesk.DataExchange.UI.Core
 			{
 				Formatting = Formatting.Indented,
 				NullValueHandling = NullValueHandling.Ignore,
-				ContractResolver = new Autodesk.Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver()
+				ContractResolver = new Newtonsoft.Json.Serialization.CamelCasePropertyNamesContractResolver()
 			};
 
-			var jsonContent = JsonConvert.SerializeObject(options, Autodesk.Newtonsoft.Json.Formatting.Indented, jsonSettings);
+			var jsonContent = JsonConvert.SerializeObject(options, Newtonsoft.Json.Formatting.Indented, jsonSettings);
 
 			using (var fs = new FileStream(tempConfigPath, FileMode.CreateNew, FileAccess.Write, FileShare.None))
 			{

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Autodesk.GeometryUtilities.ConversionAPI
 {
@@ -20,7 +20,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                     foreach (var entry in this)
                     {
                         JObject jo = JObject.Parse(entry);
-                        var formatted = jo.ToString(Autodesk.Newtonsoft.Json.Formatting.None);
+                        var formatted = jo.ToString(Newtonsoft.Json.Formatting.None);
                         stream.WriteLine(formatted);
                     }
                 }

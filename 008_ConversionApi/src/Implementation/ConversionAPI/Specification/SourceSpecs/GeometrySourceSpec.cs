@@ -3,7 +3,7 @@ using Autodesk.GeometryUtilities.ConversionAPI.Internal;
 using Autodesk.GeometryUtilities.PrimitivesAPI;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO;
 using Autodesk.GeometryUtilities.MeshAPI;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Exceptions = Autodesk.GeometryUtilities.ConversionAPI.Exceptions;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 namespace Autodesk.GeometryUtilities.ConversionAPI;

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 using Autodesk.DesignTranslator;
 using Autodesk.GeometryUtilities.MeshAPI;
 using Autodesk.GeometryUtilities.PrimitivesAPI;

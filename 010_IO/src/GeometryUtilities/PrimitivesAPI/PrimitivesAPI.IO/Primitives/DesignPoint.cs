@@ -1,7 +1,7 @@
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
-using Autodesk.Newtonsoft.Json;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design

@@ -1,7 +1,7 @@
 using System;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
 {

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 using JSON = Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
-using Autodesk.Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Linq;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
 {

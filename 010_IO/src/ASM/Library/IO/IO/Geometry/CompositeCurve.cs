@@ -1,7 +1,7 @@
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
 {
     using System;
-    using Autodesk.Newtonsoft.Json.Linq;
+    using Newtonsoft.Json.Linq;
 
     using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design;
     using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
