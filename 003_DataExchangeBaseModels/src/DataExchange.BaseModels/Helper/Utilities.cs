@@ -1,12 +1,11 @@
 using Autodesk.DataExchange.Core.Interface;
-using System.Drawing;
 using System.IO;
 
 namespace Autodesk.DataExchange.BaseModels.Helper
 {
     internal static class Utilities
     {
-        internal static string SaveExchangeThumbnail(string applicationBasePath, string exchangeId, Image image, ILogger logger)
+        internal static string SaveExchangeThumbnail(string applicationBasePath, string exchangeId, byte[] image, ILogger logger)
         {
             string thumbnailCacheDir = Path.Combine(applicationBasePath, "ExchangesThumbnail");
             string thumbnailCachePath = Path.Combine(thumbnailCacheDir, exchangeId + ".bmp");
@@ -22,7 +21,7 @@ namespace Autodesk.DataExchange.BaseModels.Helper
                     Directory.CreateDirectory(thumbnailCacheDir);
                 }
 
-                image.Save(thumbnailCachePath);
+                File.WriteAllBytes(thumbnailCachePath, image);
             }
             catch (Exception ex)
             {

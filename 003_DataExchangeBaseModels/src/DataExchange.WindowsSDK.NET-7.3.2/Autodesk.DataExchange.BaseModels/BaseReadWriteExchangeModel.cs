@@ -1,12 +1,8 @@
 using Autodesk.DataExchange.Core;
-using Autodesk.DataExchange.Core.ConnectorInterface;
 using Autodesk.DataExchange.Core.Enums;
 using Autodesk.DataExchange.Core.Events;
 using Autodesk.DataExchange.Core.Interface;
 using Autodesk.DataExchange.Core.Models;
-using Autodesk.DataExchange.DataModels.Geometry;
-using Autodesk.DataExchange.DataModels.Props;
-using Autodesk.DataExchange.Extensions.Logger;
 using Autodesk.DataExchange.Interface;
 using Autodesk.DataExchange.Models;
 using Autodesk.DataExchange.SchemaObjects;
@@ -131,14 +127,14 @@ namespace Autodesk.DataExchange.BaseModels
         /// </summary>
         /// <param name="sender">The event sender.</param>
         /// <param name="beforeCreateExchangeEventArgs">The event arguments.</param>
-        private async void ExchangeCreationStartedEventHandler(object sender, BeforeCreateExchangeEventArgs beforeCreateExchangeEventArgs)
+        private void ExchangeCreationStartedEventHandler(object sender, BeforeCreateExchangeEventArgs beforeCreateExchangeEventArgs)
         {
             try
             {
                 if (BeforeCreateExchange != null)
                 {
-                    var beforeCreateExchangeTasks = BeforeCreateExchange.GetInvocationList().Cast<EventHandler<BeforeCreateExchangeEventArgs>>().Select(action => Task.Run(() => action(this, new BeforeCreateExchangeEventArgs() { ExchangeInput = beforeCreateExchangeEventArgs.ExchangeInput }))).ToArray();
-                    await Task.WhenAll(beforeCreateExchangeTasks);
+                    // Subscribers run before the writer goes on, so they see the exchange in order.
+                    BeforeCreateExchange(this, new BeforeCreateExchangeEventArgs() { ExchangeInput = beforeCreateExchangeEventArgs.ExchangeInput });
                 }
             }
             catch (Exception ex)
@@ -153,14 +149,14 @@ namespace Autodesk.DataExchange.BaseModels
         /// </summary>
         /// <param name="sender">The event sender.</param>
         /// <param name="afterCreateExchangeEventArgs">The event arguments.</param>
-        private async void ExchangeCreatedEventHandler(object sender, AfterCreateExchangeEventArgs afterCreateExchangeEventArgs)
+        private void ExchangeCreatedEventHandler(object sender, AfterCreateExchangeEventArgs afterCreateExchangeEventArgs)
         {
             try
             {
                 if (AfterCreateExchange != null)
                 {
-                    var afterCreateExchangeTasks = AfterCreateExchange.GetInvocationList().Cast<EventHandler<AfterCreateExchangeEventArgs>>().Select(action => Task.Run(() => action(this, new AfterCreateExchangeEventArgs() { DataExchange = afterCreateExchangeEventArgs.DataExchange }))).ToArray();
-                    await Task.WhenAll(afterCreateExchangeTasks);
+                    // Subscribers run before the writer goes on, so they see the exchange in order.
+                    AfterCreateExchange(this, new AfterCreateExchangeEventArgs() { DataExchange = afterCreateExchangeEventArgs.DataExchange });
                 }
             }
             catch (Exception ex)

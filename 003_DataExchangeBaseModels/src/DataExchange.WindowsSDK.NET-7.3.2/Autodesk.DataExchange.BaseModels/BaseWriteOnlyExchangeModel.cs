@@ -1,16 +1,11 @@
 using Autodesk.DataExchange.Core;
-using Autodesk.DataExchange.Core.ConnectorInterface;
 using Autodesk.DataExchange.Core.Enums;
 using Autodesk.DataExchange.Core.Events;
 using Autodesk.DataExchange.Core.Interface;
 using Autodesk.DataExchange.Core.Models;
-using Autodesk.DataExchange.DataModels.Geometry;
-using Autodesk.DataExchange.DataModels.Props;
-using Autodesk.DataExchange.Extensions.Logger;
 using Autodesk.DataExchange.Interface;
 using Autodesk.DataExchange.Models;
 using Autodesk.DataExchange.SchemaObjects;
-using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,16 +102,14 @@ namespace Autodesk.DataExchange.BaseModels
         /// </summary>
         /// <param name="sender">The event sender.</param>
         /// <param name="beforeCreateExchangeEventArgs">The event arguments.</param>
-        private async void ExchangeCreationStarted(object sender, BeforeCreateExchangeEventArgs beforeCreateExchangeEventArgs)
+        private void ExchangeCreationStarted(object sender, BeforeCreateExchangeEventArgs beforeCreateExchangeEventArgs)
         {
             try
             {
                 if (BeforeCreateExchange != null)
                 {
-                    var tasks = BeforeCreateExchange.GetInvocationList().Cast<EventHandler<BeforeCreateExchangeEventArgs>>()
-                                     .Select(action => Task.Run(() => action(this, beforeCreateExchangeEventArgs)))
-                                     .ToArray();
-                    await Task.WhenAll(tasks);
+                    // Subscribers run before the writer goes on, so they see the exchange in order.
+                    BeforeCreateExchange(this, beforeCreateExchangeEventArgs);
                 }
             }
             catch (Exception ex)
@@ -131,16 +124,14 @@ namespace Autodesk.DataExchange.BaseModels
         /// </summary>
         /// <param name="sender">The event sender.</param>
         /// <param name="afterCreateExchangeEventArgs">The event arguments.</param>
-        private async void AfterExchangeCreatedEventHandler(object sender, AfterCreateExchangeEventArgs afterCreateExchangeEventArgs)
+        private void AfterExchangeCreatedEventHandler(object sender, AfterCreateExchangeEventArgs afterCreateExchangeEventArgs)
         {
             try
             {
                 if (AfterCreateExchange != null)
                 {
-                    var tasks = AfterCreateExchange.GetInvocationList().Cast<EventHandler<AfterCreateExchangeEventArgs>>()
-                                     .Select(action => Task.Run(() => action(this, afterCreateExchangeEventArgs)))
-                                     .ToArray();
-                    await Task.WhenAll(tasks);
+                    // Subscribers run before the writer goes on, so they see the exchange in order.
+                    AfterCreateExchange(this, afterCreateExchangeEventArgs);
                 }
             }
             catch (Exception ex)

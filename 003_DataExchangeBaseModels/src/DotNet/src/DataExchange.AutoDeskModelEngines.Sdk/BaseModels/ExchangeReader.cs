@@ -8,12 +8,12 @@ using Autodesk.DataExchange.Core.Models;
 using Autodesk.DataExchange.Exceptions;
 using Autodesk.DataExchange.Interface;
 using Autodesk.DataExchange.Models;
-using DataExchange = Autodesk.DataExchange.Core.Models.DataExchange;
 using ExchangeDetails = Autodesk.DataExchange.Models.ExchangeDetails;
-using Image = System.Drawing.Image;
 
 namespace Autodesk.DataExchange.BaseModels
 {
+	using DataExchange = Autodesk.DataExchange.Core.Models.DataExchange;
+
 	/// <summary>
 	/// This class is for when the type of Data Exchange requires data that
 	/// is accessible only to downstream web-based services.
@@ -149,7 +149,7 @@ namespace Autodesk.DataExchange.BaseModels
 					dataExchange.CreatedBy = exchangeMetadataDescriptor.Metadata.Data.Attributes.CreateUserName;
 					dataExchange.UpdatedBy = exchangeMetadataDescriptor.Metadata.Data.Attributes.LastModifiedUserName;
 					dataExchange.IsUpdateAvailable = latestVersion > currentVersion;
-					var exchangeThumbnailImage = exchangeMetadataDescriptor.Metadata.ThumbnailsImage as Image;
+					var exchangeThumbnailImage = exchangeMetadataDescriptor.Metadata.ThumbnailsImage;
 					dataExchange.ExchangeThumbnail = Utilities.SaveExchangeThumbnail(_sDKOptions?.ConnectorRootPath, exchangeDetails.ExchangeID, exchangeThumbnailImage, _sDKOptions?.Logger);
 					if (!dataExchange.IsUpdateAvailable)
 					{
