@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             /// <summary>
             /// Wraps a Math::Matrix class within an IO context.
             /// </summary>
-            public class Matrix3d : Base
+            public class Matrix3d : Components.Base
             {
                 public Matrix3d() : base() { }
                 public Matrix3d(string json) : base() { Parse(json); }

@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             /// <summary>
             /// Wraps a Math::Point class within an IO context.
             /// </summary>
-            public class Point2d : Base
+            public class Point2d : Components.Base
             {
                 public Point2d() : base() { }
                 public Point2d(string json) : base() { Parse(json); }

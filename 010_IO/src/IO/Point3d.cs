@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             /// <summary>
             /// Wraps a Math::Point class within an IO context.
             /// </summary>
-            public class Point3d : Base
+            public class Point3d : Components.Base
             {
                 public Point3d() : base() { }
                 public Point3d(string json) : base() { Parse(json); }

@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             /// <summary>
             /// Wraps a Math::Vector class within an IO context.
             /// </summary>
-            public class Vector2d : Base
+            public class Vector2d : Components.Base
             {
                 public Vector2d() : base() { }
                 public Vector2d(string json) : base() { Parse(json); }

@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             /// <summary>
             /// Wraps a Math::Vector class within an IO context.
             /// </summary>
-            public class Vector3d : Base
+            public class Vector3d : Components.Base
             {
                 public Vector3d() : base() { }
                 public Vector3d(string json) : base() { Parse(json); }

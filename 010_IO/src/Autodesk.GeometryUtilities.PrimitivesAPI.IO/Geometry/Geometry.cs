@@ -6,7 +6,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
     /// <summary>
     /// Defines the base component for geometry.
     /// </summary>
-    public abstract class Geometry : Base
+    public abstract class Geometry : Components.Base
     {
         /// <summary>
         /// Gets or sets the geometry data instance.

@@ -65,7 +65,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
                 // find the value that is not jalranixPlatformChangeset
                 JProperty first = geom.Properties().ElementAt(0);
                 JProperty second = geom.Properties().ElementAt(1);
-                GeometryTypeId = DXTypes.Ids.JalranixPlatformChangeset == first.Name ? new TypeId(second.Name) : new TypeId(first.Name);
+                GeometryTypeId = DXTypes.Ids.AdskPlatformChangeset == first.Name ? new TypeId(second.Name) : new TypeId(first.Name);
             }
             catch (Exception e)
             {
@@ -76,7 +76,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
         /// <inheritdoc/>
         internal override JObject ToChangeSetJSON(bool includeTypeId = false)
         {
-            if (this.GeometryTypeId == null)
+            if (this.GeometryTypeId is null)
                 throw new JSONSerializeException($"No geometry type id specified for the component.");
 
             // Because this is a geometry pseudo-instance, we generate it according
@@ -86,7 +86,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
             {
                 ["geometry"] = new JObject
                 {
-                    [DXTypes.Ids.JalranixPlatformChangeset.FullId] = new JObject() { ["binaryFormat"] = new JObject() },
+                    [DXTypes.Ids.AdskPlatformChangeset.FullId] = new JObject() { ["binaryFormat"] = new JObject() },
                     [GeometryTypeId.FullId] = new JObject() { ["geometryTypeId"] = new JObject() },
                 }
             };

@@ -50,6 +50,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON
                 [DXTypes.Ids.BinaryReferenceComponent] = (version, jsonObj) => new BinaryReferenceComponent(version, jsonObj),
                 [DXTypes.Ids.BoundingBox3d] = (version, jsonObj) => new BoundingBox3d(version, jsonObj),
                 [DXTypes.Ids.BRep] = (version, jsonObj) => new BRep(version, jsonObj),
+                [DXTypes.Ids.BSurface] = (version, jsonObj) => new BSurface(version, jsonObj),
                 [DXTypes.Ids.Circle] = (version, jsonObj) => new Circle(version, jsonObj),
                 [DXTypes.Ids.CompositeCurve] = (version, jsonObj) => new CompositeCurve(version, jsonObj),
                 [DXTypes.Ids.CurveSet] = (version, jsonObj) => new GeometryContainer(version, jsonObj),

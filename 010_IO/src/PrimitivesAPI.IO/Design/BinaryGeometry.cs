@@ -50,8 +50,13 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
                     if (jobject.ContainsKeyOfType(DXTypes.Ids.BinaryReferenceComponent)) // either an empty token, or a reference component
                     {
                         var referenceTuple = jobject.LookupTypedProperty(DXTypes.Ids.BinaryReferenceComponent);
-                        var reference = new BinaryReferenceComponent { Data = Data.ReferenceComp };
+                        var reference = new Components.BinaryReferenceComponent { Data = Data.ReferenceComp };
                         reference.ParseChangeSetJSON(referenceTuple.Item1, referenceTuple.Item2);
+                        // The parse hands back a new reference; the geometry's own one is get-only, so copy it in.
+                        Data.ReferenceComp.Id = reference.Data.Id;
+                        Data.ReferenceComp.Revision = reference.Data.Revision;
+                        Data.ReferenceComp.Start = reference.Data.Start;
+                        Data.ReferenceComp.End = reference.Data.End;
                     }
                 }
                 catch (Exception ex)
@@ -74,7 +79,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
             }
             else
             {
-                var referenceComponent = new BinaryReferenceComponent { Data = Data.ReferenceComp };
+                var referenceComponent = new Components.BinaryReferenceComponent { Data = Data.ReferenceComp };
                 jsonToken = new JObject { [DXTypes.Ids.BinaryReferenceComponent.FullId] = referenceComponent.ToChangeSetJSON() };
             }
             return jsonToken.ConditionallyType(this.TypeId, includeTypeId);

@@ -4,7 +4,7 @@ using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
 {
-    internal class CurveArray : GeometryArray<Curve>
+    internal class CurveArray : GeometryArray<Geometry.Curve>
     {
         public CurveArray() { }
 

@@ -1,10 +1,10 @@
-using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math;
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
 using Newtonsoft.Json.Linq;
 using System;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
 {
+    using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math;
     public class Plane : Surface
     {
         public Plane()

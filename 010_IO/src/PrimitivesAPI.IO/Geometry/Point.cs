@@ -1,10 +1,10 @@
 using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
-using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math;
 using Newtonsoft.Json.Linq;
 using System;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
 {
+    using Autodesk.GeometryUtilities.PrimitivesAPI.IO.Math;
     /// <summary>
     /// A representation of a Autodesk.GeometryUtilities.PrimitivesAPI.Point in terms of
     /// JSON types.

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using JSON = Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON;
-using Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON.DXTypes;
+using static Autodesk.GeometryUtilities.PrimitivesAPI.IO.JSON.DXTypes;
 using Newtonsoft.Json.Linq;
 
 namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
@@ -47,7 +47,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
         {
             get
             {
-                return new JSON.TypeId(Units);
+                // Before a parse there are no units yet: the spec then reads as part of its unit component.
+                return string.IsNullOrWhiteSpace(Units) ? JSON.DXTypes.Ids.UnitComponent : new JSON.TypeId(Units);
             }
         }
         internal override void ParseChangeSetJSON(string version, JToken jsonToken)
@@ -81,6 +82,24 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
 
                     }
                 },
+            };
+        }
+        internal override void ParseAPSJSON(JToken jsonToken)
+        {
+            try
+            {
+                Units = (string)jsonToken["unit"];
+            }
+            catch (Exception ex)
+            {
+                throw new JSONParseException("Error parsing \"" + GetType().Name + "\" JSON.", ex);
+            }
+        }
+        internal override JObject ToAPSJSON(bool includeTypeId = false)
+        {
+            return new JObject
+            {
+                ["unit"] = Units
             };
         }
         #endregion ---------- JSON Overloads ----------------------

@@ -91,5 +91,40 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
             };
             return baseObj.ConditionallyType(this.TypeId, includeTypeId);
         }
+
+        /// <summary>
+        /// Parse the properties from APS JSON
+        /// </summary>
+        internal override void ParseAPSJSON(JToken jsonToken)
+        {
+            try
+            {
+                SourceId = (string)jsonToken["objectInfo"]["sourceId"];
+                Name = (string)jsonToken["objectInfo"]["name"];
+                Revision = (string)jsonToken["objectInfo"]["revision"];
+            }
+            catch (Exception e)
+            {
+                throw new JSONParseException("Error parsing \"" + this.GetType().Name + "\" JSON.", e);
+            }
+        }
+
+        /// <summary>
+        /// Convert the properties to APS JSON
+        /// </summary>
+        /// <returns></returns>
+        internal override JObject ToAPSJSON(bool includeTypeId = false)
+        {
+            var baseObj = new JObject
+            {
+                ["objectInfo"] = new JObject
+                {
+                    ["sourceId"] = SourceId,
+                    ["name"] = Name,
+                    ["revision"] = Revision
+                }
+            };
+            return baseObj.ConditionallyType(this.TypeId, includeTypeId);
+        }
     }
 }

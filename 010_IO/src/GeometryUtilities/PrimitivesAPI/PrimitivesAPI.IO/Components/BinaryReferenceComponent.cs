@@ -98,6 +98,52 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
         }
 
         /// <summary>
+        /// Bind to the Data member and convert from APS JSON
+        /// </summary>
+        internal override void ParseAPSJSON(JToken jsonToken)
+        {
+            try
+            {
+                var reference = jsonToken["binary_reference"];
+                Data = new DX.BinaryReferenceComponent()
+                {
+                    Id = (string)reference["id"],
+                    Revision = (string)reference["revision"],
+                    Start = (int)reference["start"],
+                    End = (int)reference["end"]
+                };
+            }
+            catch (Exception e)
+            {
+                throw new JSONParseException("Error parsing \"" + this.GetType().Name + "\" JSON.", e);
+            }
+        }
+
+        /// <summary>
+        /// Bind to the Data member and convert to APS JSON
+        /// </summary>
+        /// <returns></returns>
+        internal override JObject ToAPSJSON(bool includeTypeId = false)
+        {
+            if (Data == null)
+            {
+                throw new JSONSerializeException("Null data object on serialization.");
+            }
+
+            var barStream = new JObject
+            {
+                ["binary_reference"] = new JObject
+                {
+                    ["id"] = Data.Id ?? string.Empty,
+                    ["revision"] = Data.Revision ?? string.Empty,
+                    ["end"] = Data.End,
+                    ["start"] = Data.Start
+                }
+            };
+            return barStream.ConditionallyType(this.TypeId, includeTypeId);
+        }
+
+        /// <summary>
         /// Compare this instance to another for data equality.
         /// </summary>
         /// <param name="obj"></param>

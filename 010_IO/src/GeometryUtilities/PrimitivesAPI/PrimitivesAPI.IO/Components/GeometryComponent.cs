@@ -88,6 +88,39 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
         }
 
         /// <summary>
+        /// Parse the Geometry from APS JSON
+        /// </summary>
+        internal override void ParseAPSJSON(JToken jsonToken)
+        {
+            try
+            {
+                Geometry = ObjectFactory.FromObjectTypeId<Geometry.Geometry>(jsonToken["geometry"]);
+            }
+            catch (Exception e)
+            {
+                throw new JSONParseException("Error parsing \"" + this.GetType().Name + "\" JSON.", e);
+            }
+        }
+
+        /// <summary>
+        /// Convert the Geometry to APS JSON
+        /// </summary>
+        /// <returns></returns>
+        internal override JObject ToAPSJSON(bool includeTypeId = false)
+        {
+            if (Geometry == null)
+            {
+                throw new JSONSerializeException("No geometry primitive specified for the component.");
+            }
+
+            var geoObject = new JObject
+            {
+                ["geometry"] = Geometry.ToAPSJSON(true)
+            };
+            return geoObject.ConditionallyType(this.TypeId, includeTypeId);
+        }
+
+        /// <summary>
         /// Compare this instance to another for data equality.
         /// </summary>
         /// <param name="obj"></param>

@@ -57,7 +57,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
                 try
                 {
                     var pointPair = ((JObject)jsonToken["geometry"]).LookupTypedProperty(DXTypes.Ids.Point);
-                    var point = new Geometry.Point(pointPair.PropName, pointPair.JToken["position"]);
+                    var point = new Geometry.Point(pointPair.version, pointPair.jsonToken["position"]);
                     Data = new DX.DesignPoint(point.Data.Position);
                 }
                 catch (Exception e)
@@ -93,6 +93,47 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
                     {
                         ["position"] = p.ToChangeSetJSON()
                     }
+                }
+            }.ConditionallyType(this.TypeId, includeTypeId);
+        }
+
+        /// <summary>
+        /// Parser utility - de-serialize to the Data component from APS JSON.
+        /// </summary>
+        /// <exception cref="JSONParseException"></exception>
+        internal override void ParseAPSJSON(JToken jsonToken)
+        {
+            try
+            {
+                var point = new Geometry.Point();
+                point.ParseAPSJSON(jsonToken["geometry"]["position"]);
+                Data = new DX.DesignPoint(point.Data.Position);
+            }
+            catch (Exception e)
+            {
+                throw new JSONParseException("Error parsing design point JSON.", e);
+            }
+        }
+
+        /// <summary>
+        /// Parser utility - serialize from the Data component to APS JSON.
+        /// </summary>
+        /// <returns></returns>
+        /// <exception cref="JSONSerializeException"></exception>
+        internal override JObject ToAPSJSON(bool includeTypeId = false)
+        {
+            if (Data == null)
+            {
+                throw new JSONSerializeException("Null data object on serialization.");
+            }
+
+            var p = new Geometry.Point() { Data = Data.Geometry };
+
+            return new JObject
+            {
+                ["geometry"] = new JObject
+                {
+                    ["position"] = p.ToAPSJSON()
                 }
             }.ConditionallyType(this.TypeId, includeTypeId);
         }

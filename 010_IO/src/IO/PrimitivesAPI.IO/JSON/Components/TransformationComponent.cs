@@ -70,7 +70,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
                 {
                     //Transformation
                     var transformBase = ((JObject)jsonToken["transformation"]).LookupTypedProperty(JSON.DXTypes.Ids.Matrix3d);
-                    var matrix3d = new Math.Matrix3d(transformBase.typeString, transformBase.content["matrixRepresentation"]);
+                    var matrix3d = new Math.Matrix3d(transformBase.version, transformBase.jsonToken["matrixRepresentation"]);
                     Matrix = matrix3d.Data;
                 }
                 catch (Exception ex)
@@ -97,6 +97,30 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
                             ["matrixRepresentation"] = matrix3d.ToChangeSetJSON()
                         }
                     }
+                },
+            }.ConditionallyType(TypeId, includeTypeId);
+        }
+        internal override void ParseAPSJSON(JToken jsonToken)
+        {
+            try
+            {
+                var matrix3d = new Math.Matrix3d();
+                matrix3d.ParseAPSJSON(jsonToken["transformation"]["matrixRepresentation"]);
+                Matrix = matrix3d.Data;
+            }
+            catch (Exception ex)
+            {
+                throw new JSONParseException("Error parsing \"" + GetType().Name + "\" JSON.", ex);
+            }
+        }
+        internal override JObject ToAPSJSON(bool includeTypeId = false)
+        {
+            var matrix3d = new Math.Matrix3d() { Data = Matrix };
+            return new JObject
+            {
+                ["transformation"] = new JObject
+                {
+                    ["matrixRepresentation"] = matrix3d.ToAPSJSON()
                 },
             }.ConditionallyType(TypeId, includeTypeId);
         }

@@ -119,6 +119,32 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
                 ["displayAngleUnit"] = DisplayAngleUnit.ToChangeSetJSON()
             }.ConditionallyType(TypeId, includeTypeId);
         }
+        internal override void ParseAPSJSON(JToken jsonToken)
+        {
+            try
+            {
+                var jsonObj = (JObject)jsonToken;
+                if (jsonObj.ContainsKey("lengthUnit"))
+                    LengthUnit.ParseAPSJSON(jsonObj["lengthUnit"]);
+                if (jsonObj.ContainsKey("displayLengthUnit"))
+                    DisplayLengthUnit.ParseAPSJSON(jsonObj["displayLengthUnit"]);
+                if (jsonObj.ContainsKey("displayAngleUnit"))
+                    DisplayAngleUnit.ParseAPSJSON(jsonObj["displayAngleUnit"]);
+            }
+            catch (Exception ex)
+            {
+                throw new JSONParseException("Error parsing \"" + GetType().Name + "\" JSON.", ex);
+            }
+        }
+        internal override JObject ToAPSJSON(bool includeTypeId = false)
+        {
+            return new JObject
+            {
+                ["lengthUnit"] = LengthUnit.ToAPSJSON(),
+                ["displayLengthUnit"] = DisplayLengthUnit.ToAPSJSON(),
+                ["displayAngleUnit"] = DisplayAngleUnit.ToAPSJSON()
+            }.ConditionallyType(TypeId, includeTypeId);
+        }
         #endregion ---------- JSON Overloads ----------------------
     }
 }
