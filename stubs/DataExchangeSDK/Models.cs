@@ -22,7 +22,7 @@ namespace Autodesk.DataExchange.Models
         public string FolderPath { get; set; }
         public string ProjectUrn { get; set; }
         public string ProjectName { get; set; }
-        public ProjectType? ProjectType { get; set; }
+        public ProjectType ProjectType { get; set; }
         public string HubId { get; set; }
         public string HubRegion { get; set; }
         public string SchemaNamespace { get; set; }

@@ -110,7 +110,7 @@ namespace Autodesk.DataExchange
                 FolderPath = Attribute(FolderPath),
                 ProjectUrn = Attribute(ProjectUrn),
                 ProjectName = Attribute(ProjectName),
-                ProjectType = Enum.TryParse(Attribute(ProjectType), out ProjectType type) ? type : null,
+                ProjectType = Enum.TryParse(Attribute(ProjectType), out ProjectType type) ? type : default,
                 HubId = Attribute(HubId),
                 HubRegion = Attribute(HubRegion),
                 Attributes = attributes.Where(a => !SystemAttributes.Contains(a.Key)).ToDictionary(a => a.Key, a => a.Value)

@@ -97,7 +97,7 @@ namespace Autodesk.DataExchange.BaseModels
                     UpdatedBy = exchangeDetails?.LastModifiedBy,
                     HubId = exchange.HubId,
                     HubRegion = exchange.HubRegion,
-                    ProjectType = exchangeDetails?.ProjectType
+                    ProjectType = exchangeDetails.ProjectType
                 };
                 AfterCreateExchangeEventArgs afterCreateExchangeEventArgs = new AfterCreateExchangeEventArgs()
                 { DataExchange = dataExchange };

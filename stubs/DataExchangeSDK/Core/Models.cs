@@ -26,7 +26,7 @@ namespace Autodesk.DataExchange.Core.Models
         public string FolderPath { get; set; }
         public string ProjectURN { get; set; }
         public string ProjectName { get; set; }
-        public ProjectType? ProjectType { get; set; }
+        public ProjectType ProjectType { get; set; }
         public string HubId { get; set; }
         public string HubRegion { get; set; }
         public DateTime CreateTime { get; set; }
@@ -120,7 +120,7 @@ namespace Autodesk.DataExchange.Core.Models
     public class ProjectInformation
     {
         public string ProjectName { get; set; }
-        public ProjectType? ProjectType { get; set; }
+        public ProjectType ProjectType { get; set; }
     }
 
     public class DeletedFolders
@@ -220,7 +220,7 @@ namespace Autodesk.DataExchange.Core
         public string CreatedDateTime { get; set; }
         public string ProjectURN { get; set; }
         public string ProjectName { get; set; }
-        public ProjectType? ProjectType { get; set; }
+        public ProjectType ProjectType { get; set; }
         public string FolderURN { get; set; }
         public string FolderTitle { get; set; }
         public string CreatedBy { get; set; }
