@@ -12,6 +12,7 @@ namespace Autodesk.DataExchange.Resources.Properties
         public static string ExchangeLoadFailed => "Failed to load the exchange.";
         public static string CreatedNamedExchange => "Created exchange \"{0}\".";
         public static string ExchangeSuccessfullyLoaded => "Exchange loaded.";
+        public static string UpdatedNamedExchange => "Updated exchange \"{0}\".";
         public static string GotLatestNamedExchange => "Got the latest version of exchange \"{0}\".";
         public static string NoChangesFoundInExchange_ => "No changes found in exchange \"{0}\".";
         public static string DeletedSelectedExchanges => "Deleted the selected exchanges.";
@@ -21,6 +22,8 @@ namespace Autodesk.DataExchange.Resources.Properties
         public static string ExchangeAlreadyDeletedRemoveFromList => "This exchange has been deleted. Remove it from the list.";
         public static string FolderPermissionDenied => "You do not have permission to write to this folder.";
         public static string ViewableGeneratingFailed => "Failed to generate the exchange's viewable.";
+        public static string ElementsSkipped => "Some elements were skipped; the report lists them.";
+        public static string ViewReport => "View report";
         public static string OperationFailed => "The operation failed.";
         public static string OperationFailedUnAuthorized => "The operation failed: you are not signed in.";
         public static string OperationFailedDenied => "The operation failed: access denied.";

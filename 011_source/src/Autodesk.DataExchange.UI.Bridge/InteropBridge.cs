@@ -406,6 +406,7 @@ internal class InteropBridge : IInteropBridge
             registry = new ApplicationRegistry();
 
             registry.AddSingleton<IInteropBridge>(this);
+            registry.AddSingleton<InteropBridgeOptions>(options);
             registry.AddSingleton<IAuth>(options.Auth);
             registry.AddSingleton<ITransportServer>(server);
             registry.AddSingleton<IServiceRequestHandler>(handler);

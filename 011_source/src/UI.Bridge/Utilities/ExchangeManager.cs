@@ -51,6 +51,7 @@ namespace Autodesk.DataExchange.UI.Utilities
                     break;
                 case HandlerMode.Read:
                 case HandlerMode.Unload:
+                case HandlerMode.GetLatest:
                     this.exchangeReader = registry.GetRequiredService<IExchangeReader>();
                     break;
             }

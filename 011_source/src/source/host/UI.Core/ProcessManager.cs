@@ -22,7 +22,7 @@ namespace Autodesk.DataExchange.UI.Core
 
 		private nint uiWindowHandle = IntPtr.Zero;
 
-		public ProcessManager(IProcess uiProcess, ILogger logger = null)
+		public ProcessManager(IProcess uiProcess = null, ILogger logger = null)
 		{
 			process = uiProcess;
 			this.logger = logger;

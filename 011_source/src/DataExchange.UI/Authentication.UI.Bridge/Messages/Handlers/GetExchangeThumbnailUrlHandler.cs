@@ -11,11 +11,13 @@ namespace Autodesk.DataExchange.UI.Messages.Handlers
     internal class GetExchangeThumbnailUrlHandler : BaseMessageHandler
     {
         private readonly IHostingProvider _hostingProvider;
+        private readonly IExchange _exchange;
 
         internal GetExchangeThumbnailUrlHandler(IApplicationRegistry registry) :
             base(Constants.GetExchangeThumbnailUrlRequest, registry)
         {
             _hostingProvider = registry.GetRequiredService<IHostingProvider>();
+            _exchange = registry.GetRequiredService<IExchange>();
         }
 
         protected override async Task<MessageBundle?> HandleAsyncCore(MessageBundle bundle)
@@ -27,7 +29,9 @@ namespace Autodesk.DataExchange.UI.Messages.Handlers
                 throw new InvalidMessageTypeException($"Invalid message type: {message.MessageType}");
             }
 
-            var descriptor = await _hostingProvider.GetExchangeMetadataDescriptorAsync(request.ProjectId, request.ExchangeId);
+            // The hosting provider knows the exchange by its file URN (as the UI lists it)
+            var fileUrn = _exchange.GetCachedExchanges()?.FirstOrDefault(e => e.ExchangeID == request.ExchangeId)?.FileURN ?? request.ExchangeId;
+            var descriptor = await _hostingProvider.GetExchangeMetadataDescriptorAsync(request.ProjectId, fileUrn);
 
             if (descriptor == null)
             {

@@ -1,6 +1,5 @@
 using Autodesk.DataExchange.Core.Interface;
 using Autodesk.DataExchange.Exceptions;
-using Autodesk.DataExchange.Extensions.CommonUtils;
 using Autodesk.DataExchange.Insights.SessionManager;
 using Autodesk.DataExchange.ProgressManager.Utilities;
 using Autodesk.DataExchange.Resources.Properties;

@@ -76,7 +76,6 @@ internal class LoadExchangeHandler : BaseMessageHandler
                 Severity.Info);
             var response = new LoadExchangeResponse(message, exchange);
 
-            sessionManager.StopSession(sessionId);
             return new MessageBundle(response);
         }
         catch (ValidationFailedException validationEx)
@@ -86,7 +85,6 @@ internal class LoadExchangeHandler : BaseMessageHandler
                 sessionManager.SetCurrentSessionAsAbortedByConnector(validationEx.Message);
             }
 
-            sessionManager.StopSession(sessionId);
             throw;
         }
         catch (OperationCanceledException)
@@ -96,8 +94,6 @@ internal class LoadExchangeHandler : BaseMessageHandler
                 sessionManager.SetCurrentSessionAsCancelled();
             }
             logger.Information("Operation cancelled by user", CallerName);
-            sessionManager.StopSession(sessionId);
-            SkippedElementsNotifier.ShowNotification(sessionManager.GetSkippedElementReportPath(), interopBridge);
             throw;
         }
         catch (AggregateException aggregateEx)

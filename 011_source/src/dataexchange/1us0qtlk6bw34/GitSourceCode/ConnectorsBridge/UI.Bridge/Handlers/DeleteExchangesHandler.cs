@@ -12,11 +12,12 @@ using Autodesk.DataExchange.UI.Messages.Interfaces;
 using Autodesk.DataExchange.UI.Messages.Requests;
 using Autodesk.DataExchange.UI.Messages.Responses;
 using Autodesk.DataExchange.UI.Utilities;
-using DataExchange = Autodesk.DataExchange.Core.Models.DataExchange;
 using ResourceStrings = Autodesk.DataExchange.Resources.Properties.Resources;
 
 namespace Autodesk.DataExchange.UI.Messages.Handlers
 {
+    using DataExchange = Autodesk.DataExchange.Core.Models.DataExchange;
+
     internal class DeleteExchangesHandler : BaseMessageHandler
     {
         private readonly ILogger logger;
@@ -49,9 +50,7 @@ namespace Autodesk.DataExchange.UI.Messages.Handlers
                     Mode = HandlerMode.Delete
                 };
 
-                // Start session with exchange info
-                sessionId = sessionManager.StartSession(OperationType.Delete, inputParams.Select(x => x.FromDataExchange()).ToList());
-
+                // ExchangeManager.DeleteAsync runs one session per exchange
                 var manager = new ExchangeManager(options);
                 await manager.DeleteAsync(selectedExchangeList);
 
