@@ -25,6 +25,18 @@ public sealed class DataExchangeServiceFixture : IAsyncLifetime
         await Service.DisposeAsync();
         Directory.Delete(Service.DataFolder, true);
     }
+
+    // What the host's exporter does: puts element data on the exchange, which makes a new version.
+    public async Task PutElementsAsync(string collectionId, string exchangeId, string json)
+    {
+        using var http = new HttpClient();
+        using var request = new HttpRequestMessage(HttpMethod.Put, $"{Service.Url}/v1/collections/{collectionId}/exchanges/{exchangeId}/elements")
+        {
+            Content = new StringContent(json)
+        };
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", "host");
+        (await http.SendAsync(request)).EnsureSuccessStatusCode();
+    }
 }
 
 [CollectionDefinition("Data Exchange service")]
@@ -72,17 +84,7 @@ public class ExchangeModelTests : IDisposable
     private static DataExchangeIdentifier IdOf(DataExchange exchange) =>
         new() { CollectionId = exchange.CollectionID, ExchangeId = exchange.ExchangeID, HubId = exchange.HubId };
 
-    // What the host's exporter does: puts element data on the exchange, which makes a new version.
-    private async Task PutElementsAsync(DataExchange exchange, string json)
-    {
-        using var http = new HttpClient();
-        using var request = new HttpRequestMessage(HttpMethod.Put, $"{service.Service.Url}/v1/collections/{exchange.CollectionID}/exchanges/{exchange.ExchangeID}/elements")
-        {
-            Content = new StringContent(json)
-        };
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", "host");
-        (await http.SendAsync(request)).EnsureSuccessStatusCode();
-    }
+    private Task PutElementsAsync(DataExchange exchange, string json) => service.PutElementsAsync(exchange.CollectionID, exchange.ExchangeID, json);
 
     [Fact]
     public async Task CreateExchange_RaisesBeforeThenAfter_AndKeepsTheExchangeOnTheService()
