@@ -541,7 +541,7 @@ namespace RevitConnector
                 {
                     client.SDKOptions.Logger?.SetDebugLogLevel();
                 }
-                IRevitAPI revitAPI = new RevitAPI.Models.RevitAPI(uiapp,_uiManager.InteropBridge,this.ExchangeUpdateMonitor, client.SDKOptions.Logger);
+                IRevitAPI revitAPI = new global::RevitConnector.RevitAPI.RevitAPI(uiapp,_uiManager.InteropBridge,this.ExchangeUpdateMonitor, client.SDKOptions.Logger);
                 RevitApplication revitApplication = new RevitAPI.Models.RevitApplication(uiapp);
                 RevitControlledApplication revitControlledApplication = new RevitAPI.Models.RevitControlledApplication(UIControlledApplication);
                 UiManagerOptions InitUIOptions = new UiManagerOptions(revitApplication, revitControlledApplication, revitAPI);

@@ -5,9 +5,7 @@ using Autodesk.DataExchange.UI.Core.Interfaces;
 using Autodesk.Revit;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.DirectContext3D;
 using Autodesk.Revit.DB.Structure;
-using Autodesk.Revit.DB.Visual;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Events;
 using Revit.Async;
@@ -178,7 +176,7 @@ internal class RevitAPI : IRevitAPI
     /// </summary>
     public bool SetForegroundWindow(nint windowHandle)
     {
-        return Win32.SetForegroundWindow(windowHandle);
+        return OperatingSystem.IsWindows() && Win32.SetForegroundWindow(windowHandle);
     }
 
     /// <summary>
@@ -186,7 +184,8 @@ internal class RevitAPI : IRevitAPI
     /// </summary>
     public void SendKeyboardEvent(byte virtualKey, byte scanCode, uint flags, uint extraInfo)
     {
-        Win32.keybd_event(virtualKey, scanCode, flags, extraInfo);
+        if (OperatingSystem.IsWindows())
+            Win32.keybd_event(virtualKey, scanCode, flags, extraInfo);
     }
 
     /// <summary>
@@ -254,7 +253,7 @@ internal class RevitAPI : IRevitAPI
         try
         {
             var view = new FilteredElementCollector(document).OfClass(typeof(View)).Cast<View>().FirstOrDefault(view => view.Id.ToString() == view3dId);
-            return new RevitView(view);
+            return view == null ? null : view is View3D view3d ? new RevitView3D(view3d) : new RevitView(view);
         }
         catch (Exception e)
         {
@@ -317,6 +316,8 @@ internal class RevitAPI : IRevitAPI
     /// </summary>
     internal static void SendEscapeKey()
     {
+        if (!OperatingSystem.IsWindows())
+            return;
         Win32.keybd_event(0x1B, 0, 0, 0); // Escape key down
         Win32.keybd_event(0x1B, 0, 0x2, 0); // Escape key up
     }

@@ -231,7 +231,7 @@ namespace RevitConnector.UI
             if (_application == null || _baseExchangeModel == null || idocument == null)
                 return;
 
-            if (e.RevitPreviousActiveView != null && e.RevitCurrentActiveView.Id != e.RevitPreviousActiveView.Id)
+            if (e.RevitPreviousActiveView != null && e.RevitCurrentActiveView.Id.Value != e.RevitPreviousActiveView.Id.Value)
             {
                 try
                 {

@@ -852,7 +852,7 @@ namespace RevitConnector.Helpers
                 PluginEntry.Logger?.Error("Failed to discover FDXImportOptions constructors: " + ex.Message, nameof(CreateFDXImportOptions));
             }
 
-            throw new InvalidOperationException("Unable to create FDXImportOptions instance. No suitable constructor found.");
+            throw new System.InvalidOperationException("Unable to create FDXImportOptions instance. No suitable constructor found.");
         }
 
         internal static void SaveFamilyElementExchangeMap(this IRevitDocument idocument, string exchangeId, List<(IRevitElementId, string)> elementExchangeMap)

@@ -43,12 +43,12 @@ internal interface IRevitDocument
 
     IList<IRevitElementId> Import(string exchangeUrl, IRevitFDXImportOptions options);
 
-    List<(IRevitElementId familyInstanceId, string exchangeId)> UpdateInFamily(
+    List<(IRevitElementId iElementId, string exchangeId)> UpdateInFamily(
         string exchangeId,
         Dictionary<string, List<string>> exchangeFiles
     );
 
-    (List<(IRevitElementId familyInstanceId, string exchangeId)> exchangeFamilyMap, IXYZProxy translation) ImportInFamily(
+    (List<(IRevitElementId iElementId, string exchangeId)> newElementIds, IXYZProxy exchangeGeometryCenter) ImportInFamily(
         Dictionary<string,List<string>> exchangeFiles,
         bool centerAtOrigin = false
     );
@@ -75,7 +75,7 @@ internal interface IRevitDocument
 
     IXYZProxy GetBasePoint(RevitBuiltInCategory category);
 
-    (IXYZProxy translation, double angle)? GetGeoLocationTransform();
+    (IXYZProxy moveVector, double rotationAngle)? GetGeoLocationTransform();
 
     void TransformElements(List<IRevitElementId> ielementIds, IXYZProxy point1, IXYZProxy point2);
 

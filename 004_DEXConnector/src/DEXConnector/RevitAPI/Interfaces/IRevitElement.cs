@@ -14,7 +14,7 @@ internal interface IRevitElement
 
     IXYZProxy GetBoundingBoxMin();
 
-    (IXYZProxy translation, IXYZProxy xVec, IXYZProxy yVec, IXYZProxy zvec)? GetFirstGeometryInstanceTransform();
+    (IXYZProxy origin, IXYZProxy basisX, IXYZProxy basisY, IXYZProxy basisZ)? GetFirstGeometryInstanceTransform();
 
     T GetNativeElement<T>();
 }

@@ -1,4 +1,3 @@
-using Autodesk.DataExchange.DataModels;
 using RevitConnector.RevitAPI.Enums;
 namespace RevitConnector.RevitAPI.Interfaces;
 internal interface IRevitFactory

@@ -9,7 +9,7 @@ internal interface IRevitGroup : IRevitElement
 
     void UngroupMembers();
 
-    List<(RevitStorageType storageDataType, string parameterName, object appendToValue)> GetParameters(params string[] filterParameters);
+    List<(RevitStorageType storageType, string name, object value)> GetParameters(params string[] filterParameters);
 
-    void SetParameters(List<(RevitStorageType storageDataType, string parameterName, object value)> parameters);
+    void SetParameters(List<(RevitStorageType storageType, string name, object value)> parameters);
 }

@@ -11,9 +11,9 @@ internal interface IRevitGroupType
 
     IRevitElementId Id { get; }
 
-    List<(RevitStorageType storageDataType, string parameterName, object appendToValue)> GetParameters();
+    List<(RevitStorageType storageType, string name, object value)> GetParameters();
 
-    void SetParameters(List<(RevitStorageType storageDataType, string parameterName, object value)> parameters);
+    void SetParameters(List<(RevitStorageType storageType, string name, object data)> parameters);
 
     T GetNativeElement<T>();
 }

@@ -47,7 +47,7 @@ namespace RevitConnector.RevitAPI.Models
                 {
                     _uiDocument.PromptForFamilyInstancePlacement(familySymbol);
                 }
-                catch(OperationCanceledException)
+                catch(Autodesk.Revit.Exceptions.OperationCanceledException)
                 {
                 }
                 finally

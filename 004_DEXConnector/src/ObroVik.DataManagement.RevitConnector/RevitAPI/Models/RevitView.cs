@@ -1,4 +1,3 @@
-using Autodesk.DataExchange.BaseModels.Exceptions;
 using Autodesk.Revit.UI;
 using BaseRevitConnector.RevitAPI.Interfaces;
 using BaseRevitConnector.RevitAPI.Models;
@@ -31,7 +30,7 @@ namespace RevitConnector.RevitAPI.Models
 
             get
             {
-                return (RevitViewType)Enum.Parse(typeof(RevitViewType), _view.ViewType.ToString());
+                return (RevitViewType)System.Enum.Parse(typeof(RevitViewType), _view.ViewType.ToString());
             }
         }
 

@@ -574,7 +574,7 @@ namespace RevitConnector.CustomForm
         /// <param name="view3d">The 3D view to modify</param>
         private void HideRevitLinks(IRevitView3D view3d)
         {
-            if (document.ActiveView.Id == view3d.Id)
+            if (document.ActiveView.Id.Value == view3d.Id.Value)
             {
                 view3d.HideCategoryTemporary(revitAPI.Factory.CreateElementId(RevitBuiltInCategory.OST_RvtLinks));
                 return;
@@ -615,7 +615,7 @@ namespace RevitConnector.CustomForm
                     {
                         transaction.Start();
 
-                        if (document.ActiveView.Id == view3d.Id)
+                        if (document.ActiveView.Id.Value == view3d.Id.Value)
                         {
                             // For active views, hide the link category temporarily
                             view3d.HideCategoryTemporary(

@@ -100,7 +100,7 @@ namespace RevitConnector.RevitAPI.Models
       }
     }
 
-    public (List<(IRevitElementId iElementId, string exchangeId)>, IXYZProxy) ImportInFamily(Dictionary<string, List<string>> exchangeFiles, bool centerAtOrigin = false)
+    public (List<(IRevitElementId iElementId, string exchangeId)> newElementIds, IXYZProxy exchangeGeometryCenter) ImportInFamily(Dictionary<string, List<string>> exchangeFiles, bool centerAtOrigin = false)
     {
       var ielementIdPairs = new List<(IRevitElementId iElementId, string exchangeId)>();
 
@@ -192,6 +192,12 @@ namespace RevitConnector.RevitAPI.Models
                 }
             }
         }
+
+        // Centre the new geometry at the origin, as ImportInFamily did when the family was created
+        var newIds = newIdPairs.Select(p => p.iElementId).ToList();
+        var center = newIds.Count > 0 ? GetElementsBoundingBoxCenter(newIds) : null;
+        if (center != null)
+            TransformElements(newIds, center, new XYZProxy(0, 0, 0));
 
         // 4. Apply parameters to new elements
         foreach (var newPair in newIdPairs)
@@ -453,7 +459,7 @@ namespace RevitConnector.RevitAPI.Models
     /// Returns IRevitView3D for 3D views, IRevitView for other views, 
     /// and IRevitElement for all other elements.
     /// </summary>
-    private static IRevitElement WrapElement(Autodesk.Revit.DB.Element element)
+    internal static IRevitElement WrapElement(Autodesk.Revit.DB.Element element)
     {
       if (element is Autodesk.Revit.DB.View3D view3D)
         return new RevitView3D(view3D);
@@ -640,16 +646,8 @@ namespace RevitConnector.RevitAPI.Models
 
     public override bool Equals(object obj) => Equals(obj as IRevitDocument);
     
-    public override int GetHashCode()
-    {
-        int hash = 17;
-        if (!string.IsNullOrEmpty(ProjectInformationUniqueId))
-            return hash * 23 + ProjectInformationUniqueId.GetHashCode();
-
-        hash = hash * 23 + (PathName?.GetHashCode() ?? 0);
-        hash = hash * 23 + (Title?.GetHashCode() ?? 0);
-        return hash;
-    }
+    // Documents equal by path also share their title, so the title alone keeps the hash in step with Equals.
+    public override int GetHashCode() => Title?.GetHashCode() ?? 0;
     public List<IRevitElementId> GetElementsCategories(List<IRevitElementId> revitElementIds)
     {
       return revitElementIds

@@ -1,0 +1,5 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitParameterFilterElement : IRevitElement
+{
+}

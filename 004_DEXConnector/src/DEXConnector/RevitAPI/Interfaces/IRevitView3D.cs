@@ -1,0 +1,5 @@
+namespace RevitConnector.RevitAPI.Interfaces;
+
+internal interface IRevitView3D : IRevitView
+{
+}
