@@ -185,7 +185,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 				// Clean up temporary output file (safe to do after copying data)
 				if (!string.IsNullOrEmpty(outputfileName))
 				{
-					MeshBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolderLocal);
+					BRepBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolderLocal);
 				}
 			}
 
@@ -370,7 +370,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 				// Clean up temporary output file (safe to do after copying data)
 				if (!string.IsNullOrEmpty(outputfileName))
 				{
-					MeshBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolderLocal);
+					BRepBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolderLocal);
 				}
 			}
 
@@ -546,7 +546,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 				}
 				catch (Exception ex)
 				{
-					toolkitLog.Log(Logger.Level.ERROR, String.Format("Failed to write/read data to/from client process", ex.Message, ex.StackTrace), null);
+					toolkitLog.Log(Logger.Level.ERROR, String.Format("Failed to write/read data to/from client process: {0} {1}", ex.Message, ex.StackTrace), null);
 					throw new MeshException($"Cannot run Toolkit.{ex.Message}");
 				}
 				return ok;

@@ -236,7 +236,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
             }
             catch (Exception ex)
             {
-                throw new ToolkitException($"Error in DebugCheckSum: {ex.Message}", ex);
+                throw new ToolkitException($"Error in GetBoundingBox: {ex.Message}", ex);
             }
 
             return null;
@@ -346,7 +346,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
                 }
                 catch (Exception ex)
                 {
-                    toolkitLog.Log(Logger.Level.ERROR, String.Format("Failed to write/read data to/from client process", ex.Message, ex.StackTrace), null);
+                    toolkitLog.Log(Logger.Level.ERROR, String.Format("Failed to write/read data to/from client process: {0} {1}", ex.Message, ex.StackTrace), null);
                     throw new MeshException($"Cannot run Toolkit.{ex.Message}");
                 }
                 return ok;

@@ -69,7 +69,7 @@ public class Toolkit
               writer.Write(options);
               writer.Write('\0');
               writer.Flush();
-              pipeloop.WaitForPipeDrain();
+              if (OperatingSystem.IsWindows()) pipeloop.WaitForPipeDrain(); // not supported (throws) on other systems
               // and ask the client how it went
               using (StreamReader reader = new StreamReader(pipeloop))
               {

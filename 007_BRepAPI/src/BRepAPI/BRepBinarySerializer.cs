@@ -73,8 +73,10 @@ namespace Autodesk.GeometryUtilities.BRepAPI
             // Calculate required buffer size
             long bufferSize = CalculateBufferSize(body);
 
-            // Create memory mapped file with the required size
-            var mappedFile = MemoryMappedFile.CreateNew(mappedFileName, bufferSize);
+            // Create memory mapped file with the required size (off Windows, named maps are backed by a temp file of that name)
+            var mappedFile = OperatingSystem.IsWindows()
+                ? MemoryMappedFile.CreateNew(mappedFileName, bufferSize)
+                : MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), mappedFileName), FileMode.Create, null, bufferSize);
 
             // Create a view accessor to write directly to memory mapped file
             using (var accessor = mappedFile.CreateViewAccessor(0, bufferSize))
@@ -116,6 +118,8 @@ namespace Autodesk.GeometryUtilities.BRepAPI
                     _activeMemoryMappedFiles.Remove(mappedFileName);
                 }
             }
+            if (!OperatingSystem.IsWindows())
+                File.Delete(Path.Combine(Path.GetTempPath(), mappedFileName));
         }
 
         /// <summary>
@@ -125,9 +129,11 @@ namespace Autodesk.GeometryUtilities.BRepAPI
         {
             lock (_activeMemoryMappedFiles)
             {
-                foreach (var mappedFile in _activeMemoryMappedFiles.Values)
+                foreach (var mappedFile in _activeMemoryMappedFiles)
                 {
-                    mappedFile.Dispose();
+                    mappedFile.Value.Dispose();
+                    if (!OperatingSystem.IsWindows())
+                        File.Delete(Path.Combine(Path.GetTempPath(), mappedFile.Key));
                 }
                 _activeMemoryMappedFiles.Clear();
             }

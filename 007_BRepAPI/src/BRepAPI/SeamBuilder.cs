@@ -58,8 +58,8 @@ namespace Autodesk.GeometryUtilities.BRepAPI
             {
                 // Single seam at v = ±acos(|rMajor|/rMinor)
                 var za = System.Math.Acos(majorR / minorR);
-                t.URange = new ParamRange(ParamRange.RangeType.BoundedInterval, -za, za);
-                t.VRange = new ParamRange(ParamRange.RangeType.BoundedInterval, -System.Math.PI, System.Math.PI);
+                t.URange = new ParamRange(ParamRange.RangeType.Finite, -za, za);
+                t.VRange = new ParamRange(ParamRange.RangeType.Finite, -System.Math.PI, System.Math.PI);
                 var vpos = minorR * System.Math.Sin(za);
 
                 var v1 = body.AddVertex(C + A * vpos);
@@ -68,7 +68,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
                 var loopCircleCenter = C + X * t.MajorRadius;
                 var circle = new Circle(loopCircleCenter, Y, A * minorR)
                 {
-                    Range = new ParamRange(ParamRange.RangeType.BoundedInterval,
+                    Range = new ParamRange(ParamRange.RangeType.Finite,
                         (System.Math.PI / 2) - za,
                         (System.Math.PI / 2) + za)
                 };
@@ -94,9 +94,9 @@ namespace Autodesk.GeometryUtilities.BRepAPI
                 // Single seam at v = ±acos(-majorR/minorR)
                 var zb = System.Math.Acos((-majorR) / minorR);
                 var vpos = minorR * System.Math.Sin(zb);
-                t.URange = new ParamRange(ParamRange.RangeType.BoundedInterval,
+                t.URange = new ParamRange(ParamRange.RangeType.Finite,
                     0.0, 2 * System.Math.PI);
-                t.VRange = new ParamRange(ParamRange.RangeType.BoundedInterval, -zb, zb);
+                t.VRange = new ParamRange(ParamRange.RangeType.Finite, -zb, zb);
 
                 var v1 = body.AddVertex(C + A * vpos);
                 var v2 = body.AddVertex(C - A * vpos);
@@ -104,7 +104,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
                 var circleCenter = C + X * majorR;
                 var circle = new Circle(circleCenter, Y, A * minorR)
                 {
-                    Range = new ParamRange(ParamRange.RangeType.BoundedInterval,
+                    Range = new ParamRange(ParamRange.RangeType.Finite,
                         (System.Math.PI / 2) - zb,
                         (System.Math.PI / 2) + zb)
                 };
@@ -150,7 +150,11 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 
             var southPole = body.AddVertex(C - A * R);
             var northPole = body.AddVertex(C + A * R);
-            var seamCircle = new Circle(C, Y, s.Radius);
+            // Half meridian through C + Radius, from the south pole (t = -pi/2) to the north pole (t = pi/2)
+            var seamCircle = new Circle(C, -Y, s.Radius)
+            {
+                Range = new ParamRange(ParamRange.RangeType.Finite, -System.Math.PI / 2, System.Math.PI / 2)
+            };
             var seam = body.AddEdge(seamCircle, southPole, northPole, false);
 
             var loop = face.AddLoop();

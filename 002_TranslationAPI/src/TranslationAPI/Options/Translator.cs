@@ -104,7 +104,7 @@ namespace Autodesk.DesignTranslator
                                 sw.Write('\0');
                                 sw.Flush();
                                 
-                                pipeServer.WaitForPipeDrain();
+                                if (OperatingSystem.IsWindows()) pipeServer.WaitForPipeDrain(); // not supported (throws) on other systems
                                 
                                 using (StreamReader sr = new StreamReader(pipeServer))
                                 {
