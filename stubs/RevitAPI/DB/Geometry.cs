@@ -277,11 +277,6 @@ namespace Autodesk.Revit.DB
                 var targets = element is Group g ? g.GetMemberIds().Select(document.GetElement).Append(element) : new[] { element };
                 foreach (var target in targets.Where(t => t != null))
                 {
-                    if (target.Pinned)
-                    {
-                        throw new Exceptions.InvalidOperationException($"Element {target.Id} is pinned.");
-                    }
-
                     target.Placement = transform.Multiply(target.Placement);
                 }
             }
