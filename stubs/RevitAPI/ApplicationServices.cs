@@ -57,6 +57,7 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() =>
             string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename) ? null : new DefinitionFile(SharedParametersFilename);
 
+        /// <summary>Usage analytics for the host's own channel: the stand-in has none, so the data go nowhere.</summary>
         public void SendAdpData(AddInId addInId, object data)
         {
         }
@@ -99,6 +100,8 @@ namespace Autodesk.Revit.ApplicationServices
         public string VersionNumber => _application.VersionNumber;
         public string VersionBuild => _application.VersionBuild;
         public string SubVersionNumber => _application.SubVersionNumber;
+
+        public void SendAdpData(AddInId addInId, object data) => _application.SendAdpData(addInId, data);
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add => _application.DocumentChanged += value; remove => _application.DocumentChanged -= value; }
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened { add => _application.DocumentOpened += value; remove => _application.DocumentOpened -= value; }

@@ -165,7 +165,7 @@ namespace Autodesk.Revit.DB
         private readonly DefinitionFile _file;
         internal DefinitionGroups(DefinitionFile file) { _file = file; }
 
-        public DefinitionGroup get_Item(string name) => this.FirstOrDefault(g => g.Name == name);
+        public DefinitionGroup this[string name] => this.FirstOrDefault(g => g.Name == name);
 
         public DefinitionGroup Create(string name)
         {
@@ -246,12 +246,12 @@ namespace Autodesk.Revit.DB
 
     public class InstanceBinding : Binding
     {
-        internal InstanceBinding(CategorySet categories) : base(categories) { }
+        public InstanceBinding(CategorySet categories) : base(categories) { }
     }
 
     public class TypeBinding : Binding
     {
-        internal TypeBinding(CategorySet categories) : base(categories) { }
+        public TypeBinding(CategorySet categories) : base(categories) { }
     }
 
     /// <summary>The shared parameters bound to a document's categories: each bound element gets the parameter.</summary>
