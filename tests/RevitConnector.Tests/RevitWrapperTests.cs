@@ -244,6 +244,7 @@ public class RevitWrapperTests
         var wall = elements.Single(e => e.Name == "Wall A");
         Assert.Equal("north", wall.LookupParameter("Comments").AsString());
         Assert.Equal(20.0, wall.get_BoundingBox(null).Max.X);
+        Assert.Equal(Document.GetElement(1010L).UniqueId, wall.get_Parameter(Native.BuiltInParameter.ALL_MODEL_URL).AsString());
 
         InTransaction("Comment", document => document.GetElement(1010L).GetNativeElement<Native.Element>().LookupParameter("Comments").Set("south"));
         options.IsIncrementalExport = true;

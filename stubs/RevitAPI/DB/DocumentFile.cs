@@ -64,8 +64,6 @@ namespace Autodesk.Revit.DB
         public static Document NewProject(Application application, string title)
         {
             var document = new Document(application, false, title);
-            using var transaction = new Transaction(document, "New project");
-            transaction.Start();
             AddDefaults(document);
             var level = document.Add(new Level(document), BuiltInCategory.OST_Levels);
             level.SetName("Level 1");
@@ -82,8 +80,6 @@ namespace Autodesk.Revit.DB
             }
 
             document.ActiveView = plan;
-            transaction.Commit();
-            document.IsModified = false;
             return document;
         }
 
@@ -112,15 +108,7 @@ namespace Autodesk.Revit.DB
 
             root["nextId"] = Math.Max(nextId, (long?)root["nextId"] ?? 1000);
             document.Restore(root);
-            if (document.ProjectInformation == null || document.ActiveProjectLocation == null)
-            {
-                using var transaction = new Transaction(document, "Project information");
-                transaction.Start();
-                AddDefaults(document);
-                transaction.Commit();
-                document.IsModified = false;
-            }
-
+            AddDefaults(document);
             return document;
         }
 

@@ -2,13 +2,16 @@
 // export, and reading STEP/OBJ files for their extent.
 //
 // FDX: Document.Export(url, options) writes the elements that the options' view shows (narrowed by its category
-// filter; rooms only when ExportRooms) as JSON to the exchange's elements on the local Data Exchange service, and
-// Import/Update read them back and create, or update, elements. The cloud URL the connector builds
-// (".../exchange/v1/collections/{c}/exchanges?filters=attribute.exchangeFileUrn==<urn>" or ".../exchanges/{e}") is cut
-// to its path and query and asked of the service found by env DATAEXCHANGE_SERVICE_URL (default http://127.0.0.1:5080),
-// with the signed-in user's token (AdWebServicesBase). The elements JSON: {"source":{"title","unit"},"elements":[{
-// "uniqueId","name","category","class","min","max","placement","parameters":[{"name","storage","value"}]}]}
-// with lengths in feet.
+// filter; rooms only when ExportRooms) to the exchange on the local Data Exchange service: their data as the exchange's
+// elements, in the form the Data Exchange SDK stand-in reads (top of stubs/DataExchangeSDK/DataModels.cs), and their
+// boxes as the exchange's geometry file, an OBJ with one object per element. Import/Update read the elements back and
+// create, or update, elements; each one keeps the exchange element's id in its URL parameter (ALL_MODEL_URL).
+// The cloud URL the connector builds (".../exchange/v1/collections/{c}/exchanges?filters=attribute.exchangeFileUrn==<urn>"
+// or ".../exchanges/{e}") is cut to its path and query and asked of the service found by env DATAEXCHANGE_SERVICE_URL
+// (default http://127.0.0.1:5080), with the signed-in user's token (AdWebServicesBase). Per element:
+// {"id":<unique id>,"name","category":<category name>,"type","family","transformation":[16, rows: basis X, Y, Z with
+//  the origin as 4th column],"instanceParameters"/"typeParameters":[{"schemaId","name","value","specName":<storage>}],
+//  "geometries":[{"format":"Obj"}],"box":{"min","max"}} with lengths in feet; "box" is in the element's own coordinates.
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -70,14 +73,15 @@ namespace Autodesk.Revit.DB
                 .Where(e => options.CategoryFilter == null || options.CategoryFilter.Passes(e))
                 .Where(e => options.ExportRooms || e is not SpatialElement)
                 .Where(e => e is not Group && e is not RevitLinkInstance)
-                .Select(Describe).ToList();
+                .ToList();
             var payload = new JsonObject
             {
                 ["source"] = new JsonObject { ["title"] = document.Title, ["view"] = view.Name, ["incremental"] = options.IsIncrementalExport },
-                ["elements"] = new JsonArray(elements.ToArray()),
+                ["elements"] = new JsonArray(elements.Select(Describe).ToArray()),
             };
             var exchange = FindExchange(exchangeUrl);
-            using var response = Send(HttpMethod.Put, $"{exchange}/elements", new StringContent(payload.ToJsonString(), Encoding.UTF8, "application/json"));
+            Send(HttpMethod.Put, $"{exchange}/elements", new StringContent(payload.ToJsonString(), Encoding.UTF8, "application/json")).Dispose();
+            Send(HttpMethod.Put, $"{exchange}/file?name={Uri.EscapeDataString(document.Title)}.obj", new StringContent(Obj(elements), Encoding.UTF8)).Dispose();
             Log(options.LogOutputPath, $"Exported {elements.Count} elements of view '{view.Name}' to {exchange}");
             return true;
         }
@@ -96,16 +100,17 @@ namespace Autodesk.Revit.DB
             var result = new List<ElementId>();
             foreach (JsonObject item in (JsonArray)payload?["elements"] ?? new JsonArray())
             {
-                if (!Enum.TryParse<BuiltInCategory>((string)item["category"], out var category) || document.Settings.Categories.get_Item(category) == null)
+                var category = document.Settings.Categories.get_Item((string)item["category"] ?? string.Empty);
+                if (category == null)
                 {
                     Failures.Post(document, FailureSeverity.Warning, $"Element '{item["name"]}' has a category that can't be imported and was skipped.");
                     continue;
                 }
 
-                var sourceId = key + "/" + (string)item["uniqueId"];
+                var sourceId = key + "/" + (string)item["id"];
                 if (!existing.Remove(sourceId, out var element))
                 {
-                    element = document.Add(new Element(document), category);
+                    element = document.Add(new Element(document), category.BuiltInCategory);
                     element.SourceId = sourceId;
                     element.Instanced = true;
                 }
@@ -124,42 +129,91 @@ namespace Autodesk.Revit.DB
 
         private static JsonNode Describe(Element element)
         {
-            var box = element.get_BoundingBox(null);
+            var type = element.Document.GetElement(element.TypeId) as ElementType;
             var o = new JsonObject
             {
-                ["uniqueId"] = element.SourceId?.Split('/').Last() ?? element.UniqueId,
+                ["id"] = element.UniqueId,
                 ["name"] = element.Name,
-                ["category"] = element.CategoryValue?.ToString(),
-                ["class"] = element.GetType().Name,
-                ["parameters"] = new JsonArray(element.ParameterList.Where(p => p.HasValue && p.StorageType != StorageType.ElementId)
-                    .Select(p => (JsonNode)new JsonObject { ["name"] = p.Definition.Name, ["storage"] = p.StorageType.ToString(), ["value"] = p.Write()["value"]?.DeepClone() }).ToArray()),
+                ["category"] = element.Category?.Name,
+                ["type"] = type?.Name ?? string.Empty,
+                ["family"] = type?.FamilyName ?? element.Category?.Name,
+                ["instanceParameters"] = Parameters(element),
+                ["typeParameters"] = type == null ? new JsonArray() : Parameters(type),
+                ["geometries"] = new JsonArray(element.LocalMin == null ? Array.Empty<JsonNode>() : new JsonNode[] { new JsonObject { ["format"] = "Obj" } }),
             };
-            if (box != null)
+            if (element.Instanced)
             {
-                o["min"] = Json.Point(box.Min);
-                o["max"] = Json.Point(box.Max);
+                var t = element.Placement;
+                o["transformation"] = new JsonArray(t.BasisX.X, t.BasisX.Y, t.BasisX.Z, t.Origin.X, t.BasisY.X, t.BasisY.Y, t.BasisY.Z, t.Origin.Y,
+                    t.BasisZ.X, t.BasisZ.Y, t.BasisZ.Z, t.Origin.Z, 0, 0, 0, 1);
+            }
+
+            var box = element.Instanced ? (element.LocalMin, element.LocalMax) : (element.get_BoundingBox(null)?.Min, element.get_BoundingBox(null)?.Max);
+            if (box.Item1 != null)
+            {
+                o["box"] = new JsonObject { ["min"] = Json.Point(box.Item1), ["max"] = Json.Point(box.Item2) };
             }
 
             return o;
         }
 
+        private static JsonArray Parameters(Element element) =>
+            new(element.ParameterList.Where(p => p.HasValue && p.StorageType != StorageType.ElementId && p.BuiltIn != BuiltInParameter.ALL_MODEL_URL)
+                .Select(p => (JsonNode)new JsonObject
+                {
+                    ["schemaId"] = p.GetTypeId().TypeId, ["name"] = p.Definition.Name, ["value"] = p.Write()["value"]?.DeepClone(), ["specName"] = p.StorageType.ToString(),
+                }).ToArray());
+
         private static void Apply(Element element, JsonObject item)
         {
             element.SetName((string)item["name"]);
-            element.LocalMin = Json.ToPoint(item["min"]);
-            element.LocalMax = Json.ToPoint(item["max"]);
-            element.Placement = Transform.Identity;
-            foreach (JsonObject p in (JsonArray)item["parameters"] ?? new JsonArray())
+            element.LocalMin = Json.ToPoint(item["box"]?["min"]);
+            element.LocalMax = Json.ToPoint(item["box"]?["max"]);
+            element.Placement = item["transformation"] is JsonArray m && m.Count == 16
+                ? new Transform(new XYZ((double)m[3], (double)m[7], (double)m[11]), new XYZ((double)m[0], (double)m[1], (double)m[2]),
+                    new XYZ((double)m[4], (double)m[5], (double)m[6]), new XYZ((double)m[8], (double)m[9], (double)m[10]))
+                : Transform.Identity;
+            foreach (JsonObject p in (JsonArray)item["instanceParameters"] ?? new JsonArray())
             {
-                var storage = Enum.Parse<StorageType>((string)p["storage"]);
+                var storage = Enum.TryParse<StorageType>((string)p["specName"], out var st) ? st : StorageType.String;
                 var parameter = element.LookupParameter((string)p["name"]) ?? element.AddParameter((string)p["name"], storage);
                 parameter.RawValue = p["value"] == null ? null : storage switch
                 {
                     StorageType.Integer => (int)p["value"],
                     StorageType.Double => (double)p["value"],
-                    _ => (string)p["value"],
+                    _ => p["value"].ToString(),
                 };
             }
+
+            var url = element.get_Parameter(BuiltInParameter.ALL_MODEL_URL) ?? element.AddParameter("URL", StorageType.String, null, true, BuiltInParameter.ALL_MODEL_URL);
+            url.RawValue = (string)item["id"];
+        }
+
+        /// <summary>The elements' boxes, in model coordinates, as an OBJ file: one object of 12 triangles per element.</summary>
+        private static string Obj(List<Element> elements)
+        {
+            var text = new StringBuilder();
+            var count = 0;
+            foreach (var element in elements)
+            {
+                var box = element.get_BoundingBox(null);
+                if (box == null) continue;
+                text.AppendLine("o " + element.UniqueId);
+                foreach (var z in new[] { box.Min.Z, box.Max.Z })
+                foreach (var (x, y) in new[] { (box.Min.X, box.Min.Y), (box.Max.X, box.Min.Y), (box.Max.X, box.Max.Y), (box.Min.X, box.Max.Y) })
+                {
+                    text.AppendLine(FormattableString.Invariant($"v {x} {y} {z}"));
+                }
+
+                foreach (var (a, b, c) in new[] { (1, 3, 2), (1, 4, 3), (5, 6, 7), (5, 7, 8), (1, 2, 6), (1, 6, 5), (2, 3, 7), (2, 7, 6), (3, 4, 8), (3, 8, 7), (4, 1, 5), (4, 5, 8) })
+                {
+                    text.AppendLine($"f {count + a} {count + b} {count + c}");
+                }
+
+                count += 8;
+            }
+
+            return text.ToString();
         }
 
         /// <summary>The service path of the exchange that a cloud URL names, looked up by file URN when it is a search.</summary>
