@@ -56,6 +56,10 @@ public class UiBridgeTests : IAsyncLifetime
             if (ui != null) await ui.AnswerCloseAsync();
             await destroying;
         }
+        foreach (var line in logger.Lines(nameof(IInteropBridge.InitializeAsync)).Where(l => l.StartsWith("Config file path: ")))
+        {
+            File.Delete(line.Substring("Config file path: ".Length));
+        }
         if (Directory.Exists(root)) Directory.Delete(root, true);
     }
 
