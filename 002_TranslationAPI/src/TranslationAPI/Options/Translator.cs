@@ -142,6 +142,7 @@ namespace Autodesk.DesignTranslator
                         translatorProcess.StartInfo.Arguments = "/file \"" + filename + "\"";
 
                         translatorProcess.Start();
+                        ProcessManager.Add(translatorProcess);
                         translatorProcess.WaitForExit();
 
                         if (translatorProcess.ExitCode != 0)
