@@ -315,7 +315,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     {
                         {
                             var sdkStyles = sdkResult.Styles?.FirstOrDefault();
-                            if (sdkStyles is not null && sdkStyles.UsedFor == AutoGen.PrimitivesAPI.ColorSourceType.DIFFUSE)
+                            if (sdkStyles is not null && sdkStyles.UsedFor == AutoGen.PrimitivesAPI.ColorSourceType.BODY_COLOR)
                             {
                                 var c = sdkStyles.DiffuseColor;
                                 ownedMesh.MeshColor = new AutoGen.PrimitivesAPI.Color(c.Red, c.Green, c.Blue, c.Alpha);

@@ -112,7 +112,7 @@ namespace Autodesk.GeometryUtilities.SDK
                         for(int j = 0; j < srcInfo[i].ColorInfoList.Count; j++)
                         {
                             // we're only interested in face styling
-                            if (srcInfo[i].ColorInfoList[j].ColorType == ColorSourceType.FACE)
+                            if (srcInfo[i].ColorInfoList[j].ColorType == ColorSourceType.FACE_COLOR)
                             {
                                 // add to map if needed
                                 if (!outSubEntityStyles.SubEntityStylesMap.ContainsKey(srcInfo[i].ColorInfoList[j].EntityId))
@@ -188,7 +188,7 @@ namespace Autodesk.GeometryUtilities.SDK
                     {
                         for(int j =  0; j < srcInfo[i].ColorInfoList.Count; ++j)
                         {
-                            if(srcInfo[i].ColorInfoList[j].ColorType == ColorSourceType.FACE)
+                            if(srcInfo[i].ColorInfoList[j].ColorType == ColorSourceType.FACE_COLOR)
                             {
                                 try
                                 {

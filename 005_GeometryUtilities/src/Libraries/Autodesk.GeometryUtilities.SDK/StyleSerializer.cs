@@ -31,7 +31,7 @@ namespace Autodesk.GeometryUtilities.SDK
         {
             JObject json = new JObject();
             json["style-id"] = styleInfo.RenderStyleId;
-            if (styleInfo.UsedFor == ColorSourceType.BODY)
+            if (styleInfo.UsedFor == ColorSourceType.BODY_COLOR)
             {
                 json["used-for"] = "BODY_COLOR";
             }

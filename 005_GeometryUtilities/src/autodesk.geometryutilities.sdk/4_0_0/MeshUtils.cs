@@ -103,7 +103,7 @@ namespace Autodesk.GeometryUtilities.SDK
                             Blue = colors[i].Blue,
                             Alpha = colors[i].Alpha
                         },
-                        UsedFor = (isMeshColor == false) ? ColorSourceType.FaceColor : ColorSourceType.MeshColor,
+                        UsedFor = (isMeshColor == false) ? ColorSourceType.FACE_COLOR : ColorSourceType.BODY_COLOR,
                         Transparency = 1.0F
                     });
 

@@ -86,7 +86,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                     {
                         foreach (var color in bodyInfo.ColorInfoList)
                         {
-                            if (color.ColorType == ColorSourceType.FACE_0)
+                            if (color.ColorType == ColorSourceType.FACE_COLOR)
                             {
                                 if (!ses.SubEntityStylesMap.ContainsKey(color.EntityId))
                                 {
@@ -147,7 +147,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                     {
                         foreach (var color in bodyInfo.ColorInfoList)
                         {
-                            if (color.ColorType == ColorSourceType.FACE_0)
+                            if (color.ColorType == ColorSourceType.FACE_COLOR)
                             {
                                 ulong faceId = UInt64.Parse(color.EntityId);
                                 int index = styleList.IndexOf(color.RenderStyleId);

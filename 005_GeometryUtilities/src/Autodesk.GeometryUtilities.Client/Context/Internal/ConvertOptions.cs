@@ -268,7 +268,7 @@ internal class ConvertOptions
         {
             ["output-directory"] = context.OutputDirectory,
             ["options"] = localOptions,
-            ["file-info-option"] = Translator.FileInfoSettingOption.AllData.ToString(),
+            ["file-info-option"] = Translator.FileInfoSettingOption.FILE_INFO_WITH_TRANSLATION.ToString(),
             ["query-file-path"] =  "GUSDK_NONE"
         };
     }

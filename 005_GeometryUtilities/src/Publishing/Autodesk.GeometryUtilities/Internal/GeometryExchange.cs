@@ -259,11 +259,11 @@ namespace Autodesk.GeometryUtilities.Internal
             {
                 // set file-info to source so we don't get unnecessary geometry written out
                 string outJson = null;
-                var fileInfoOption = Translator.FileInfoSettingOption.SOURCE;
+                var fileInfoOption = Translator.FileInfoSettingOption.FILE_INFO_WITH_TRANSLATION;
                 var setToOption = fileInfoOption.ToString();
                 if (fileInfoOnly)
                 {
-                    fileInfoOption = Translator.FileInfoSettingOption.ONLY;
+                    fileInfoOption = Translator.FileInfoSettingOption.FILE_INFO_ONLY;
                     setToOption = fileInfoOption.ToString();
                 }
                 options.SetToFullOptions("file-info-option", setToOption);
@@ -422,7 +422,7 @@ namespace Autodesk.GeometryUtilities.Internal
                         StyleInfo bodyStyle = null;
                         foreach (StyleInfo style in asset.Styles)
                         { 
-                            if (style.UsedFor == ColorSourceType.BODY) 
+                            if (style.UsedFor == ColorSourceType.BODY_COLOR) 
                             { 
                                 bodyStyle = style; 
                                 break; 
@@ -473,7 +473,7 @@ namespace Autodesk.GeometryUtilities.Internal
             try
             {
                 ConvertOptions options = new ConvertOptions(context, sourceFileFullPath, "smb");
-                options.SetToFullOptions("file-info-option", Translator.FileInfoSettingOption.ONLY.ToString());
+                options.SetToFullOptions("file-info-option", Translator.FileInfoSettingOption.FILE_INFO_ONLY.ToString());
                 options.SetToFullOptions("query-file-path", sourceFileFullPath);
                 AssetInfo asset = new AssetInfo { Path = sourceFileFullPath };
                 processConversion(context, sourceFileFullPath, options, asset);
@@ -544,8 +544,8 @@ namespace Autodesk.GeometryUtilities.Internal
                 // A null path indicates that no output is desired
                 if (asset != null && string.IsNullOrEmpty(asset.Path))
                 {
-                    if (options.GetFromFullOptions("file-info-option") != Translator.FileInfoSettingOption.ONLY.ToString())
-                        options.SetToFullOptions("file-info-option", Translator.FileInfoSettingOption.SOURCE.ToString());
+                    if (options.GetFromFullOptions("file-info-option") != Translator.FileInfoSettingOption.FILE_INFO_ONLY.ToString())
+                        options.SetToFullOptions("file-info-option", Translator.FileInfoSettingOption.FILE_INFO_WITH_TRANSLATION.ToString());
                 }
 
                 status = RunDesignTranslator(options, context.InterProcessMethod, ref outputString);
@@ -801,7 +801,7 @@ namespace Autodesk.GeometryUtilities.Internal
                             for (int i = 0; i < colorArr.Count; i++)
                             {
                                 ColorInfo colorInfo = new ColorInfo();
-                                colorInfo.ColorType = colorArr[i]["type"].ToString() == "BODY_COLOR" ? ColorSourceType.BODY : ColorSourceType.FACE;
+                                colorInfo.ColorType = colorArr[i]["type"].ToString() == "BODY_COLOR" ? ColorSourceType.BODY_COLOR : ColorSourceType.FACE_COLOR;
                                 colorInfo.EntityId = colorArr[i]["objectId"].ToString();
                                 colorInfo.RenderStyleId = colorArr[i]["styleId"].ToString();
                                 colorInfo.Red = System.Convert.ToInt32(colorArr[i]["red"]);

@@ -118,7 +118,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 ["style-id"] = styleInfo.RenderStyleId,
                 ["color"] = styleInfo.DiffuseColor.ToJSON(),
                 ["transparency"] = styleInfo.Transparency ?? -1,
-                ["used-for"] = styleInfo.UsedFor == ColorSourceType.Body ? "BODY_COLOR" : "FACE_COLOR"
+                ["used-for"] = styleInfo.UsedFor == ColorSourceType.BODY_COLOR ? "BODY_COLOR" : "FACE_COLOR"
             };
         }
 

@@ -142,8 +142,8 @@ public class FileTargetSpec : TargetSpec
                         uniqueColors[i].Green, uniqueColors[i].Blue,
                         uniqueColors[i].Alpha),
                     UsedFor = isMeshColor 
-                        ? ColorSourceType.EntireGeometry
-                        : ColorSourceType.ByPolygon,
+                        ? ColorSourceType.BODY_COLOR
+                        : ColorSourceType.FACE_COLOR,
                     Transparency = 1.0f
                 });
         }

@@ -227,8 +227,8 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 {
                     var options = new ConverterOptions(context, conversions);
                     var option = fileInfoOnly ?
-                        Translator.FileInfoSettingOption.FileInfoOnly :
-                        Translator.FileInfoSettingOption.FileInfoAndConvert;
+                        Translator.FileInfoSettingOption.FILE_INFO_ONLY :
+                        Translator.FileInfoSettingOption.FILE_INFO_WITH_TRANSLATION;
 
                     string jsonString = null;
                     var returnCode = RunDesignTranslator(context, options, option, ref jsonString);
@@ -375,7 +375,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
 
                 string jsonString = string.Empty;
                 var returnCode = RunDesignTranslator(
-                    context, options, Translator.FileInfoSettingOption.None, ref jsonString);
+                    context, options, Translator.FileInfoSettingOption.FILE_INFO_NO, ref jsonString);
                 var targetSpec = new FileTargetSpec(conversion, context) { Status =
                     (returnCode == true ? ConversionStatus.Succeeded : ConversionStatus.Failed) };
 
@@ -506,7 +506,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                         var fileSource = (FileSourceSpec)conversion.Source;
                         if (fileSource.Styles != null)
                         {
-                            var colorStyle = fileSource.Styles.Find(s => s.UsedFor == ColorSourceType.Body);
+                            var colorStyle = fileSource.Styles.Find(s => s.UsedFor == ColorSourceType.BODY_COLOR);
                             if (colorStyle != null)
                             {
                                 var color = colorStyle.DiffuseColor;
@@ -559,7 +559,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
 
                 if (fileSource.Styles != null)
                 {
-                    var colorStyle = fileSource.Styles.Find(s => s.UsedFor == ColorSourceType.Body);
+                    var colorStyle = fileSource.Styles.Find(s => s.UsedFor == ColorSourceType.BODY_COLOR);
                     if (colorStyle != null)
                     {
                         var color = colorStyle.DiffuseColor;
@@ -768,7 +768,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                         {
                             ColorInfo colorInfo = new ColorInfo();
                             colorInfo.ColorType = colorArr[i]["type"].ToString() == 
-                                "BODY_COLOR" ? ColorSourceType.Body : ColorSourceType.Face;
+                                "BODY_COLOR" ? ColorSourceType.BODY_COLOR : ColorSourceType.FACE_COLOR;
                             colorInfo.EntityId = colorArr[i]["objectId"].ToString();
                             colorInfo.RenderStyleId = colorArr[i]["styleId"].ToString();
                             colorInfo.DiffuseColor = new PrimitivesAPI.Color(
