@@ -11,9 +11,11 @@ namespace RevitConnector
     using Autodesk.ADPDesktopSDK.Facets;
     using Autodesk.DataExchange;
     using Autodesk.DataExchange.ADPAnalytics;
+    using Autodesk.DataExchange.BaseModels;
     using Autodesk.DataExchange.Core.Interface;
     using Autodesk.DataExchange.Core.Models;
     using Autodesk.DataExchange.Insights;
+    using Autodesk.DataExchange.UI.Core;
     using Autodesk.DataExchange.UI.TestHarness;
     using Autodesk.Revit;
     using Autodesk.Revit.DB;
@@ -32,6 +34,7 @@ namespace RevitConnector
     using RevitConnector.Updaters;
     using TestHarness.SignalR.Client;
     using TestHarness.SignalR.ClientInitializer;
+    using Utilities = Helpers.Utilities;
 
     /// <summary>
     /// Revit external application class responsible managing startup shutdown
@@ -91,7 +94,7 @@ namespace RevitConnector
                 RegisteEventHandlers(application);
 
                 Revit.Async.RevitTask.Initialize(application);
-                var filter = new ElementClassFilter(typeof(View));
+                var filter = new ElementClassFilter(typeof(Autodesk.Revit.DB.View));
 
                 // Make that ExchangeViewUpdater will handle any change of parameter
                 UpdaterRegistry.AddTrigger(viewUpdater.GetUpdaterId(),
@@ -745,7 +748,7 @@ namespace RevitConnector
                     DotNetVersion = dotNetVersion
                 };
 
-                adp.ReportStartupFailure(connectorContext, failureType, exception, details: null, additionalContext: additionalContext);
+                adp.ReportStartupFailure(connectorContext, failureType, exception, failureMessage: null, additionalContext: additionalContext);
             }
             catch (Exception adpEx)
             {

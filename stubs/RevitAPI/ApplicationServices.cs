@@ -33,6 +33,7 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
         public event EventHandler<DocumentReloadedLatestEventArgs> DocumentReloadedLatest;
+        public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 
         /// <summary>A new project: from the template file when one is given, else with one level, its plan and a {3D} view.</summary>
         public Document NewProjectDocument(string templateFileName)
@@ -60,6 +61,14 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>Usage analytics for the host's own channel: the stand-in has none, so the data go nowhere.</summary>
         public void SendAdpData(AddInId addInId, object data)
         {
+        }
+
+        /// <summary>Tells the progress of an operation; throws OperationCanceledException when a handler cancelled it.</summary>
+        internal void OnProgress(string caption, int position, int upperRange)
+        {
+            var args = new ProgressChangedEventArgs(caption, position, upperRange);
+            ProgressChanged?.Invoke(this, args);
+            if (args.Cancelled) throw new Exceptions.OperationCanceledException($"{caption} was cancelled.");
         }
 
         internal void OnDocumentChanged(DocumentChangedEventArgs args) => DocumentChanged?.Invoke(this, args);

@@ -143,6 +143,11 @@ namespace Autodesk.Revit.DB
         public Guid GetGUID() => GUID;
     }
 
+    /// <summary>The elements selected when a ribbon command runs.</summary>
+    public class ElementSet
+    {
+    }
+
     public class UpdaterId
     {
         public UpdaterId(AddInId addInId, Guid updaterGuid)

@@ -21,6 +21,18 @@ namespace Autodesk.Revit.UI
         Result OnShutdown(UIControlledApplication application);
     }
 
+    /// <summary>A command an add-in puts on the ribbon.</summary>
+    public interface IExternalCommand
+    {
+        Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+    }
+
+    public class ExternalCommandData
+    {
+        internal ExternalCommandData(UIApplication application) { Application = application; }
+        public UIApplication Application { get; }
+    }
+
     /// <summary>The host-side state of the user interface, one per Application.</summary>
     internal class UiState
     {

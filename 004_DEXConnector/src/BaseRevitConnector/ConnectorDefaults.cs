@@ -1,9 +1,8 @@
 using Autodesk.DataExchange;
 using Autodesk.DataExchange.BaseModels;
-using Autodesk.DataExchange.Core.Enum;
 using Autodesk.DataExchange.Core.Interface;
 using Autodesk.DataExchange.Core.Models;
-using Autodesk.DataExchange.SchemaObjects.GenericSchema;
+using Autodesk.DataExchange.UI.TestHarness;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

@@ -1,4 +1,6 @@
 using Autodesk.DataExchange;
+using Autodesk.DataExchange.UI.TestHarness;
+using Autodesk.DataExchange.BaseModels;
 using Autodesk.DataExchange.Core;
 using Autodesk.DataExchange.Core.Enums;
 using Autodesk.DataExchange.Core.Events;
@@ -10,11 +12,8 @@ using Autodesk.DataExchange.Interface;
 using Autodesk.DataExchange.Models;
 using Autodesk.DataExchange.ProgressManager.Enums;
 using Autodesk.DataExchange.Resources.Properties;
-using BaseRevitConnector.Diagnostics;
 using BaseRevitConnector.Services;
 using BaseRevitConnector.TestHarness;
-using BaseRevitConnector.Utilities;
-using BaseRevitConnector.Utilities.ExchangeUtilities;
 using Newtonsoft.Json;
 using RevitConnector;
 using RevitConnector.Enum;
@@ -24,7 +23,6 @@ using RevitConnector.RevitAPI;
 using RevitConnector.RevitAPI.Enums;
 using RevitConnector.RevitAPI.Interfaces;
 using RevitConnector.RevitAPI.Models;
-using RevitConnector.Schema;
 using RevitConnector.UI;
 using System;
 using System.Collections.Generic;
@@ -40,8 +38,7 @@ using ExchangeDetails = Autodesk.DataExchange.Models.ExchangeDetails;
 using DataExchange = Autodesk.DataExchange.Core.Models.DataExchange;
 using SdkBase = BaseRevitConnector.SDKBase;
 using ILogger = Autodesk.DataExchange.Core.Interface.ILogger;
-using RevitConnector.Helpers.ExchangeUtilities;
-using RevitConnector.RevitAPI.Interfaces.Wrappers;
+using Utilities = RevitConnector.Helpers.Utilities;
  
 namespace RevitConnector
 {

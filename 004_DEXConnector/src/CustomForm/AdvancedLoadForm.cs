@@ -5,7 +5,10 @@ using RevitConnector.Enum;
 using RevitConnector.Helpers;
 using RevitConnector.Models;
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using Autodesk.DataExchange.UI.Core.Enums;
 using System.Threading.Tasks;
 
 namespace RevitConnector.CustomForm
@@ -77,6 +80,54 @@ namespace RevitConnector.CustomForm
         /// Gets a boolean indicating whether exchange files should be grouped or not.
         /// </summary>
         internal bool ExchangeGroup { get; private set; }
+
+        /// <summary>
+        /// Builds the inputs: import levels, group the elements, the placement (no Load As Family in a family
+        /// document) and, for a placement at coordinates, X, Y and Z in the document's length unit.
+        /// </summary>
+        protected override Task<IEnumerable<IInputDescriptor>> GetInputFieldsCoreAsync()
+        {
+            var inputs = new List<IInputDescriptor>();
+            bool isFamilyDocument = dataSource.CurrentDocument?.IsFamilyDocument ?? false;
+            if (isFamilyDocument)
+            {
+                inputs.Add(new AlertDescriptor(InputFieldId.FamilyDocumentBetaAlert)
+                {
+                    Severity = Severity.Info,
+                    Text = "Loading an exchange into a family document is in beta."
+                });
+            }
+
+            if (PlacementOptions != ExchangePlacementOptions.LoadAsFamily)
+            {
+                inputs.Add(new CheckboxDescriptor(InputFieldId.ImportLevelsId) { Title = "Import levels", Checked = ImportLevels });
+                inputs.Add(new CheckboxDescriptor(InputFieldId.GroupElementsId) { Title = "Group exchange elements", Checked = ExchangeGroup });
+            }
+
+            var placementOptions = Helpers.Utilities.ConvertEnumToOptions<ExchangePlacementOptions>()
+                .Where(option => !isFamilyDocument || option.Id != nameof(ExchangePlacementOptions.LoadAsFamily))
+                .ToList();
+            inputs.Add(new SelectorDescriptor(InputFieldId.PlacementOptionsId)
+            {
+                Title = "Placement",
+                Required = true,
+                Selected = new List<string> { PlacementOptions.ToString() },
+                Options = placementOptions
+            });
+
+            if (PlacementOptions == ExchangePlacementOptions.PlaceExchangeOriginAtXYZ)
+            {
+                inputs.Add(new TextDescriptor(InputFieldId.XYZInfo)
+                {
+                    Text = $"Exchange origin in {dataSource.CurrentDocument?.GetCurrentLengthUnit()}"
+                });
+                inputs.Add(new TextFieldDescriptor(InputFieldId.XCoordinateId) { Title = "X", Value = X.ToString(CultureInfo.InvariantCulture) });
+                inputs.Add(new TextFieldDescriptor(InputFieldId.YCoordinateId) { Title = "Y", Value = Y.ToString(CultureInfo.InvariantCulture) });
+                inputs.Add(new TextFieldDescriptor(InputFieldId.ZCoordinateId) { Title = "Z", Value = Z.ToString(CultureInfo.InvariantCulture) });
+            }
+
+            return Task.FromResult<IEnumerable<IInputDescriptor>>(inputs);
+        }
 
         /// <inheritdoc/>
         protected override Task<CustomInputContent> GetInputContentCoreAsync(string inputId)

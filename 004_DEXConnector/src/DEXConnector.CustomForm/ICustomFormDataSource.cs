@@ -21,7 +21,7 @@ internal interface ICustomFormDataSource
     IRevitDocument CurrentDocument { get; set; }
     Dictionary<string, string> GetAll3dViews();
 
-    Dictionary<string, (string, string)> GetAllViews();
+    Dictionary<string, (string viewType, string viewName)> GetAllViews();
 
     Dictionary<string, string> GetAll3DCategories(string view3dId, bool excludeLinkedCategories = false);
     

@@ -5,7 +5,6 @@ using Autodesk.DataExchange;
 using Autodesk.DataExchange.Authentication;
 using Autodesk.DataExchange.Core.Interface;
 using Autodesk.DataExchange.Core.Models;
-using RevitConnector.Workflow;
 using System;
 using System.Threading.Tasks;
 

@@ -13,10 +13,11 @@ using RevitConnector.Helpers;
 using RevitConnector.RevitAPI.Interfaces;
 using RevitConnector.RevitAPI.Managers;
 using RevitConnector.RevitAPI.Models;
-using View = Autodesk.Revit.DB.View;
 using ILogger = Autodesk.DataExchange.Core.Interface.ILogger;
 
 namespace RevitConnector.RevitAPI;
+
+using View = Autodesk.Revit.DB.View;
 
 /// <summary>
 ///     The Revit API class.

@@ -115,7 +115,7 @@ namespace RevitConnector
                     var allElements = GetElementIds(elementType);
                     totalModifiedItems.AddRange(allElements);
                     break;
-                case View:
+                case Autodesk.Revit.DB.View:
                     totalModifiedItems.Add(id.Id);
                     break;
                 }

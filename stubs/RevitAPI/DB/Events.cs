@@ -40,6 +40,24 @@ namespace Autodesk.Revit.DB.Events
         public string PathName { get; }
     }
 
+    /// <summary>Progress of a long operation (FDX export or import); a handler may cancel the operation.</summary>
+    public class ProgressChangedEventArgs : RevitAPIEventArgs
+    {
+        internal ProgressChangedEventArgs(string caption, int position, int upperRange)
+        {
+            Caption = caption;
+            Position = position;
+            UpperRange = upperRange;
+        }
+
+        public string Caption { get; }
+        public int Position { get; }
+        public int UpperRange { get; }
+        internal bool Cancelled { get; private set; }
+
+        public void Cancel() => Cancelled = true;
+    }
+
     public class DocumentClosedEventArgs : RevitAPIEventArgs
     {
         internal DocumentClosedEventArgs(int documentId) { DocumentId = documentId; }

@@ -74,6 +74,7 @@ namespace Autodesk.Revit.DB
                 .Where(e => options.ExportRooms || e is not SpatialElement)
                 .Where(e => e is not Group && e is not RevitLinkInstance)
                 .ToList();
+            for (int i = 0; i < elements.Count; i++) document.Application.OnProgress("Exporting to Data Exchange", i + 1, elements.Count);
             var payload = new JsonObject
             {
                 ["source"] = new JsonObject { ["title"] = document.Title, ["view"] = view.Name, ["incremental"] = options.IsIncrementalExport },
@@ -98,8 +99,11 @@ namespace Autodesk.Revit.DB
                 ? document.Elements.Where(e => e.SourceId != null && e.SourceId.StartsWith(key + "/", StringComparison.Ordinal)).ToDictionary(e => e.SourceId)
                 : new Dictionary<string, Element>();
             var result = new List<ElementId>();
-            foreach (JsonObject item in (JsonArray)payload?["elements"] ?? new JsonArray())
+            var items = ((JsonArray)payload?["elements"] ?? new JsonArray()).OfType<JsonObject>().ToList();
+            for (int i = 0; i < items.Count; i++)
             {
+                var item = items[i];
+                document.Application.OnProgress("Importing from Data Exchange", i + 1, items.Count);
                 var category = document.Settings.Categories.get_Item((string)item["category"] ?? string.Empty);
                 if (category == null)
                 {

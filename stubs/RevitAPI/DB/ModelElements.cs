@@ -255,7 +255,9 @@ namespace Autodesk.Revit.DB
 
         internal RevitLinkType(Document document) : base(document) { }
 
-        public bool IsLoaded => LinkPath != null && File.Exists(LinkPath);
+        internal bool Loaded => LinkPath != null && File.Exists(LinkPath);
+
+        public static bool IsLoaded(Document document, ElementId typeId) => document.GetElement(typeId) is RevitLinkType { Loaded: true };
 
         internal override void Write(JsonObject o)
         {
@@ -279,7 +281,7 @@ namespace Autodesk.Revit.DB
 
         public Document GetLinkDocument()
         {
-            if (_linked == null && Document.GetElement(TypeId) is RevitLinkType { IsLoaded: true } type)
+            if (_linked == null && Document.GetElement(TypeId) is RevitLinkType { Loaded: true } type)
             {
                 _linked = DocumentFile.Read(Document.Application, type.LinkPath);
             }

@@ -30,7 +30,7 @@ namespace BaseRevitConnector.Services
 
                 if (windowHandle.HasValue)
                 {
-                    dialog.SetWindowOwnership(windowHandle);
+                    SetWindowOwnership(dialog, windowHandle);
                 }
 
                 viewModel.Storage = _storage;

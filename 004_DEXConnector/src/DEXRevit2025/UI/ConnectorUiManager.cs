@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Autodesk.DataExchange.Core.Interface;
+using Autodesk.DataExchange.BaseModels;
 using Autodesk.DataExchange.Core.Models;
 using Autodesk.DataExchange.Core.Enums;
 using Autodesk.DataExchange.UI.Core;
@@ -13,7 +14,6 @@ using RevitConnector.Helpers;
 using RevitConnector.RevitAPI.Interfaces;
 using RevitConnector.Common;
 using RevitConnector.Models;
-using Autodesk.DataExchange.Core.Extensions;
 
 namespace RevitConnector.UI
 {
@@ -100,7 +100,7 @@ namespace RevitConnector.UI
                         }
                         else
                         {
-                            _application?.SetApplicationMode(ApplicationMode.Other);
+                            _application?.SetApplicationMode(ApplicationMode.Project);
                         }
                     }
                 };

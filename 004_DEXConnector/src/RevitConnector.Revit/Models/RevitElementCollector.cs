@@ -3,6 +3,8 @@ using RevitConnector.RevitAPI.Interfaces;
 
 namespace RevitConnector.RevitAPI.Models;
 
+using View = Autodesk.Revit.DB.View;
+
 /// <summary>
 ///     Wraps a Revit element collector; the elements it gives are wrapped by their kind.
 /// </summary>

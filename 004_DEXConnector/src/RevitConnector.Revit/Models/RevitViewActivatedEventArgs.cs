@@ -4,6 +4,8 @@ using RevitConnector.RevitAPI.Interfaces;
 
 namespace RevitConnector.RevitAPI.Models;
 
+using View = Autodesk.Revit.DB.View;
+
 /// <summary>
 ///     Provides data for the view activated event.
 /// </summary>

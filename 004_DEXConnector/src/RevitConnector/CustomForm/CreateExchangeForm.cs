@@ -2,6 +2,7 @@ using Autodesk.DataExchange.UI.CustomForm;
 using Autodesk.DataExchange.UI.CustomForm.Descriptors;
 using Autodesk.DataExchange.UI.CustomForm.Enums;
 using Autodesk.DataExchange.UI.CustomForm.Interfaces;
+using Autodesk.DataExchange.UI.Core.Enums;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using BaseRevitConnector.RevitAPI.Interfaces;
@@ -136,6 +137,99 @@ namespace RevitConnector.CustomForm
         #endregion
 
         #region Base Class Overrides
+
+        /// <summary>
+        /// Builds the inputs: the view (the active one after a view activation), the filter and its categories or
+        /// visibility filters, rooms and Revit links, and the thumbnail of what will be exported with its element count.
+        /// </summary>
+        protected override Task<IEnumerable<IInputDescriptor>> GetInputFieldsCoreAsync()
+        {
+            var views = dataSource.GetAllViews()
+                .Where(view => !ExcludedViewTypes.Contains(view.Value.Item1))
+                .OrderBy(view => GetViewTypeSortPriority(view.Value.Item1))
+                .ThenBy(view => view.Value.Item2)
+                .ToDictionary(view => view.Key, view => view.Value);
+
+            if (System.Threading.Interlocked.Exchange(ref PendingActiveViewSync, 0) == 1)
+            {
+                selectedViewId = string.Empty;
+            }
+
+            selectedViewId = ValidateAndSelectView(selectedViewId, views);
+            bool is3DView = Is3DView(selectedViewId);
+
+            var inputs = new List<IInputDescriptor>
+            {
+                new SelectorDescriptor(InputFieldId.ViewSelector)
+                {
+                    Title = "View",
+                    Required = true,
+                    Description = "Select the view whose elements the exchange holds",
+                    Selected = new List<string> { selectedViewId },
+                    Options = views.Select(view => new LabeledOption(view.Key, view.Value.Item2) { Tooltip = view.Value.Item1 }).ToList()
+                },
+                new SelectorDescriptor(InputFieldId.FilterSelector)
+                {
+                    Title = "Filter",
+                    Required = true,
+                    Selected = new List<string> { selectedFilterBy },
+                    Options = FilterOptions
+                }
+            };
+
+            if (selectedFilterBy == FilterBy.Category)
+            {
+                inputs.Add(GenerateCategorySelector());
+            }
+            else if (selectedFilterBy == FilterBy.RevitVisibilityFilter)
+            {
+                inputs.Add(GenerateRevitVisibilityFilterSelector());
+            }
+
+            inputs.Add(new CheckboxDescriptor(InputFieldId.ExportSelector) { Title = "Export rooms", Checked = exportRooms });
+
+            int linkedDocumentCount = IsLinkedDocumentLoaded ? GetLinkedDocumentCount() : 0;
+            if (IsLinkedDocumentLoaded)
+            {
+                inputs.Add(new CheckboxDescriptor(InputFieldId.ExcludeRevitLinkElements) { Title = "Exclude Revit link elements", Checked = isExcludeRevitLinkElements });
+                if (!is3DView && !isExcludeRevitLinkElements)
+                {
+                    inputs.Add(new AlertDescriptor(InputFieldId.LinkedDocumentNotSupported)
+                    {
+                        Severity = Severity.Warning,
+                        Text = "Elements of linked documents are exported from 3D views only."
+                    });
+                }
+            }
+
+            string previousHash = imageHash;
+            UpdateThumbnailImageHash();
+            if (imageHash != previousHash || selectedFilterBy == FilterBy.Selection || string.IsNullOrEmpty(thumbnailPath))
+            {
+                thumbnailPath = dataSource.GenerateThumbnail(selectedViewId, selectedCategoryIds, GetSelectedVisibilityFilterIds(),
+                    GetThumbnailFilterMode(), isExcludeRevitLinkElements, out long elementCount);
+                ElementCount = elementCount;
+            }
+
+            LinkedDocumentCount = is3DView && !isExcludeRevitLinkElements ? linkedDocumentCount : 0;
+            inputs.Add(new ImageDescriptor(InputFieldId.ThumbnailViewer) { Title = "Preview" });
+            inputs.Add(new TextDescriptor(InputFieldId.NumberOfElements)
+            {
+                Title = "Exchange content",
+                Text = FormatElementCountText(ElementCount, isExcludeRevitLinkElements, linkedDocumentCount, is3DView, exportRooms ? GetRoomCount() : 0)
+            });
+
+            if (ElementCount >= elementCountThreshold)
+            {
+                inputs.Add(new AlertDescriptor(InputFieldId.ElementsExceedAlert)
+                {
+                    Severity = Severity.Warning,
+                    Text = $"This exchange contains {ElementCount:N0} elements and may take a few minutes to create."
+                });
+            }
+
+            return Task.FromResult<IEnumerable<IInputDescriptor>>(inputs);
+        }
 
         protected override Task<CustomInputContent> GetInputContentCoreAsync(string inputId)
         {

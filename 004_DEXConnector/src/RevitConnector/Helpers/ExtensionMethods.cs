@@ -9,6 +9,8 @@ using RevitConnector.RevitAPI.Models;
 
 namespace RevitConnector.Helpers
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Provides extension methods for Revit elements.
     /// </summary>
@@ -731,7 +733,7 @@ namespace RevitConnector.Helpers
         }
 
         public static List<GeometryObject> GetGeometryObjects(this Element element, ViewDetailLevel viewDetailLevel = ViewDetailLevel.Fine, bool includeNonVisibleObjects = true,
-            bool activeView = false)
+            bool activeView = false, bool useTransform = true, bool includeInstanceGeometry = true)
         {
             var geometryObjects = new List<GeometryObject>();
             try
@@ -745,10 +747,14 @@ namespace RevitConnector.Helpers
                 {
                     if (gObj is GeometryInstance)
                     {
+                        if (!includeInstanceGeometry)
+                        {
+                            continue;
+                        }
                         GeometryInstance gInst = (GeometryInstance)gObj;
                         GeometryElement fromInst = null;
 
-                        if (gInst.Transform.IsConformal)
+                        if (useTransform && gInst.Transform.IsConformal)
                         {
                             fromInst = gInst.GetInstanceGeometry();
                         }

@@ -1,6 +1,5 @@
 using AventStack.ExtentReports;
 using AventStack.ExtentReports.Reporter;
-using AventStack.ExtentReports.Reporter.Events;
 using RevitConnector;
 using RevitConnector.Helpers;
 using System;

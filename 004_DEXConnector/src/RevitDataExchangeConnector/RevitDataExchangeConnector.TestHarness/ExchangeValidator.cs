@@ -7,7 +7,6 @@ using Autodesk.DataExchange.Interface;
 using Autodesk.DataExchange.Models;
 using Autodesk.DataExchange.SchemaObjects.Assets;
 using Autodesk.DataExchange.SchemaObjects.Relationships;
-using Autodesk.DataExchange.UI.Bridge;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using AventStack.ExtentReports;

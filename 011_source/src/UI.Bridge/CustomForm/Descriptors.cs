@@ -67,6 +67,46 @@ namespace Autodesk.DataExchange.UI.CustomForm.Descriptors
         public List<LabeledOption> Options { get; set; } = new List<LabeledOption>();
     }
 
+    /// <summary>
+    /// A text the form shows (e.g. a count); not edited.
+    /// </summary>
+    public class TextDescriptor : BaseInputDescriptor
+    {
+        public TextDescriptor(string id) : base(id)
+        {
+        }
+
+        public override string Type => "text";
+
+        public string Text { get; set; }
+    }
+
+    /// <summary>
+    /// A notice the form shows with its severity; not edited.
+    /// </summary>
+    public class AlertDescriptor : TextDescriptor
+    {
+        public AlertDescriptor(string id) : base(id)
+        {
+        }
+
+        public override string Type => "alert";
+
+        public Core.Enums.Severity Severity { get; set; }
+    }
+
+    /// <summary>
+    /// An image the form shows; the UI asks for its bytes with the input's id (GetCustomInputContentRequest).
+    /// </summary>
+    public class ImageDescriptor : BaseInputDescriptor
+    {
+        public ImageDescriptor(string id) : base(id)
+        {
+        }
+
+        public override string Type => "image";
+    }
+
     public class LabeledOption
     {
         public LabeledOption(string id, string name)

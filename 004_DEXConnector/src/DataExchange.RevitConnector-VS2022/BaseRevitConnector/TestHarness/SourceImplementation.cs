@@ -1,5 +1,4 @@
 using AventStack.ExtentReports;
-using AventStack.ExtentReports.MarkupUtils;
 using BaseRevitConnector.TestHarness.MetricsCollector;
 using Revit.Async;
 using Autodesk.DataExchange;

@@ -2,21 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Autodesk.AdpSDKCSharpWrapper;
 using Autodesk.DataExchange.Core.Enums;
 using Autodesk.DataExchange.Core.Interface;
 using Autodesk.DataExchange.Core.Models;
 using Autodesk.DataExchange.UI.CustomForm;
 using Autodesk.DataExchange.UI.CustomForm.Enums;
 using Autodesk.DataExchange.UI.CustomForm.Interfaces;
-using Autodesk.DataExchange.ExtensibleStorageWrapper.Models;
-using Autodesk.DataExchange.ExtensibleStorageWrapper.Interfaces;
 using RevitConnector.Helpers;
 using RevitConnector.RevitAPI;
 using RevitConnector.RevitAPI.Enums;
 using RevitConnector.RevitAPI.Interfaces;
 using RevitConnector.RevitAPI.Models;
-using BaseRevitConnector.RevitAPI.ExtensibleStorage.Enums;
 using BaseRevitConnector.RevitAPI.Interfaces;
 
 namespace RevitConnector.CustomForm
