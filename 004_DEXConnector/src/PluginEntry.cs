@@ -571,6 +571,8 @@ namespace RevitConnector
                     RevitAPI = revitAPI
                 });
                 viewUpdater.InteropBridge = _uiManager.InteropBridge;
+                ((global::RevitConnector.RevitAPI.RevitAPI)revitAPI).InteropBridge = _uiManager.InteropBridge;
+                connectorDefaults.ConnectorAPI = new ConnectorAPI(_uiManager.InteropBridge);
                 Logger?.Information("DEBUG is NOT active", "ShowForm");
             }
             else

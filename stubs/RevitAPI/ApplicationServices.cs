@@ -58,10 +58,14 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() =>
             string.IsNullOrEmpty(SharedParametersFilename) || !File.Exists(SharedParametersFilename) ? null : new DefinitionFile(SharedParametersFilename);
 
-        /// <summary>Usage analytics for the host's own channel: the stand-in has none, so the data go nowhere.</summary>
-        public void SendAdpData(AddInId addInId, object data)
-        {
-        }
+        /// <summary>
+        /// Usage analytics for the host's own channel. The stand-in sends nothing anywhere: it hands the add-in's id
+        /// and the data (as text) to <see cref="AdpDataSent"/>, where the host program shows them.
+        /// </summary>
+        public void SendAdpData(AddInId addInId, object data) => AdpDataSent?.Invoke(this, $"{addInId.GUID} {data}");
+
+        /// <summary>Stand-in only: what the add-ins sent through <see cref="SendAdpData"/>.</summary>
+        public event EventHandler<string> AdpDataSent;
 
         /// <summary>Tells the progress of an operation; throws OperationCanceledException when a handler cancelled it.</summary>
         internal void OnProgress(string caption, int position, int upperRange)

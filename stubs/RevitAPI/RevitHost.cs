@@ -241,7 +241,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        internal static void Run(Document document, List<ElementId> added, List<ElementId> modified, List<ElementId> deleted)
+        internal static void Run(Document document, System.Text.Json.Nodes.JsonObject before, List<ElementId> added, List<ElementId> modified, List<ElementId> deleted)
         {
             List<(IUpdater updater, List<(ElementFilter filter, ChangeType change)> triggers)> updaters;
             lock (Updaters)
@@ -253,7 +253,8 @@ namespace Autodesk.Revit.DB
             {
                 bool Passes(ElementFilter f, ElementId id) => document.GetElement(id) is { } e && f.Passes(e);
                 var a = added.Where(id => triggers.Any(t => t.change.Name == "addition" && Passes(t.filter, id))).ToList();
-                var m = modified.Where(id => triggers.Any(t => t.change.Name.StartsWith("parameter:", StringComparison.Ordinal) && Passes(t.filter, id))).ToList();
+                var m = modified.Where(id => triggers.Any(t => t.change.Name.StartsWith("parameter:", StringComparison.Ordinal) && Passes(t.filter, id)
+                    && ParameterChanged(document, before, id, t.change.Name["parameter:".Length..]))).ToList();
                 var d = triggers.Any(t => t.change.Name == "deletion") ? deleted : new List<ElementId>();
                 if (a.Count + m.Count + d.Count > 0)
                 {
@@ -261,63 +262,99 @@ namespace Autodesk.Revit.DB
                 }
             }
         }
+
+        // Whether the element's parameter (built-in, named by its id) has another value than before the transaction.
+        private static bool ParameterChanged(Document document, System.Text.Json.Nodes.JsonObject before, ElementId id, string parameterId)
+        {
+            string Value(System.Text.Json.Nodes.JsonNode element) => ((System.Text.Json.Nodes.JsonArray)element?["parameters"])?
+                .FirstOrDefault(p => Enum.TryParse<BuiltInParameter>((string)p["builtIn"], out var b) && ((long)b).ToString() == parameterId)?["value"]?.ToJsonString();
+            var old = ((System.Text.Json.Nodes.JsonArray)before["elements"]).FirstOrDefault(e => (long)e["id"] == id.Value);
+            var now = new System.Text.Json.Nodes.JsonObject();
+            document.GetElement(id).Write(now);
+            return Value(old) != Value(now);
+        }
     }
 }
 
 namespace Revit.Async
 {
+    using System.Collections.Concurrent;
     using Autodesk.Revit.UI;
 
-    /// <summary>Stand-in for the Revit.Async library: runs the work on the caller's thread, which here is the host's.</summary>
+    /// <summary>
+    /// Stand-in for the Revit.Async library: work runs in Revit's API context, i.e. on the host's main thread (the
+    /// thread that called Initialize, as the add-in does at start-up). Called there, or before Initialize, the work
+    /// runs at once; called from another thread, it waits in a queue that the host runs when idle
+    /// (UIApplication.RaiseIdling on its main thread), as Revit runs the library's external event.
+    /// </summary>
     public static class RevitTask
     {
-        public static void Initialize(UIApplication application)
-        {
-        }
+        private static readonly ConcurrentQueue<Action> Pending = new();
+        private static Thread _mainThread;
 
-        public static void Initialize(UIControlledApplication application)
-        {
-        }
+        public static void Initialize(UIApplication application) => _mainThread = Thread.CurrentThread;
 
-        public static Task RunAsync(Action action) => RunAsync(() =>
+        public static void Initialize(UIControlledApplication application) => _mainThread = Thread.CurrentThread;
+
+        public static Task RunAsync(Action action) => RunAsync<bool>(() =>
         {
             action();
             return true;
         });
 
-        public static Task RunAsync(Func<Task> function)
+        public static Task RunAsync(Func<Task> function) => RunAsync<bool>(async () =>
         {
-            try
-            {
-                return function();
-            }
-            catch (Exception e)
-            {
-                return Task.FromException(e);
-            }
-        }
+            await function();
+            return true;
+        });
 
-        public static Task<T> RunAsync<T>(Func<T> function)
-        {
-            try
-            {
-                return Task.FromResult(function());
-            }
-            catch (Exception e)
-            {
-                return Task.FromException<T>(e);
-            }
-        }
+        public static Task<T> RunAsync<T>(Func<T> function) => RunAsync<T>(() => Task.FromResult(function()));
 
         public static Task<T> RunAsync<T>(Func<Task<T>> function)
         {
-            try
+            var main = _mainThread;
+            if (main == null || main == Thread.CurrentThread || !main.IsAlive)
             {
-                return function();
+                try
+                {
+                    return function();
+                }
+                catch (Exception e)
+                {
+                    return Task.FromException<T>(e);
+                }
             }
-            catch (Exception e)
+
+            var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Pending.Enqueue(async () =>
             {
-                return Task.FromException<T>(e);
+                try
+                {
+                    done.TrySetResult(await function());
+                }
+                catch (OperationCanceledException e)
+                {
+                    done.TrySetCanceled(e.CancellationToken);
+                }
+                catch (Exception e)
+                {
+                    done.TrySetException(e);
+                }
+            });
+            return done.Task;
+        }
+
+        /// <summary>Runs the queued work; on the main thread only.</summary>
+        internal static void RunPending()
+        {
+            if (Thread.CurrentThread != _mainThread)
+            {
+                return;
+            }
+
+            while (Pending.TryDequeue(out var work))
+            {
+                work();
             }
         }
     }

@@ -131,8 +131,12 @@ namespace Autodesk.Revit.UI
             binding.Run(ActiveUIDocument?.Document);
         }
 
-        /// <summary>Raises Idling once, as the host does when it has nothing to do.</summary>
-        public void RaiseIdling() => _state.Idling?.Invoke(this, new IdlingEventArgs());
+        /// <summary>What the host does when it has nothing to do: runs the work queued for its main thread (Revit.Async), then raises Idling.</summary>
+        public void RaiseIdling()
+        {
+            global::Revit.Async.RevitTask.RunPending();
+            _state.Idling?.Invoke(this, new IdlingEventArgs());
+        }
 
         internal static DialogBoxShowingEventArgs ShowDialog(string dialogId, string message)
         {

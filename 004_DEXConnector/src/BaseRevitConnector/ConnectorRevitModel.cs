@@ -2221,8 +2221,9 @@ namespace RevitConnector
             // Variable to store geometry file paths
             Dictionary<string, List<string>> exchangeFiles = null;
             
-            // Geometry files are only needed when the active document is a family
-            if (Document.IsFamilyDocument)
+            // Geometry files are only needed when the active document is a family, or the exchange comes in as one
+            var placement = Globals.GetExchangeStoreItem(args.ExchangeItem.ExchangeID)?.ExchangeImportDetails ?? Utilities.ExchangePlacementDetails;
+            if (Document.IsFamilyDocument || placement?.ExchangePlacementOptions == ExchangePlacementOptions.LoadAsFamily)
             {
                 // Download additional geometry information
                 exchangeFiles = await DownloadExchangeFiles(args.ExchangeItem.ExchangeID, args.ExchangeItem.ContainerID, args.ExchangeItem.HubId, args.CancellationToken);

@@ -107,7 +107,7 @@ namespace Autodesk.Revit.DB
 
             var before = Snapshot;
             var (added, modified, deleted) = DocumentChangedEventArgs.Diff(Document, before);
-            UpdaterRegistry.Run(Document, added, modified, deleted);
+            UpdaterRegistry.Run(Document, before, added, modified, deleted);
             End(true);
             DocumentChangedEventArgs.Raise(Document, before, Name, UndoOperation.TransactionCommitted);
             return Status;
