@@ -488,6 +488,7 @@ namespace RevitConnector
                 _ApplicationDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             }
             var _ConnectorVersion = config?.AppSettings?.Settings["ConnectorVersion"]?.Value;
+            _installedVersion = _ConnectorVersion;
             ApplicationName = config?.AppSettings?.Settings["ApplicationName"]?.Value;
             if (string.IsNullOrEmpty(ApplicationName))
             {

@@ -111,6 +111,11 @@ namespace RevitConnector
 
         public ConnectorRevitModel(IClient client, IRevitAPI revitAPI, IExchangeUpdateMonitor exchangeUpdateMonitor, IConnectorUiManager uiManager, IRevitTask revitTask, string installationPath = null, ILogger logger = null) : base(client)
         {
+            SDKBase = new SdkBase(this);
+            Logger = logger ?? _sDKOptions?.Logger;
+            Storage = _sDKOptions?.Storage;
+            ProgressReporter = (_sDKOptions as ConnectorDefaults)?.ProgressReporter;
+            DialogService = new WpfDialogService(Storage);
             RevitTask = revitTask;
             _uiManager = uiManager;
             this.revitAPI = revitAPI;
@@ -2604,11 +2609,6 @@ namespace RevitConnector
 
             List<IRevitElementId> allElements =
                 elements.Concat(existingGroups).ToList();
-
-            if (existingGroups.Count > 0)
-            {
-                allElements.AddRange(existingGroups); // Group elements are returned first while updating.
-            }
 
             // Handle retain position
             if (Utilities.ExchangePlacementDetails != null)

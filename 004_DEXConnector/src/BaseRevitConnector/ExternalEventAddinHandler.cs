@@ -20,7 +20,7 @@ namespace RevitConnector
 
             if (!File.Exists(path))
             {
-                PluginEntry.Logger?.Information("Revit API", $"Template file not found: {path}");
+                PluginEntry.Logger?.Information($"Template file not found: {path}", "Revit API");
                 return;
             }
 

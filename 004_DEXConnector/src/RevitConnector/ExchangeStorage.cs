@@ -312,6 +312,8 @@ internal static class ExchangeManager
                     ExchangeElementMap.SetExchangesElements(doc, typedMap);
                     var empty = string.Empty;
                     entity.Set("ExchangeElements", empty);
+                    new FilteredElementCollector(doc).OfClass(typeof(DataStorage)).Cast<DataStorage>()
+                        .FirstOrDefault(storage => storage.GetEntity(entity.Schema).IsValid())?.SetEntity(entity);
                 }
             }
         }

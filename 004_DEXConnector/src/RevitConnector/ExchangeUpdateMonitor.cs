@@ -282,6 +282,7 @@ namespace RevitConnector
             {
                 if (enable)
                 {
+                  revitApplication.ControlledApplication.DocumentChanged -= OnRevitDocumentChanged;
                   revitApplication.ControlledApplication.DocumentChanged += OnRevitDocumentChanged;
                 }
                 else

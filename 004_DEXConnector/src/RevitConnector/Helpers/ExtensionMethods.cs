@@ -537,8 +537,8 @@ namespace RevitConnector.Helpers
         public static bool IsDocumentSame(this Document doc1, Document doc2)
         {
             return (
-                (doc1?.ProjectInformation?.UniqueId == doc2?.ProjectInformation?.UniqueId) ||
-                (doc1?.PathName == doc2?.PathName) ||
+                (doc1?.ProjectInformation?.UniqueId == doc2?.ProjectInformation?.UniqueId) &&
+                (doc1?.PathName == doc2?.PathName) &&
                 (doc1?.Title == doc2?.Title)
             );
         }
