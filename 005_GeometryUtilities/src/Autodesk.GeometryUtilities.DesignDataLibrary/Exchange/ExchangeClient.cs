@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using Autodesk.DesignTranslator;
 using Autodesk.NativeInterop;
 using Autodesk.GeometryUtilities.DX;
@@ -7,6 +9,7 @@ using Autodesk.GeometryUtilities.DX.Options;
 using Autodesk.GeometryUtilities.SDK;
 using Autodesk.GeometryUtilities.Resources;
 using Autodesk.GeometryUtilities.Internal;
+using GeneralException = Autodesk.GeometryUtilities.DX.GeneralException;
 
 
 namespace Autodesk.GeometryUtilities.Internal
@@ -22,6 +25,16 @@ namespace Autodesk.GeometryUtilities.Internal
         }
 
         public Autodesk.GeometryUtilities.DX.IExchangeContext Context { get; }
+
+        /// <summary>
+        /// How OptionExtensions writes translator options: the translator's kebab-case names, enums by name.
+        /// </summary>
+        internal static JsonSerializerOptions JsonSerializerOptions { get; } = new JsonSerializerOptions
+        {
+            PropertyNamingPolicy = JsonNamingPolicy.KebabCaseLower,
+            DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull,
+            Converters = { new JsonStringEnumConverter() }
+        };
 
         /// <summary>
         /// Does all the work to get an exchange file, and returns its file path.
@@ -81,7 +94,9 @@ namespace Autodesk.GeometryUtilities.Internal
                 using (Fulfillment fulfillment = new Fulfillment(context.DataExchangeApi, this.Context.Exchange, fulfillmentID))
                 { 
                     context.FulfillmentID = fulfillment.Id;
+                    fulfillment.Discard = true; // unless the upload succeeds
                     RunDesignTranslator(options.DesignTranslatorOptions, context.ConsumerOptions, context.InterProcessMethod, inputFile);
+                    fulfillment.Discard = false;
                     return fulfillment.Id;
                 }
             }
@@ -109,7 +124,7 @@ namespace Autodesk.GeometryUtilities.Internal
         public string UpdateExchange(string inputFile, UploadOptions options, string fulfillmentID = null)
         {
             if (FormatFromFile(inputFile) != options.Format) 
-                throw new ClientException("Format mismatch in \"PutExchange\"");
+                throw new ClientException("Format mismatch in \"UpdateExchange\"");
             try
             {
                 BaseContext context = (BaseContext)this.Context;
@@ -119,7 +134,9 @@ namespace Autodesk.GeometryUtilities.Internal
                 using (Fulfillment fulfillment = new Fulfillment(context.DataExchangeApi, this.Context.Exchange, fulfillmentID))
                 { 
                     context.FulfillmentID = fulfillment.Id;
+                    fulfillment.Discard = true; // unless the update succeeds
                     RunDesignTranslator(options.DesignTranslatorOptions, context.UpdateConsumerOptions, context.InterProcessMethod, inputFile);
+                    fulfillment.Discard = false;
                     return fulfillment.Id;
                 }
             }

@@ -6,5 +6,8 @@ namespace Autodesk.GeometryUtilities.DX
     {
         public bool WantParameters { get; set; }
         public bool WantAssetIdAsLabel { get; set; }
+        public IDownloadOptionsMap DownloadOptions { get; }
+        public IUploadOptionsMap UploadOptions { get; }
+        public IExchangeInfo Exchange { get; }
     }
 }

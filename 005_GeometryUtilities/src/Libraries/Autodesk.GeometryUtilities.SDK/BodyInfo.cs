@@ -193,7 +193,7 @@ namespace Autodesk.GeometryUtilities.SDK
                                 try
                                 {
                                     ulong entityId = ulong.Parse(srcInfo[i].ColorInfoList[j].EntityId);
-                                    int indexOf = Array.FindIndex(srcColorSetArray, row => row.Contains(srcInfo[i].ColorInfoList[j].RenderStyleId));
+                                    int indexOf = Array.FindIndex(srcColorSetArray, row => row == srcInfo[i].ColorInfoList[j].RenderStyleId);
                                     inOutStylesIndexMap.Add(entityId, (ulong)indexOf);
                                 }
                                 catch (Exception ex)

@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.Internal;
 ///
 /// Not to be used by client
 /// </summary>
-internal class BaseContext : IContext
+internal class BaseContext : ContextSettings, IContext
 {
     #region File Paths
     /// <summary>
@@ -95,6 +95,12 @@ internal class BaseContext : IContext
         {
             DataExchangeApi.AccessToken = value;
         }
+    }
+
+    public string AuthToken
+    {
+        get => AccessToken;
+        set => AccessToken = value;
     }
 
     #region Logging

@@ -221,9 +221,9 @@ internal class ConvertOptions
             case "stp":
                 var STEPApplicationProtocolMap = new Dictionary<string, Autodesk.DesignTranslator.STEPConsumerOptions.ApplicationProtocol>()
                 {
-                    ["203"] = Autodesk.DesignTranslator.STEPConsumerOptions.ApplicationProtocol.Ap203e2,
-                    ["214"] = Autodesk.DesignTranslator.STEPConsumerOptions.ApplicationProtocol.Ap214,
-                    ["242"] = Autodesk.DesignTranslator.STEPConsumerOptions.ApplicationProtocol.Ap242,
+                    ["203"] = Autodesk.DesignTranslator.STEPConsumerOptions.ApplicationProtocol.AP203,
+                    ["214"] = Autodesk.DesignTranslator.STEPConsumerOptions.ApplicationProtocol.AP214,
+                    ["242"] = Autodesk.DesignTranslator.STEPConsumerOptions.ApplicationProtocol.AP242,
                 };
                 consumerOptions = new Autodesk.DesignTranslator.STEPConsumerOptions()
                 {
@@ -244,7 +244,7 @@ internal class ConvertOptions
                 consumerOptions = new Autodesk.DesignTranslator.IFCConsumerOptions()
                 {
                     OutputFolder = Context.OutputDirectory,
-                    GeometryConversion = Context.GeometryConversion
+                    GeometryConversion = (IFCConsumerOptions.GeometryConversionEnum)Context.GeometryConversion
                 };
                 break;
         }

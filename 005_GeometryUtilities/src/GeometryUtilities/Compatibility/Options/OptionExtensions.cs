@@ -8,40 +8,34 @@ namespace Autodesk.GeometryUtilities.DX
     {
         public static string ProduceJsonOptions(this UploadOptions options)
         {
-            var dtOpt = (options?.DesignTranslatorOptions) ?? new DesignTranslator.ProducerOptions();
-            dtOpt.FileName = options?.FilenameOnly;
-            return JsonSerializer.Serialize(dtOpt, ExchangeClient.JsonSerializerOptions);
+            var dtOpt = options?.DesignTranslatorOptions;
+            return JsonSerializer.Serialize<object>(dtOpt, ExchangeClient.JsonSerializerOptions);
         }
 
         public static string ConsumeJsonOptions(this DownloadOptions options)
         {
-            var dtOpt = (options?.DesignTranslatorOptions) ?? new DesignTranslator.ConsumerOptions();
-            return JsonSerializer.Serialize(dtOpt, ExchangeClient.JsonSerializerOptions);
+            var dtOpt = options?.DesignTranslatorOptions;
+            return JsonSerializer.Serialize<object>(dtOpt, ExchangeClient.JsonSerializerOptions);
         }
 
-        internal static DesignTranslator.OptionDetailsLevel ToDTValue(this OptionDetailsLevel? value)
+        internal static DesignTranslator.OBJConsumerOptions.OutputType ToDTValue(this OBJDownloadOptions.OutputType? value)
         {
-            return value is null ? default : (DesignTranslator.OptionDetailsLevel)value;
+            return value is null ? default : (DesignTranslator.OBJConsumerOptions.OutputType)value;
         }
 
-        internal static DesignTranslator.OBJConsumerOptions.Mode ToDTValue(this OBJDownloadOptions.OutputType? value)
+        internal static DesignTranslator.GLTFConsumerOptions.FileExtensionEnum ToDTValue(this GLTFDownloadOptions.FileExtensionEnum? value)
         {
-            return value is null ? default : (DesignTranslator.OBJConsumerOptions.Mode)value;
+            return value is null ? default : (DesignTranslator.GLTFConsumerOptions.FileExtensionEnum)value;
         }
 
-        internal static DesignTranslator.GLTFConsumerOptions.Extension ToDTValue(this GLTFDownloadOptions.FileExtensionEnum? value)
+        internal static DesignTranslator.OBJProducerOptions.HierarchyType ToDTValue(this OBJUploadOptions.HierarchyType? value)
         {
-            return value is null ? default : (DesignTranslator.GLTFConsumerOptions.Extension)value;
+            return value is null ? default : (DesignTranslator.OBJProducerOptions.HierarchyType)value;
         }
 
-        internal static DesignTranslator.OBJProducerOptions.Hierarchy ToDTValue(this OBJUploadOptions.HierarchyType? value)
+        internal static NativeInterop.UnitType ToDTValue(this UnitType? value)
         {
-            return value is null ? default : (DesignTranslator.OBJProducerOptions.Hierarchy)value;
-        }
-
-        internal static UnitType ToDTValue(this NativeInterop.UnitType? value)
-        {
-            return value is null ? default : (UnitType)value;
+            return value is null ? default : (NativeInterop.UnitType)value;
         }
     }
 }

@@ -5,6 +5,10 @@ namespace Autodesk.GeometryUtilities.Internal
     internal class GeometryConversionException : Exception
     {
         #region Construction
+        internal GeometryConversionException(string message) : base(message)
+        {
+        }
+
         internal GeometryConversionException(string message, Exception inner) : base(message, inner)
         {
         }

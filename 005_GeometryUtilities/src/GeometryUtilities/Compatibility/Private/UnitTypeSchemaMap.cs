@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.Internal
 
         private static readonly Dictionary<UnitType, string> unitTypeToschemaMap = new()
         {
-            { UnitType.Undefined, "NULL" },
+            { UnitType.NULL, "NULL" },
             { UnitType.YottaMeter, "YottaMeter" },
             { UnitType.ZettaMeter, "ZettaMeter" },
             { UnitType.ExaMeter, "ExaMeter" },
@@ -51,8 +51,8 @@ namespace Autodesk.GeometryUtilities.Internal
             { UnitType.Degree, "autodesk.unit.unit:degrees-1.0.1" },
             { UnitType.MilliGram, "autodesk.unit.unit:milligrams-1.0.1" },
             { UnitType.Gram, "autodesk.unit.unit:grams-1.0.1" },
-            { UnitType.Kilogram, "autodesk.unit.unit:kilograms-1.0.0" },
-            { UnitType.Tonnes, "autodesk.unit.unit:tonnes-1.0.1" },
+            { UnitType.KiloGram, "autodesk.unit.unit:kilograms-1.0.0" },
+            { UnitType.Tonne, "autodesk.unit.unit:tonnes-1.0.1" },
             { UnitType.Pound, "autodesk.unit.unit:poundsMass-1.0.1" },
             { UnitType.Ounce, "autodesk.unit.unit:ouncesMass-1.0.0" },
             { UnitType.Slug, "autodesk.unit.unit:slugs-1.0.0" },
@@ -90,7 +90,7 @@ namespace Autodesk.GeometryUtilities.Internal
                     return pair.Key;
                 }
             }
-            return UnitType.Undefined;
+            return UnitType.NULL;
         }
         #endregion Methods
     }

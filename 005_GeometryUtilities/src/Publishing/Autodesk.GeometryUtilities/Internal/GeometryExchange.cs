@@ -170,6 +170,7 @@ namespace Autodesk.GeometryUtilities.Internal
                         if (SDK.MeshUtils.GetStylesAndIndexMapping(mesh, styles, polygonStySetSet, polygonStyleIndex))
                         {
                             asset.Styles = styles;
+                            asset.PolygonStySetSet = polygonStySetSet;
                             asset.PolygonStyleIndex = polygonStyleIndex;
                         }
                     }
@@ -361,6 +362,7 @@ namespace Autodesk.GeometryUtilities.Internal
             // Now extract styles and index mapping from the newly written files and update each asset
             foreach (var (_, _, asset) in meshPathPairList)
             {
+                asset.IsSuccessfullyTranslated = true;
                 var mesh = asset.Geometry as MeshAPI.Mesh;
                 var styles = new List<StyleInfo>();
                 var polygonStySetSet = new IdSetSet();
@@ -416,6 +418,7 @@ namespace Autodesk.GeometryUtilities.Internal
                     meshAPI.WantOutputColorInfo = readMesh.WantOutputColorInfo;
                     meshAPI.Vertices = readMesh.Vertices;
                     meshAPI.Faces = readMesh.Faces;
+                    asset.IsSuccessfullyTranslated = true;
 
                     if (asset.Styles != null) 
                     {
@@ -549,7 +552,7 @@ namespace Autodesk.GeometryUtilities.Internal
                 }
 
                 status = RunDesignTranslator(options, context.InterProcessMethod, ref outputString);
-                asset.IsSuccessfullyTranslated = true;
+                asset.IsSuccessfullyTranslated = status == 0;
 
                 // Extract info
                 if (asset != null && outputString != null && outputString.Length > 0)
@@ -660,7 +663,7 @@ namespace Autodesk.GeometryUtilities.Internal
         private static void GetUnitInfoFromJson(AssetInfo asset, JArray fileBodyInfoArr)
         {
             // already set by input
-            if (asset.LengthUnits != null)
+            if (!string.IsNullOrEmpty(asset.LengthUnits))
             {
                 return;
             }
@@ -677,13 +680,13 @@ namespace Autodesk.GeometryUtilities.Internal
                         UnitType unitType = (UnitType)jobject["LENGTH_UNIT"].Value<int>();
                         asset.LengthUnits = GetSchemaFromType(unitType);
 
-                        if (asset.DisplayLengthUnits == null && jobject.ContainsKey("DISPLAY_LENGTH_UNIT"))
+                        if (string.IsNullOrEmpty(asset.DisplayLengthUnits) && jobject.ContainsKey("DISPLAY_LENGTH_UNIT"))
                         {
                             UnitType displayUnitType = (UnitType)jobject["DISPLAY_LENGTH_UNIT"].Value<int>();
                             asset.DisplayLengthUnits = GetSchemaFromType(displayUnitType);
                         }
 
-                        if( asset.DisplayAngleUnits == null && jobject.ContainsKey("DISPLAY_ANGLE_UNIT"))
+                        if( string.IsNullOrEmpty(asset.DisplayAngleUnits) && jobject.ContainsKey("DISPLAY_ANGLE_UNIT"))
                         {
                             UnitType displayUnitType = (UnitType)jobject["DISPLAY_ANGLE_UNIT"].Value<int>();
                             asset.DisplayAngleUnits = GetSchemaFromType(displayUnitType);
