@@ -20,6 +20,14 @@ public sealed class DataExchangeServiceFixture : IAsyncLifetime
         Environment.SetEnvironmentVariable("DATAEXCHANGE_SERVICE_URL", Service.Url);
     }
 
+    // A client of the exchanges of a collection on the service, with a bearer token.
+    public HttpClient Exchanges(string collection)
+    {
+        var http = new HttpClient { BaseAddress = new Uri(Service.Url + $"/v1/collections/{collection}/exchanges/") };
+        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", "token");
+        return http;
+    }
+
     public async Task DisposeAsync()
     {
         await Service.DisposeAsync();

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Net.Http.Headers;
 using Autodesk.DesignTranslator;
 using Autodesk.GeometryUtilities.MeshAPI;
 using Autodesk.GeometryUtilities.PrimitivesAPI;
@@ -126,8 +125,7 @@ public class TranslatorExchangeTests
     public async Task ObjGoesToAnExchangeAndComesBackWhileAMissingExchangeFails()
     {
         string folder = TranslatorTests.NewFolder(), exchangeId = "ex" + Guid.NewGuid().ToString("N");
-        using var http = new HttpClient { BaseAddress = new Uri(service.Service.Url + "/v1/collections/co1/exchanges/") };
-        http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", "token");
+        using var http = service.Exchanges("co1");
         (await http.PostAsync("", new StringContent($"{{\"id\":\"{exchangeId}\"}}"))).EnsureSuccessStatusCode();
         string fulfillment = (string)JObject.Parse(await (await http.PostAsync($"{exchangeId}/fulfillments:start", null)).Content.ReadAsStringAsync())["id"];
         string url = "https://developer.api.autodesk.com/exchange/v1/collections/co1/exchanges/" + exchangeId;

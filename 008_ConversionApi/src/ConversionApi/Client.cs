@@ -2,10 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 using Autodesk.GeometryUtilities.ConversionAPI.Resources;
 using Autodesk.GeometryUtilities.ConversionAPI.Exceptions;
 using Autodesk.GeometryUtilities.ConversionAPI.Internal;
+using Extensions = Autodesk.GeometryUtilities.ConversionAPI.Internal.Extensions;
+using GeneralException = Autodesk.GeometryUtilities.ConversionAPI.Exceptions.GeneralException;
 
 using Autodesk.GeometryUtilities.PrimitivesAPI;
 
@@ -71,7 +74,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
         {
             _context.TimeTracker.StartConvertSources();
 
-            
+            _context.CancellationTokenSource = new CancellationTokenSource();
 
             try
             {
@@ -83,7 +86,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                 var assets = conversions.Where((cnv) => cnv is AssetConversionSpec).Cast<AssetConversionSpec>().ToList();
 
                 var exOut = GeometryConverter.ConvertExchanges(_context, exchanges);
-                var assOut = GeometryConverter.ConvertAssets(_context, assets, treatAsGeometry:false);                       // this is (false) by default = converts domain data.
+                var assOut = GeometryConverter.ConvertAssets(_context, assets, fileInfoOnly: false);                       // this is (false) by default = converts domain data.
                 return CombineTargets(conversions, exOut, assOut);
             }
             catch (GeneralException exc)
@@ -98,8 +101,27 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
             }
             finally
             {
+                _context.CancellationTokenSource.Dispose();
+                _context.CancellationTokenSource = null;
                 _context.Schemas.RemoveFile();
                 _context.TimeTracker.StopConvertSources();
+            }
+        }
+
+        /// <summary>
+        /// Cancels the asset conversions that ConvertSources is running (from another thread): the translator
+        /// processes are stopped, the files they were writing are deleted, and ConvertSources throws a
+        /// GeometryConversionException. Does nothing when no conversion is running.
+        /// </summary>
+        public void CancelTranslation()
+        {
+            try
+            {
+                _context.CancellationTokenSource?.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The conversion has just finished.
             }
         }
 
@@ -151,7 +173,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
             catch (Exception exc)
             {
                 Context.Logger.Log(Logger.Level.Error, LogMessages.ConversionAPISystemException, exc);
-                throw new BodyCountException(LogMessages.ConversionAPISystemException, exc);
+                throw new StylesException(LogMessages.ConversionAPISystemException, exc);
             }
         }
 
@@ -293,7 +315,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                 {
                     // Use the Batch Mode instead of processing the same conversion sequentially.
                     //
-                    GeometryConverter.ConvertAssets(_context, assetSpecs, treatAsGeometry: true);
+                    GeometryConverter.ConvertAssets(_context, assetSpecs, fileInfoOnly: true);
                 }
 
                 var list = new List<FileSourceInfo>();

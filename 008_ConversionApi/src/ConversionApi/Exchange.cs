@@ -27,7 +27,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
         /// <summary>
         /// The exchange URL.
         /// </summary>
-        public string Url { get { return DX.ExchangeUrl(CollectionId, ExchangeId); } }
+        public string Url { get { return Internal.DX.ExchangeUrl(CollectionId, ExchangeId); } }
 
         internal void Validate()
         {

@@ -97,8 +97,12 @@ namespace Autodesk.DesignTranslator
                                 // can be terminated in case something goes wrong.
                                 ProcessManager.Add(translatorProcess);
 
-                                // Wait for a client to connect
-                                pipeServer.WaitForConnection();
+                                // Wait for a client to connect (a process that is stopped before it connects never will)
+                                var connecting = pipeServer.WaitForConnectionAsync();
+                                if (Task.WaitAny(connecting, translatorProcess.WaitForExitAsync()) == 1 && !connecting.IsCompleted)
+                                {
+                                    throw new TranslationException("Translator exe exited before connecting to the pipe");
+                                }
                                 StreamWriter sw = new StreamWriter(pipeServer);
                                 sw.Write(jsonData);
                                 sw.Write('\0');

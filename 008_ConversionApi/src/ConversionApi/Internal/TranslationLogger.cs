@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
         public TranslationLogger(Logger logger)
         {
             Logger = logger;
-            if (logger.LogLevel == Logger.Level.Debug)
+            if (logger.LogLevel == Logger.Level.Debug && logger.LogTarget != Logger.Target.None)
                 LogFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".log");
         }
         public Logger Logger { get; }

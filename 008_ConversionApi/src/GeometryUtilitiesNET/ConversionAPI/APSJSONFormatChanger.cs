@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
     public APSJSONFormatChanger()
     {
       _originalSpec = ObjectFactory.DefaultJSONFormatSpec;
-      ObjectFactory.DefaultJSONFormatSpec = ObjectFactory.JSONFormatSpecification.SchemaIOPretty;
+      ObjectFactory.DefaultJSONFormatSpec = ObjectFactory.JSONFormatSpecification.APSJSON;
     }
 
     public void Dispose()

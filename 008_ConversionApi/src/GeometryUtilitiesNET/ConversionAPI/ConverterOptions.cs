@@ -135,9 +135,9 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 {
                   Name = fileSource.Path
                 };
-                if (fileSource.LengthUnits != UnitType.TYPE_NONE)
+                if (fileSource.LengthUnits != UnitType.Undefined)
                 {
-                  source.Units = fileSource.LengthUnits;
+                  source.Units = (NativeInterop.UnitType)fileSource.LengthUnits;
                   source.OverrideSourceUnits = true;
                 }
                 if (fileSource.Styles != null && fileSource.Styles.Count > 0)
@@ -174,7 +174,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 {
                   if (string.IsNullOrWhiteSpace(Context.MultiSourceJson))
                   {
-                    multiSource.WriteToJsonFile(tempFilePath, string.IsNullOrWhiteSpace(Context.Options.MULTISOURCE.OriginatingSystem) ? null : Context.Options.MULTISOURCE.OriginatingSystem);
+                    SourceSpecUtil.WriteToJsonFile(multiSource, tempFilePath, string.IsNullOrWhiteSpace(Context.Options.MULTISOURCE.OriginatingSystem) ? null : Context.Options.MULTISOURCE.OriginatingSystem);
                   }
                   else
                   {
@@ -184,7 +184,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 var source = new NativeInterop.Source
                 {
                   Name = tempFilePath,
-                  Units = multiSource.LengthUnits,
+                  Units = (NativeInterop.UnitType)multiSource.LengthUnits,
                 };
                 sources.Add(source);
                 sourceType = multiSource.SourceFormat;
@@ -253,7 +253,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
               _consumerOptions = new IFCConsumerOptions
               {
                 OutputFolder = Context.OutputDirectory,
-                GeometryConversion = Context.Options.IFC.GeometryConversion,
+                GeometryConversion = (IFCConsumerOptions.GeometryConversionEnum)Context.Options.IFC.GeometryConversion,
                 UseRevitToIFCParameterMapping = Context.Options.IFC.UseRevitToIFCParameterMapping
               };
               break;
@@ -270,7 +270,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
               {
                 OutputFolder = Context.OutputDirectory,
                 IsBinary = true,
-                SATVersion = Context.Options.SMB.Version,
+                SATVersion = (SATConsumerOptions.SATVersionEnum)Context.Options.SMB.Version,
                 WantOverrideStyleWithMaterialStyle = Context.Options.SMB.WantOverrideStyleWithMaterialStyle
               };
               break;
@@ -279,7 +279,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
               _consumerOptions = new STEPConsumerOptions
               {
                 OutputFolder = Context.OutputDirectory,
-                AppProtocol = Context.Options.STEP.Protocol,
+                AppProtocol = (STEPConsumerOptions.ApplicationProtocol)Context.Options.STEP.Protocol,
                 Tolerance = Context.Options.STEP.Tolerance,
                 FlattenAssembly = Context.Options.STEP.FlattenAssembly
               };

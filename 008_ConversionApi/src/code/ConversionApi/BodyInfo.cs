@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GeometryUtilities.ConversionAPI;
 using Autodesk.GeometryUtilities.ConversionAPI.Internal;
-using Autodesk.DesignTranslator.NET;
-using Autodesk.NativeInterop.NET;
 using System;
 using System.Collections.Concurrent;
 using System.Text.RegularExpressions;

@@ -30,7 +30,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
         internal static string ToStringRepresentation(UnitType unitTypeEnum)
         {
             string stringType = "NULL";
-            if (!unitTypeToschemaMap.TryGetValue(unitTypeEnum, out stringType))
+            if (!unitTypeToschemaMap.TryGetValue(unitTypeEnum, out _))
             {
                 return stringType;
             }

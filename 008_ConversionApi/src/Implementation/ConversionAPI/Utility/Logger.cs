@@ -62,10 +62,10 @@ public class Logger
     private static readonly ReaderWriterLock _locker = new ReaderWriterLock();
     private const int _lockTimeout = 10000; // 10 seconds
 
-    public void Log(Level level, string message, Exception? exception = null) 
+    public void Log(Level level, string message, Exception? exception = null, string? identifier = null) 
     {
         LogException(exception);
-        InnerLog(level, message);
+        InnerLog(level, identifier == null ? message : $"[{identifier}] {message}");
     }
     private void LogException(Exception? exception)
     {
@@ -114,7 +114,8 @@ public class Logger
                 }
                 finally
                 {
-                    _locker.ReleaseWriterLock();
+                    if (_locker.IsWriterLockHeld)
+                        _locker.ReleaseWriterLock();
                 }
             }
         }

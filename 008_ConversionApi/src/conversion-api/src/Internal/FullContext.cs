@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Autodesk.GeometryUtilities.ConversionAPI;
 using Autodesk.DesignTranslator;
-using Autodesk.GeometryUtilities.ConversionAPI.Utilities;
 
 namespace Autodesk.GeometryUtilities.ConversionAPI.Internal { 
    internal class FullContext : Context

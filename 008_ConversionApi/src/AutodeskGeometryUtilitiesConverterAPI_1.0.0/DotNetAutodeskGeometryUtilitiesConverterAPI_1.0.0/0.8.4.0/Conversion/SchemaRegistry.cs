@@ -13,7 +13,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
         {
             try
             {
-                var filename = Path.ChangeExtension(Path.GetTempFileName(), ".txt");
+                var filename = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
 
                 using (var stream = new StreamWriter(filename, false))
                 {

@@ -122,6 +122,6 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
             }
         }
 
-        internal enum SourceSpecType { FILE, GEOMETRY, INSTANCE, MULTI_SOURCE, GROUP };
+        internal enum DataSourceType { File, GeometryData, Instance, MultiSource, Group };
     }
 }

@@ -13,6 +13,7 @@ using Autodesk.GeometryUtilities.PrimitivesAPI;
 using Autodesk.NativeInterop;
 using Autodesk.GeometryUtilities.ConversionAPI.Exceptions;
 using Autodesk.GeometryUtilities.ConversionAPI.Resources;
+using GeneralException = Autodesk.GeometryUtilities.ConversionAPI.Exceptions.GeneralException;
 
 namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
 {
@@ -51,7 +52,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
 
                 ParallelOptions parallelOptions = new ParallelOptions()
                 {
-                    MaxDegreeOfParallelism = Environment.ProcessorCount - 1,
+                    MaxDegreeOfParallelism = Math.Max(1, Environment.ProcessorCount - 1),
                     CancellationToken = context.CancellationTokenSource?.Token ?? CancellationToken.None
                 };
 
@@ -124,8 +125,10 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                     // Catch-all for unexpected exceptions to ensure processes are cancelled.
                     ProcessManager.CancelAll();
                     context.Logger.Log(Logger.Level.Error,
-                        string.Format(LogMessages.GeometryExchangeUnexpectedErrorLog, ex), identifier: null);
-                    throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedError, ex);
+                        string.Format(LogMessages.GeometryExchangeUnexpectedError, ex), identifier: null);
+                    translationsFinished = true;
+                    cancelMonitoringTask.Wait();
+                    throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedErrorLog, ex);
                 }
             }
             else
@@ -161,8 +164,10 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                     // Catch-all for unexpected exceptions to ensure processes are cancelled.
                     ProcessManager.CancelAll();
                     context.Logger.Log(Logger.Level.Error,
-                        string.Format(LogMessages.GeometryExchangeUnexpectedErrorLog, ex), identifier: null);
-                    throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedError, ex);
+                        string.Format(LogMessages.GeometryExchangeUnexpectedError, ex), identifier: null);
+                    translationsFinished = true;
+                    cancelMonitoringTask.Wait();
+                    throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedErrorLog, ex);
                 }
             }
 
@@ -221,7 +226,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
             }
             else
             {
-                if (conversions.Count == 0 || conversions[0].Source.SourceFormat == DataFormat.UNKNOWN)
+                if (conversions.Count == 0 || conversions[0].Source.SourceFormat == DataFormat.Unknown)
                     return targets;
                 try
                 {
@@ -235,7 +240,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
 
                     if (!returnCode)
                     {
-                        throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedError, null);
+                        throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedErrorLog, null);
                     }
 
                     JObject fileInfoObj = JObject.Parse(jsonString);
@@ -270,7 +275,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 }
                 catch (Exception ex)
                 {
-                    throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedError, ex);
+                    throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedErrorLog, ex);
                 }
             }
             return targets;
@@ -301,6 +306,12 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 context.Logger.Log(Logger.Level.Info, 
                     LogMessages.GeometryExchangeCancelRequested, identifier: null);
                 ProcessManager.CancelAll();
+                // Also those that start after the request, until the translations end.
+                while (!translationsFinished)
+                {
+                    Thread.Sleep(100);
+                    ProcessManager.CancelAll();
+                }
 
                 // Attempt to delete files that were in the process of being generated for the canceled translations
                 foreach (var conversion in conversions)
@@ -308,7 +319,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                     // delete any file pre-transform file created
                     var position = conversion.OutputFile.LastIndexOf('.');
                     var nameNoExt = conversion.OutputFile.Substring(0, position);
-                    var friends = Directory.GetFiles(context.OutputDirectory, $"{nameNoExt}*.{conversion.TargetFormat}");
+                    var friends = Directory.GetFiles(context.OutputDirectory, $"{nameNoExt}*{conversion.TargetFormat.FileSuffixFromFormat()}");
                     foreach (var unwantedFriend in friends)
                     {
                         try
@@ -329,10 +340,9 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
             catch (Exception ex)
             {
                 context.Logger.Log(Logger.Level.Warning,
-                    string.Format(LogMessages.GeometryExchangeFailedCancellationCleanup, ex), identifier: null);
+                    string.Format(LogMessages.GeometryExchangeFailedCancellationCleanup, context.OutputDirectory, ex), identifier: null);
             }
 
-            context.CancellationTokenSource?.Dispose();
         }
 
         /// <summary>
@@ -385,8 +395,8 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
             }
             catch (Exception ex)
             {
-                context.Logger.Log(Logger.Level.Error, LogMessages.GeometryExchangeUnexpectedError, identifier: null);
-                throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedError, ex);
+                context.Logger.Log(Logger.Level.Error, string.Format(LogMessages.GeometryExchangeUnexpectedError, ex), identifier: null);
+                throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedErrorLog, ex);
             }
         }
 
