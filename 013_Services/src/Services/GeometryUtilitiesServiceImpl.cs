@@ -107,7 +107,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
 
                         if (targetSpecs[i] is AutoGen.ConversionAPI.FileTargetSpec fileTarget)
                         {
-                            conversionResult.Success = fileTarget.Status == AutoGen.ConversionAPI.ConversionStatus.Success;
+                            conversionResult.Success = fileTarget.Status == AutoGen.ConversionAPI.ConversionStatus.Succeeded;
                             conversionResult.Status = ConvertStatus(fileTarget.Status);
                             conversionResult.OutputPath = fileTarget.Path ?? string.Empty;
 
@@ -160,7 +160,10 @@ namespace Autodesk.GeometryUtilitiesService.Services
         {
             return Execute(ct =>
             {
-                return new SourceBodyInfoResponse { Success = true };
+                var sourceSpec = new AutoGen.ConversionAPI.FileSourceSpec { Path = request.FilePath };
+                var response = new SourceBodyInfoResponse { Success = true };
+                response.BodyInfoList.AddRange(this.ConversionClient.SourceBodyInfo(sourceSpec).Select(ToBodyInfoMsg));
+                return response;
             },
             ex => new SourceBodyInfoResponse { Success = false, ErrorMessage = ex.Message },
             context);
@@ -173,7 +176,10 @@ namespace Autodesk.GeometryUtilitiesService.Services
         {
             return Execute(ct =>
             {
-                return new StylesInfoResponse { Success = true };
+                var sourceSpec = new AutoGen.ConversionAPI.FileSourceSpec { Path = request.FilePath };
+                var response = new StylesInfoResponse { Success = true };
+                response.Styles.AddRange(this.ConversionClient.GetStylesInfo(sourceSpec).Select(ToStyleInfoMsg));
+                return response;
             },
             ex => new StylesInfoResponse { Success = false, ErrorMessage = ex.Message },
             context);
@@ -186,7 +192,16 @@ namespace Autodesk.GeometryUtilitiesService.Services
         {
             return Execute(ct =>
             {
-                return new SourceInfoResponse { Success = true };
+                var sourceSpecs = request.FilePaths.Select(path => new AutoGen.ConversionAPI.FileSourceSpec { Path = path }).ToList();
+                var response = new SourceInfoResponse { Success = true };
+                foreach (var info in this.ConversionClient.SourceInfo(sourceSpecs))
+                {
+                    var infoMsg = new FileSourceInfoMsg { FilePath = info.SourceSpec.Path ?? string.Empty };
+                    infoMsg.BodyInfoList.AddRange(info.BodyInfo.Select(ToBodyInfoMsg));
+                    infoMsg.Styles.AddRange(info.StyleInfo.Select(ToStyleInfoMsg));
+                    response.SourceInfos.Add(infoMsg);
+                }
+                return response;
             },
             ex => new SourceInfoResponse { Success = false, ErrorMessage = ex.Message },
             context);
@@ -245,14 +260,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     }
                 }
 
-                ConversionContext? sdkContext = request.Context is not null
-                    ? new ConversionContext
-                    {
-                        OutputDirectory = shortOutputDir,
-                        LogFilePath = request.Context.LogFilePath,
-                        RunInParallel = request.Context.RunInParallel
-                    }
-                    : null;
+                ConversionContext? sdkContext = request.Context?.Clone();
+                if (sdkContext is not null) sdkContext.OutputDirectory = shortOutputDir;
                 ApplySDKContext(SDKClient, sdkContext ?? request.Context);
 
                 var sdkResults = SDKClient.InternalToGeometries(sdkAssets).ToList();
@@ -357,15 +366,15 @@ namespace Autodesk.GeometryUtilitiesService.Services
 
                 conversionClient.Context.OutputDirectory = request.OutputPath;
                 conversionClient.Context.Logger.LogFile = request.LogFilePath;
-                conversionClient.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.FILE;
-                conversionClient.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.NORMAL;
+                conversionClient.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.File;
+                conversionClient.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.Info;
                 conversionClient.Context.RunInParallel = false;
                 conversionClient.Context.TranslatorFileTimeoutPeriod = 7200;
 
                 if (request.Config is not null)
                 {
                     conversionClient.Context.Options.STEP.FlattenAssembly = request.Config.IsFlatStepAssembly;
-                    conversionClient.Context.Options.STEP.Protocol = request.Config.StepProtocol;
+                    conversionClient.Context.Options.STEP.Protocol = FormatHelpers.ConvertStepProtocol(request.Config.StepProtocol);
                     conversionClient.Context.Options.Exchange.WantAssetIdAsLabel = request.Config.WantAssetIdAsLabel;
                 }
                 conversionClient.Context.Options.Exchange.WantParameters = false;
@@ -403,7 +412,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     };
                 }
                 if (targetSpecs.FirstOrDefault() is not AutoGen.ConversionAPI.FileTargetSpec fileTarget
-                    || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Success
+                    || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Succeeded
                     || string.IsNullOrEmpty(fileTarget.Path))
                 {
                     return new DownloadExchangeAsSTEPResponse
@@ -431,14 +440,14 @@ namespace Autodesk.GeometryUtilitiesService.Services
 
                 conversionClient.Context.OutputDirectory = request.OutputPath;
                 conversionClient.Context.Logger.LogFile = request.LogFilePath;
-                conversionClient.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.FILE;
-                conversionClient.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.NORMAL;
+                conversionClient.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.File;
+                conversionClient.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.Info;
                 conversionClient.Context.RunInParallel = false;
                 conversionClient.Context.TranslatorFileTimeoutPeriod = 7200;
 
                 conversionClient.Context.Options.Exchange.WantParameters = true;
                 conversionClient.Context.Options.IFC.UseRevitToIFCParameterMapping = true;
-                conversionClient.Context.Options.IFC.GeometryConversion = AutoGen.ConversionAPI.IFCOptions.GeometryConversionEnum.AB_COORD;
+                conversionClient.Context.Options.IFC.GeometryConversion = AutoGen.ConversionAPI.IFCOptions.GeometryConversionEnum.AllToFacetedBRep;
 
                 var exchangeSpec = new AutoGen.ConversionAPI.ExchangeConversionSpec
                 {
@@ -456,7 +465,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 var fileTarget = targetSpecs.FirstOrDefault() as AutoGen.ConversionAPI.FileTargetSpec;
                 ct.ThrowIfCancellationRequested();
 
-                if (fileTarget is null || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Success || string.IsNullOrEmpty(fileTarget.Path))
+                if (fileTarget is null || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Succeeded || string.IsNullOrEmpty(fileTarget.Path))
                 {
                     return new DownloadExchangeAsIFCResponse { Success = false, ErrorMessage = "IFC conversion failed or output path is invalid" };
                 }
@@ -588,7 +597,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 var fileTarget = targetSpecs.FirstOrDefault() as AutoGen.ConversionAPI.FileTargetSpec;
                 ct.ThrowIfCancellationRequested();
 
-                if (fileTarget is null || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Success)
+                if (fileTarget is null || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Succeeded)
                 {
                     return new ConvertSerializedMeshResponse { Success = false, ErrorMessage = "Mesh conversion failed" };
                 }
@@ -691,15 +700,16 @@ namespace Autodesk.GeometryUtilitiesService.Services
 
         private Task<T> Execute<T>(Func<CancellationToken, T> action, Func<Exception, T> onError, ServerCallContext context)
         {
-            var ct = BeginCancellableOperation(context);
-            CancellationTokenSource? cts;
-            lock (_ctsLock) { cts = _activeCts; }
+            CancellationTokenSource? cts = null;
 
             try
             {
-                ct.ThrowIfCancellationRequested();
                 using (_lock.EnterScope())
                 {
+                    // The token is replaced only once the lock is held, so a queued request can't take the running one's.
+                    var ct = BeginCancellableOperation(context);
+                    lock (_ctsLock) { cts = _activeCts; }
+                    ct.ThrowIfCancellationRequested();
                     return Task.FromResult(action(ct));
                 }
             }
@@ -743,8 +753,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
             if (!string.IsNullOrEmpty(ctx.LogFilePath))
             {
                 client.Context.Logger.LogFile = ctx.LogFilePath;
-                client.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.FILE;
-                client.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.NORMAL;
+                client.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.File;
+                client.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.Info;
             }
             client.Context.RunInParallel = ctx.RunInParallel;
             if (ctx.TranslatorFileTimeoutPeriod > 0)
@@ -752,10 +762,10 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 client.Context.TranslatorFileTimeoutPeriod = ctx.TranslatorFileTimeoutPeriod;
             }
             client.Context.Options.STEP.FlattenAssembly = ctx.StepFlattenAssembly;
-            client.Context.Options.STEP.Protocol = ctx.StepProtocol;
+            client.Context.Options.STEP.Protocol = FormatHelpers.ConvertStepProtocol(ctx.StepProtocol);
             client.Context.Options.Exchange.WantAssetIdAsLabel = ctx.ExchangeWantAssetIdAsLabel;
             client.Context.Options.Exchange.WantParameters = ctx.ExchangeWantParameters;
-            client.Context.Options.IFC.GeometryConversion = ctx.IfcGeometryConversion;
+            client.Context.Options.IFC.GeometryConversion = FormatHelpers.ConvertIfcGeometryConversion(ctx.IfcGeometryConversion);
         }
 
         private static void ApplySDKContext(AutoGen.SDK.Client client, ConversionContext? ctx)
@@ -769,8 +779,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
             if (!string.IsNullOrEmpty(ctx.LogFilePath))
             {
                 client.Context.LogFile = ctx.LogFilePath;
-                client.Context.LogTarget = AutoGen.SDK.LogTarget.FILE;
-                client.Context.LogLevel = AutoGen.SDK.LogLevel.NORMAL;
+                client.Context.LogTarget = AutoGen.SDK.LogTarget.File;
+                client.Context.LogLevel = AutoGen.SDK.LogLevel.Info;
             }
             client.Context.RunInParallel = ctx.RunInParallel;
             if (ctx.TranslatorFileTimeoutPeriod > 0)
@@ -1049,6 +1059,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 Grpc.DataFormat.Ifc => AutoGen.ConversionAPI.DataFormat.IFC,
                 Grpc.DataFormat.Obj => AutoGen.ConversionAPI.DataFormat.OBJ,
                 Grpc.DataFormat.Svf => AutoGen.ConversionAPI.DataFormat.SVF,
+                Grpc.DataFormat.Smb => AutoGen.ConversionAPI.DataFormat.SMB,
+                Grpc.DataFormat.Ttmesh => AutoGen.ConversionAPI.DataFormat.TTMESH,
                 _ => AutoGen.ConversionAPI.DataFormat.STEP
             };
         }
@@ -1071,7 +1083,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
         {
             return status switch
             {
-                AutoGen.ConversionAPI.ConversionStatus.Success => Grpc.ConversionStatus.Succeeded,
+                AutoGen.ConversionAPI.ConversionStatus.Succeeded => Grpc.ConversionStatus.Succeeded,
                 AutoGen.ConversionAPI.ConversionStatus.Failed => Grpc.ConversionStatus.Failed,
                 _ => Grpc.ConversionStatus.Unknown
             };
@@ -1085,7 +1097,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 ".obj" => AutoGen.ConversionAPI.DataFormat.OBJ,
                 ".stp" or ".step" => AutoGen.ConversionAPI.DataFormat.STEP,
                 ".ifc" => AutoGen.ConversionAPI.DataFormat.IFC,
-                ".meshbin" => AutoGen.ConversionAPI.DataFormat.MESHBIN,
+                ".meshbin" => AutoGen.ConversionAPI.DataFormat.Mesh,
                 ".ttmesh" => AutoGen.ConversionAPI.DataFormat.TTMESH,
                 ".smb" => AutoGen.ConversionAPI.DataFormat.SMB,
                 ".svf" => AutoGen.ConversionAPI.DataFormat.SVF,
@@ -1100,7 +1112,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 AutoGen.ConversionAPI.DataFormat.OBJ => AutoGen.ConversionAPI.DataFormat.TTMESH,
                 AutoGen.ConversionAPI.DataFormat.IFC or AutoGen.ConversionAPI.DataFormat.STEP => AutoGen.ConversionAPI.DataFormat.SMB,
                 AutoGen.ConversionAPI.DataFormat.SMB => AutoGen.ConversionAPI.DataFormat.TTMESH,
-                AutoGen.ConversionAPI.DataFormat.TTMESH or AutoGen.ConversionAPI.DataFormat.MESHBIN => AutoGen.ConversionAPI.DataFormat.TTMESH,
+                AutoGen.ConversionAPI.DataFormat.TTMESH or AutoGen.ConversionAPI.DataFormat.Mesh => AutoGen.ConversionAPI.DataFormat.TTMESH,
                 _ => AutoGen.ConversionAPI.DataFormat.TTMESH
             };
         }
@@ -1110,7 +1122,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
             return sourceFormat switch
             {
                 AutoGen.ConversionAPI.DataFormat.SMB => AutoGen.ConversionAPI.DataFormat.STEP,
-                AutoGen.ConversionAPI.DataFormat.MESHBIN => AutoGen.ConversionAPI.DataFormat.OBJ,
+                AutoGen.ConversionAPI.DataFormat.Mesh => AutoGen.ConversionAPI.DataFormat.OBJ,
                 _ => AutoGen.ConversionAPI.DataFormat.OBJ
             };
         }
@@ -1149,8 +1161,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
                             Id = bi.BodyId ?? string.Empty,
                             BodyType = bi.Type switch
                             {
-                                AutoGen.ConversionAPI.BodyType.MESH => 0,
-                                AutoGen.ConversionAPI.BodyType.BODY => 1,
+                                AutoGen.ConversionAPI.BodyType.BRep => 0,
+                                AutoGen.ConversionAPI.BodyType.Mesh => 1,
                                 _ => 2,
                             }
                         });
@@ -1171,16 +1183,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 };
                 foreach (var style in fileTarget.Styles)
                 {
-                    outputBody.Styles.Add(new StyleInfoMsg
-                    {
-                        RenderStyleId = style.RenderStyleId ?? string.Empty,
-                        UsedFor = (int)style.UsedFor,
-                        Transparency = style.Transparency ?? 0,
-                        DiffuseColorRed = style.DiffuseColor?.Red ?? 0,
-                        DiffuseColorGreen = style.DiffuseColor?.Green ?? 0,
-                        DiffuseColorBlue = style.DiffuseColor?.Blue ?? 0,
-                        DiffuseColorAlpha = style.DiffuseColor?.Alpha ?? 255,
-                    });
+                    outputBody.Styles.Add(ToStyleInfoMsg(style));
                 }
 
                 if (fileTarget.SubEntStyles?.SubEntityStylesMap is not null)
@@ -1197,6 +1200,25 @@ namespace Autodesk.GeometryUtilitiesService.Services
 
                 bodyInfoList.Add(outputBody);
             }
+        }
+
+        private static BodyInfoMsg ToBodyInfoMsg(AutoGen.ConversionAPI.BodyInfo bodyInfo)
+        {
+            return new BodyInfoMsg { Id = bodyInfo.BodyId ?? string.Empty, BodyType = (int)bodyInfo.Type };
+        }
+
+        private static StyleInfoMsg ToStyleInfoMsg(AutoGen.PrimitivesAPI.StyleInfo style)
+        {
+            return new StyleInfoMsg
+            {
+                RenderStyleId = style.RenderStyleId ?? string.Empty,
+                UsedFor = (int)style.UsedFor,
+                Transparency = style.Transparency ?? 0,
+                DiffuseColorRed = style.DiffuseColor?.Red ?? 0,
+                DiffuseColorGreen = style.DiffuseColor?.Green ?? 0,
+                DiffuseColorBlue = style.DiffuseColor?.Blue ?? 0,
+                DiffuseColorAlpha = style.DiffuseColor?.Alpha ?? 255,
+            };
         }
 
         private static AutoGen.MeshAPI.Mesh ReconstructMesh(MeshDataMsg md)

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Autodesk.DataExchange.Geometry.Proto;
+using IdSetSet = FDX.Proto.IdSetSet;
 using Autodesk.GeometryUtilities.MeshAPI;
 using GUSDKClient = Autodesk.GeometryUtilities.SDK.Client;
 using Autodesk.GeometryUtilities.SDK;
@@ -81,12 +82,9 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
       string perRequestOutputDir = Path.Combine(Path.GetTempPath(), "gus-" + Guid.NewGuid().ToString("N")[..8]);
       Directory.CreateDirectory(perRequestOutputDir);
       // Per-request context copy with the unique output directory
-      ConversionContext? perRequestCtx = context != null ? new ConversionContext
-      {
-        OutputDirectory = perRequestOutputDir,
-        LogFilePath     = context.LogFilePath,
-        RunInParallel   = context.RunInParallel,
-      } : null;
+      ConversionContext? perRequestCtx = context?.Clone();
+      if (perRequestCtx != null)
+        perRequestCtx.OutputDirectory = perRequestOutputDir;
 
       Log($"[Timing] Reconstruct+classify: {sw.ElapsedMilliseconds}ms");
 
@@ -229,7 +227,7 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
       {
         this._sdkClient.Context.LogFile = ctx.LogFilePath;
         this._sdkClient.Context.LogTarget = LogTarget.File;
-        this._sdkClient.Context.LogLevel = Autodesk.GeometryUtilities.SDK.LogLevel.Verbose;
+        this._sdkClient.Context.LogLevel = Autodesk.GeometryUtilities.SDK.LogLevel.Debug;
       }
       this._sdkClient.Context.RunInParallel = ctx.RunInParallel;
       if (ctx.TranslatorFileTimeoutPeriod > 0)

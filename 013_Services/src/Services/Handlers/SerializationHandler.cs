@@ -61,25 +61,25 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
         private static string SerializeDesignPoint(BinaryReader reader)
         {
             var geometry = DeserializeGeometryFromBinary<DX.DesignPoint>(reader);
-            return ToIOObject(geometry).ToJSON(false).ToString();
+            return geometry.ToIOObject().ToJSON(false).ToString();
         }
 
         private static string SerializeDesignBRep(BinaryReader reader)
         {
             var geometry = DeserializeGeometryFromBinary<DX.BRep>(reader);
-            return ToIOObject(geometry).ToJSON(false).ToString();
+            return geometry.ToIOObject().ToJSON(false).ToString();
         }
 
         private static string SerializeDesignMesh(BinaryReader reader)
         {
             var geometry = DeserializeGeometryFromBinary<DX.Mesh>(reader);
-            return ToIOObject(geometry).ToJSON(false).ToString();
+            return geometry.ToIOObject().ToJSON(false).ToString();
         }
 
         private static string SerializeGeometryContainer(BinaryReader reader)
         {
             var geometry = DeserializeGeometryFromBinary<DX.GeometryContainer>(reader);
-            return ToIOObject(geometry).ToJSON(false).ToString();
+            return geometry.ToIOObject().ToJSON(false).ToString();
         }
 
         private static T DeserializeGeometryFromBinary<T>(BinaryReader reader) where T : Geometry, new()
@@ -98,7 +98,7 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
 
         private static void SerializeGeometryToBinary(Geometry geometry, BinaryWriter writer)
         {
-            string jsonString = ToIOObject(geometry).ToJSON(false).ToString();
+            string jsonString = geometry.ToIOObject().ToJSON(false).ToString();
             writer.Write(jsonString);
         }
     }

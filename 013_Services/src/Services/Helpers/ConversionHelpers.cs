@@ -27,18 +27,18 @@ public static class ConversionHelpers
         if (!string.IsNullOrEmpty(ctx.LogFilePath))
         {
             client.Context.Logger.LogFile = ctx.LogFilePath;
-            client.Context.Logger.LogTarget = ConvLogger.Target.LogAll;
-            client.Context.Logger.LogLevel = ConvLogger.Level.Off;
+            client.Context.Logger.LogTarget = ConvLogger.Target.File;
+            client.Context.Logger.LogLevel = ConvLogger.Level.Debug;
         }
         client.Context.RunInParallel = ctx.RunInParallel;
         if (ctx.TranslatorFileTimeoutPeriod > 0)
             client.Context.TranslatorFileTimeoutPeriod = ctx.TranslatorFileTimeoutPeriod;
 
         client.Context.Options.STEP.FlattenAssembly = ctx.StepFlattenAssembly;
-        client.Context.Options.STEP.Protocol = ctx.StepProtocol;
+        client.Context.Options.STEP.Protocol = FormatHelpers.ConvertStepProtocol(ctx.StepProtocol);
         client.Context.Options.Exchange.WantAssetIdAsLabel = ctx.ExchangeWantAssetIdAsLabel;
         client.Context.Options.Exchange.WantParameters = ctx.ExchangeWantParameters;
-        client.Context.Options.IFC.GeometryConversion = ctx.IfcGeometryConversion;
+        client.Context.Options.IFC.GeometryConversion = FormatHelpers.ConvertIfcGeometryConversion(ctx.IfcGeometryConversion);
     }
 
     public static void ApplySDKContext(SDK.Client client, GUSvc.ConversionContext ctx)
@@ -49,8 +49,8 @@ public static class ConversionHelpers
         if (!string.IsNullOrEmpty(ctx.LogFilePath))
         {
             client.Context.LogFile = ctx.LogFilePath;
-            client.Context.LogTarget = SDK.LogTarget.LogAll;
-            client.Context.LogLevel = SDK.LogLevel.Off;
+            client.Context.LogTarget = SDK.LogTarget.File;
+            client.Context.LogLevel = SDK.LogLevel.Debug;
         }
         client.Context.RunInParallel = ctx.RunInParallel;
         if (ctx.TranslatorFileTimeoutPeriod > 0)

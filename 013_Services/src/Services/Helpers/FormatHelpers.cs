@@ -13,7 +13,23 @@ public static class FormatHelpers
         GUSvc.DataFormat.Ifc => GUConversionAPI.DataFormat.IFC,
         GUSvc.DataFormat.Obj => GUConversionAPI.DataFormat.OBJ,
         GUSvc.DataFormat.Svf => GUConversionAPI.DataFormat.SVF,
+        GUSvc.DataFormat.Smb => GUConversionAPI.DataFormat.SMB,
+        GUSvc.DataFormat.Ttmesh => GUConversionAPI.DataFormat.TTMESH,
         _ => GUConversionAPI.DataFormat.STEP
+    };
+
+    // The gRPC enums count from 0; the ConversionAPI's protocol values are the AP numbers.
+    public static STEPOptions.ProtocolEnum ConvertStepProtocol(GUSvc.STEPProtocol protocol) => protocol switch
+    {
+        GUSvc.STEPProtocol.Ap203 => STEPOptions.ProtocolEnum.AP203,
+        GUSvc.STEPProtocol.Ap242 => STEPOptions.ProtocolEnum.AP242,
+        _ => STEPOptions.ProtocolEnum.AP214
+    };
+
+    public static IFCOptions.GeometryConversionEnum ConvertIfcGeometryConversion(GUSvc.IFCGeometryConversion conversion) => conversion switch
+    {
+        GUSvc.IFCGeometryConversion.AllToFacetedBrep => IFCOptions.GeometryConversionEnum.AllToFacetedBRep,
+        _ => IFCOptions.GeometryConversionEnum.NoConversion
     };
 
     public static GUConversionAPI.DataFormat ConvertDataFormatFromString(string format) => format.ToUpperInvariant() switch
@@ -29,8 +45,8 @@ public static class FormatHelpers
 
     public static GUSvc.ConversionStatus ConvertStatus(GUConversionAPI.ConversionStatus status) => status switch
     {
-        GUConversionAPI.ConversionStatus.Success => GUSvc.ConversionStatus.Succeeded,
-        GUConversionAPI.ConversionStatus.Failure => GUSvc.ConversionStatus.Failed,
+        GUConversionAPI.ConversionStatus.Succeeded => GUSvc.ConversionStatus.Succeeded,
+        GUConversionAPI.ConversionStatus.Failed => GUSvc.ConversionStatus.Failed,
         _ => GUSvc.ConversionStatus.Unknown
     };
 
@@ -42,7 +58,7 @@ public static class FormatHelpers
             ".obj" => GUConversionAPI.DataFormat.OBJ,
             ".stp" or ".step" => GUConversionAPI.DataFormat.STEP,
             ".ifc" => GUConversionAPI.DataFormat.IFC,
-            ".meshbin" => GUConversionAPI.DataFormat.MESHBIN,
+            ".meshbin" => GUConversionAPI.DataFormat.Mesh,
             ".ttmesh" => GUConversionAPI.DataFormat.TTMESH,
             ".smb" => GUConversionAPI.DataFormat.SMB,
             ".svf" => GUConversionAPI.DataFormat.SVF,
@@ -54,7 +70,7 @@ public static class FormatHelpers
     {
         GUConversionAPI.DataFormat.OBJ => GUConversionAPI.DataFormat.TTMESH,
         GUConversionAPI.DataFormat.IFC or GUConversionAPI.DataFormat.STEP => GUConversionAPI.DataFormat.SMB,
-        GUConversionAPI.DataFormat.MESHBIN or GUConversionAPI.DataFormat.TTMESH => GUConversionAPI.DataFormat.TTMESH,
+        GUConversionAPI.DataFormat.Mesh or GUConversionAPI.DataFormat.TTMESH => GUConversionAPI.DataFormat.TTMESH,
         _ => GUConversionAPI.DataFormat.TTMESH
     };
 

@@ -158,6 +158,8 @@ public static class MeshHelpers
 
         try
         {
+            // Off Windows the map is a file of that name in the temp folder (MeshBinarySerializer).
+            if (!OperatingSystem.IsWindows()) return File.ReadAllBytes(Path.Combine(Path.GetTempPath(), filePath));
             using var mmf = System.IO.MemoryMappedFiles.MemoryMappedFile.OpenExisting(filePath);
             using var view = mmf.CreateViewStream();
             var buffer = new byte[view.Length];
@@ -187,7 +189,8 @@ public static class MeshHelpers
         var md = new MeshDataMsg
         {
             VertexCount = mesh.Vertices?.Count ?? 0,
-            FaceCount = mesh.Faces?.Count ?? 0
+            FaceCount = mesh.Faces?.Count ?? 0,
+            WantOutputColorInfo = mesh.WantOutputColorInfo
         };
 
         if (mesh.Vertices?.Count > 0)

@@ -116,7 +116,7 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
       {
         try
         {
-          foreach (BodyInfo bodyInfo in client.SourceBodyInfo((SourceSpec) new FileSourceSpec()
+          foreach (BodyInfo bodyInfo in client.SourceBodyInfo(new FileSourceSpec()
           {
             Path = fileTarget.Path
           }))
@@ -130,10 +130,10 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
             int num;
             switch (bodyInfo.Type)
             {
-              case BodyType.Solid:
+              case BodyType.BRep:
                 num = 0;
                 break;
-              case BodyType.Surface:
+              case BodyType.Mesh:
                 num = 1;
                 break;
               default:
@@ -150,7 +150,7 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
       }
       if (fileTarget.Styles == null || fileTarget.Styles.Count <= 0)
         return;
-      GrpcBodyInfoMsg grpcBodyInfoMsg = new GrpcBodyInfoMsg() { Id = string.Empty, BodyType = fileTarget.TargetFormat == DataFormat.Glb ? 1 : 0 };
+      GrpcBodyInfoMsg grpcBodyInfoMsg = new GrpcBodyInfoMsg() { Id = string.Empty, BodyType = fileTarget.TargetFormat == DataFormat.TTMESH ? 1 : 0 };
       foreach (MeshStyleInfo style in fileTarget.Styles)
         grpcBodyInfoMsg.Styles.Add(new GrpcStyleInfoMsg()
         {

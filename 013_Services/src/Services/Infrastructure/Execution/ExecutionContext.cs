@@ -58,15 +58,16 @@ public sealed class ExecutionContext
 
     public Task<T> Execute<T>(Func<CancellationToken, T> action, Func<Exception, T> onError, ServerCallContext context)
     {
-        var ct = BeginCancellableOperation(context);
-        CancellationTokenSource? cts;
-        lock (_ctsLock) { cts = _activeCts; }
+        CancellationTokenSource? cts = null;
 
         try
         {
-            ct.ThrowIfCancellationRequested();
             using (_lock.EnterScope())
             {
+                // The token is replaced only once the lock is held, so a queued request can't take the running one's.
+                var ct = BeginCancellableOperation(context);
+                lock (_ctsLock) { cts = _activeCts; }
+                ct.ThrowIfCancellationRequested();
                 var result = action(ct);
                 return Task.FromResult(result);
             }
