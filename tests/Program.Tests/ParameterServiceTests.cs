@@ -7,21 +7,13 @@ using Grpc.Net.Client;
 
 namespace Program.Tests;
 
-// Starts ParameterService (012) as its own program on a free loopback port and calls it through a gRPC client.
-public class ParameterServiceTests : IDisposable
+// A gRPC program of the build output, started as its own process on a free loopback port for each test and stopped after it.
+public abstract class GrpcProgramTests : IDisposable
 {
-    private readonly Process _program;
-    private readonly GrpcChannel _channel;
-    private readonly ParameterService.ParameterServiceClient _client;
+    protected readonly Process _program;
+    protected readonly GrpcChannel _channel;
 
-    private static readonly Taxon Group = new() { TypeId = "test.group:dimensions-1.0.0", Name = "Dimensions" };
-    private static readonly Unit Meters = new()
-    {
-        TypeId = "test.unit:meters-1.0.0", Name = "Meters", UnitSystem = UnitSystem.Metric, DimensionTypeId = "test.dimension:length-1.0.0"
-    };
-    private static readonly Spec YesNo = new() { TypeId = "test.spec:bool-1.0.0", Name = "Yes/No", PrimitiveType = LegacyPrimitiveType.Boolean };
-
-    public ParameterServiceTests()
+    protected GrpcProgramTests(string dll, IDictionary<string, string> environment = null)
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -29,21 +21,28 @@ public class ParameterServiceTests : IDisposable
         listener.Stop();
 
         var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Autodesk.ParameterService.dll"));
+        start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, dll));
         start.ArgumentList.Add("--urls");
         start.ArgumentList.Add($"http://127.0.0.1:{port}");
+        foreach (var (name, value) in environment ?? new Dictionary<string, string>())
+        {
+            start.Environment[name] = value;
+        }
         _program = Process.Start(start);
         _program.BeginOutputReadLine();
         _program.BeginErrorReadLine();
-
         _channel = GrpcChannel.ForAddress($"http://127.0.0.1:{port}");
-        _client = new ParameterService.ParameterServiceClient(_channel);
+    }
+
+    // Calls ping until the program answers.
+    protected void WaitUntilStarted(Action ping)
+    {
         var deadline = DateTime.UtcNow.AddSeconds(60);
         while (true)
         {
             try
             {
-                _client.Ping(new PingRequest(), deadline: DateTime.UtcNow.AddSeconds(5));
+                ping();
                 break;
             }
             catch (RpcException) when (DateTime.UtcNow < deadline && !_program.HasExited)
@@ -61,6 +60,25 @@ public class ParameterServiceTests : IDisposable
             _program.Kill(true);
         }
         _program.Dispose();
+    }
+}
+
+// Starts ParameterService (012) as its own program on a free loopback port and calls it through a gRPC client.
+public class ParameterServiceTests : GrpcProgramTests
+{
+    private readonly ParameterService.ParameterServiceClient _client;
+
+    private static readonly Taxon Group = new() { TypeId = "test.group:dimensions-1.0.0", Name = "Dimensions" };
+    private static readonly Unit Meters = new()
+    {
+        TypeId = "test.unit:meters-1.0.0", Name = "Meters", UnitSystem = UnitSystem.Metric, DimensionTypeId = "test.dimension:length-1.0.0"
+    };
+    private static readonly Spec YesNo = new() { TypeId = "test.spec:bool-1.0.0", Name = "Yes/No", PrimitiveType = LegacyPrimitiveType.Boolean };
+
+    public ParameterServiceTests() : base("Autodesk.ParameterService.dll")
+    {
+        _client = new ParameterService.ParameterServiceClient(_channel);
+        WaitUntilStarted(() => _client.Ping(new PingRequest(), deadline: DateTime.UtcNow.AddSeconds(5)));
     }
 
     [Fact]
