@@ -30,6 +30,16 @@ public class GeometryUtilitiesServiceTests : GrpcProgramTests
             (await http.PostAsync("", new StringContent($"{{\"id\":\"{exchangeId}\"}}"))).EnsureSuccessStatusCode();
             (await http.PutAsync($"{exchangeId}/file?name=part.obj", new ByteArrayContent(File.ReadAllBytes(obj)))).EnsureSuccessStatusCode();
         }
+        // The queries first, before any request has named an output folder.
+        Assert.Equal(2, _client.GetSourceBodyCount(new SourceBodyCountRequest { FilePath = step }).BodyCount);
+        Assert.Equal(new[] { "Bracket", "#7" }, _client.GetSourceBodyInfo(new SourceBodyInfoRequest { FilePath = step }).BodyInfoList.Select(b => b.Id));
+        var styles = _client.GetStylesInfo(new StylesInfoRequest { FilePath = obj }).Styles;
+        Assert.Equal(new[] { "red", "blue" }, styles.Select(s => s.RenderStyleId));
+        Assert.Equal(128, styles[1].DiffuseColorAlpha);
+        var infos = _client.GetSourceInfo(new SourceInfoRequest { FilePaths = { obj, step } }).SourceInfos;
+        Assert.Equal(new[] { 2, 2 }, infos.Select(i => i.BodyInfoList.Count));
+        Assert.Equal(2, infos[0].Styles.Count);
+
         var exchange = new ExchangeInfo { CollectionId = "co1", ExchangeId = exchangeId, AccessToken = "token" };
         var context = new ConversionContext { OutputDirectory = _folder };
 
@@ -46,15 +56,6 @@ public class GeometryUtilitiesServiceTests : GrpcProgramTests
         Assert.EndsWith("part.ttmesh", converted.Results[0].OutputPath);
         Assert.Equal(ConversionStatus.Succeeded, converted.Results[1].Status);
         Assert.Equal(Path.Combine(_folder, exchangeId + ".stp"), converted.Results[1].OutputPath);
-
-        Assert.Equal(2, _client.GetSourceBodyCount(new SourceBodyCountRequest { FilePath = step }).BodyCount);
-        Assert.Equal(new[] { "Bracket", "#7" }, _client.GetSourceBodyInfo(new SourceBodyInfoRequest { FilePath = step }).BodyInfoList.Select(b => b.Id));
-        var styles = _client.GetStylesInfo(new StylesInfoRequest { FilePath = obj }).Styles;
-        Assert.Equal(new[] { "red", "blue" }, styles.Select(s => s.RenderStyleId));
-        Assert.Equal(128, styles[1].DiffuseColorAlpha);
-        var infos = _client.GetSourceInfo(new SourceInfoRequest { FilePaths = { obj, step } }).SourceInfos;
-        Assert.Equal(new[] { 2, 2 }, infos.Select(i => i.BodyInfoList.Count));
-        Assert.Equal(2, infos[0].Styles.Count);
 
         // A triangle sent as mesh data comes back as TTMESH wrapped in a PolygonMesh, and back again as an OBJ with the mesh.
         var mesh = new MeshDataMsg { Vertices = { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, FaceCornerCounts = { 3 }, FaceCorners = { 0, 1, 2 }, WantOutputColorInfo = true };

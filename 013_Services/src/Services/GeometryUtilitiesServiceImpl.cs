@@ -19,7 +19,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
         private volatile CancellationTokenSource? _activeCts;
         private readonly System.Threading.Lock _lock = new();
 
-        private readonly Lazy<AutoGen.ConversionAPI.Client> _conversionClient = new(() => new AutoGen.ConversionAPI.Client());
+        // The source queries run the translator too, which wants an output folder even when it writes nothing.
+        private readonly Lazy<AutoGen.ConversionAPI.Client> _conversionClient = new(() => new AutoGen.ConversionAPI.Client(Path.GetTempPath()));
         private readonly Lazy<AutoGen.SDK.Client> _sdkClient = new(() => new AutoGen.SDK.Client());
         private readonly object _ctsLock = new();
 
