@@ -21,6 +21,18 @@ namespace Autodesk.Revit.UI
         Result OnShutdown(UIControlledApplication application);
     }
 
+    /// <summary>A command an add-in puts on the ribbon.</summary>
+    public interface IExternalCommand
+    {
+        Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements);
+    }
+
+    public class ExternalCommandData
+    {
+        internal ExternalCommandData(UIApplication application) { Application = application; }
+        public UIApplication Application { get; }
+    }
+
     /// <summary>The host-side state of the user interface, one per Application.</summary>
     internal class UiState
     {
@@ -119,8 +131,12 @@ namespace Autodesk.Revit.UI
             binding.Run(ActiveUIDocument?.Document);
         }
 
-        /// <summary>Raises Idling once, as the host does when it has nothing to do.</summary>
-        public void RaiseIdling() => _state.Idling?.Invoke(this, new IdlingEventArgs());
+        /// <summary>What the host does when it has nothing to do: runs the work queued for its main thread (Revit.Async), then raises Idling.</summary>
+        public void RaiseIdling()
+        {
+            global::Revit.Async.RevitTask.RunPending();
+            _state.Idling?.Invoke(this, new IdlingEventArgs());
+        }
 
         internal static DialogBoxShowingEventArgs ShowDialog(string dialogId, string message)
         {

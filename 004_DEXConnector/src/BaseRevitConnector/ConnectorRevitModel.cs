@@ -1,4 +1,6 @@
 using Autodesk.DataExchange;
+using Autodesk.DataExchange.UI.TestHarness;
+using Autodesk.DataExchange.BaseModels;
 using Autodesk.DataExchange.Core;
 using Autodesk.DataExchange.Core.Enums;
 using Autodesk.DataExchange.Core.Events;
@@ -10,11 +12,8 @@ using Autodesk.DataExchange.Interface;
 using Autodesk.DataExchange.Models;
 using Autodesk.DataExchange.ProgressManager.Enums;
 using Autodesk.DataExchange.Resources.Properties;
-using BaseRevitConnector.Diagnostics;
 using BaseRevitConnector.Services;
 using BaseRevitConnector.TestHarness;
-using BaseRevitConnector.Utilities;
-using BaseRevitConnector.Utilities.ExchangeUtilities;
 using Newtonsoft.Json;
 using RevitConnector;
 using RevitConnector.Enum;
@@ -24,7 +23,6 @@ using RevitConnector.RevitAPI;
 using RevitConnector.RevitAPI.Enums;
 using RevitConnector.RevitAPI.Interfaces;
 using RevitConnector.RevitAPI.Models;
-using RevitConnector.Schema;
 using RevitConnector.UI;
 using System;
 using System.Collections.Generic;
@@ -40,8 +38,7 @@ using ExchangeDetails = Autodesk.DataExchange.Models.ExchangeDetails;
 using DataExchange = Autodesk.DataExchange.Core.Models.DataExchange;
 using SdkBase = BaseRevitConnector.SDKBase;
 using ILogger = Autodesk.DataExchange.Core.Interface.ILogger;
-using RevitConnector.Helpers.ExchangeUtilities;
-using RevitConnector.RevitAPI.Interfaces.Wrappers;
+using Utilities = RevitConnector.Helpers.Utilities;
  
 namespace RevitConnector
 {
@@ -114,6 +111,11 @@ namespace RevitConnector
 
         public ConnectorRevitModel(IClient client, IRevitAPI revitAPI, IExchangeUpdateMonitor exchangeUpdateMonitor, IConnectorUiManager uiManager, IRevitTask revitTask, string installationPath = null, ILogger logger = null) : base(client)
         {
+            SDKBase = new SdkBase(this);
+            Logger = logger ?? _sDKOptions?.Logger;
+            Storage = _sDKOptions?.Storage;
+            ProgressReporter = (_sDKOptions as ConnectorDefaults)?.ProgressReporter;
+            DialogService = new WpfDialogService(Storage);
             RevitTask = revitTask;
             _uiManager = uiManager;
             this.revitAPI = revitAPI;
@@ -2224,8 +2226,9 @@ namespace RevitConnector
             // Variable to store geometry file paths
             Dictionary<string, List<string>> exchangeFiles = null;
             
-            // Geometry files are only needed when the active document is a family
-            if (Document.IsFamilyDocument)
+            // Geometry files are only needed when the active document is a family, or the exchange comes in as one
+            var placement = Globals.GetExchangeStoreItem(args.ExchangeItem.ExchangeID)?.ExchangeImportDetails ?? Utilities.ExchangePlacementDetails;
+            if (Document.IsFamilyDocument || placement?.ExchangePlacementOptions == ExchangePlacementOptions.LoadAsFamily)
             {
                 // Download additional geometry information
                 exchangeFiles = await DownloadExchangeFiles(args.ExchangeItem.ExchangeID, args.ExchangeItem.ContainerID, args.ExchangeItem.HubId, args.CancellationToken);
@@ -2606,11 +2609,6 @@ namespace RevitConnector
 
             List<IRevitElementId> allElements =
                 elements.Concat(existingGroups).ToList();
-
-            if (existingGroups.Count > 0)
-            {
-                allElements.AddRange(existingGroups); // Group elements are returned first while updating.
-            }
 
             // Handle retain position
             if (Utilities.ExchangePlacementDetails != null)

@@ -9,6 +9,8 @@ using RevitConnector.RevitAPI.Models;
 
 namespace RevitConnector.Helpers
 {
+    using View = Autodesk.Revit.DB.View;
+
     /// <summary>
     /// Provides extension methods for Revit elements.
     /// </summary>
@@ -535,8 +537,8 @@ namespace RevitConnector.Helpers
         public static bool IsDocumentSame(this Document doc1, Document doc2)
         {
             return (
-                (doc1?.ProjectInformation?.UniqueId == doc2?.ProjectInformation?.UniqueId) ||
-                (doc1?.PathName == doc2?.PathName) ||
+                (doc1?.ProjectInformation?.UniqueId == doc2?.ProjectInformation?.UniqueId) &&
+                (doc1?.PathName == doc2?.PathName) &&
                 (doc1?.Title == doc2?.Title)
             );
         }
@@ -731,7 +733,7 @@ namespace RevitConnector.Helpers
         }
 
         public static List<GeometryObject> GetGeometryObjects(this Element element, ViewDetailLevel viewDetailLevel = ViewDetailLevel.Fine, bool includeNonVisibleObjects = true,
-            bool activeView = false)
+            bool activeView = false, bool useTransform = true, bool includeInstanceGeometry = true)
         {
             var geometryObjects = new List<GeometryObject>();
             try
@@ -745,10 +747,14 @@ namespace RevitConnector.Helpers
                 {
                     if (gObj is GeometryInstance)
                     {
+                        if (!includeInstanceGeometry)
+                        {
+                            continue;
+                        }
                         GeometryInstance gInst = (GeometryInstance)gObj;
                         GeometryElement fromInst = null;
 
-                        if (gInst.Transform.IsConformal)
+                        if (useTransform && gInst.Transform.IsConformal)
                         {
                             fromInst = gInst.GetInstanceGeometry();
                         }
