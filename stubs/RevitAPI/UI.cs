@@ -1,7 +1,8 @@
 // Stand-in for Autodesk Revit's API (Autodesk.Revit.UI, .UI.Selection, .UI.Events): the host's user interface without a
 // screen. Every UIApplication made on one Application shares its state (active document, events, command bindings).
 // Nobody sits at the stand-in: TaskDialog prints and answers its default (or what a DialogBoxShowing handler chose),
-// picking a point or placing an instance is cancelled as a user pressing Esc would, and an external event runs at once.
+// picking a point or placing an instance is cancelled as a user pressing Esc would, and a raised external event runs on
+// the host's main thread when it is next idle.
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Events;
@@ -43,6 +44,7 @@ namespace Autodesk.Revit.UI
         public EventHandler<DialogBoxShowingEventArgs> DialogBoxShowing;
         public EventHandler<IdlingEventArgs> Idling;
         public EventHandler<ViewActivatedEventArgs> ViewActivated;
+        public readonly System.Collections.Concurrent.ConcurrentQueue<ExternalEvent> RaisedEvents = new();
         public static UiState Last;
 
         public static UiState Of(Application application) => Last = States.GetValue(application, _ => new UiState());
@@ -131,10 +133,18 @@ namespace Autodesk.Revit.UI
             binding.Run(ActiveUIDocument?.Document);
         }
 
-        /// <summary>What the host does when it has nothing to do: runs the work queued for its main thread (Revit.Async), then raises Idling.</summary>
+        /// <summary>
+        /// What the host does when it has nothing to do: runs the work queued for its main thread (Revit.Async) and the
+        /// raised external events, then raises Idling.
+        /// </summary>
         public void RaiseIdling()
         {
             global::Revit.Async.RevitTask.RunPending();
+            while (_state.RaisedEvents.TryDequeue(out var raised))
+            {
+                raised.Run(this);
+            }
+
             _state.Idling?.Invoke(this, new IdlingEventArgs());
         }
 
@@ -395,28 +405,49 @@ namespace Autodesk.Revit.UI
         TimedOut,
     }
 
-    /// <summary>An event the add-in raises to run work in the host's API context: run at once, on the caller's thread.</summary>
+    /// <summary>
+    /// An event the add-in raises (from any thread) to run work in the host's API context: its handler runs once on the
+    /// host's main thread when the host is next idle. Raised again before that, it stays pending once.
+    /// </summary>
     public class ExternalEvent : IDisposable
     {
         private readonly IExternalEventHandler _handler;
+        private int _pending;
 
         private ExternalEvent(IExternalEventHandler handler) { _handler = handler; }
 
-        public bool IsPending => false;
+        public bool IsPending => _pending != 0;
 
         public static ExternalEvent Create(IExternalEventHandler handler) => new ExternalEvent(handler ?? throw new Exceptions.ArgumentNullException(nameof(handler)));
 
         public ExternalEventRequest Raise()
         {
             var state = UiState.Last;
-            var document = state?.ActiveDocument;
-            if (document == null)
+            if (state?.ActiveDocument == null)
             {
                 return ExternalEventRequest.Denied;
             }
 
-            _handler.Execute(new UIApplication(document.Application));
+            if (Interlocked.Exchange(ref _pending, 1) == 0)
+            {
+                state.RaisedEvents.Enqueue(this);
+            }
+
             return ExternalEventRequest.Accepted;
+        }
+
+        // On the main thread; a failing handler is reported, as Revit does, and the host goes on.
+        internal void Run(UIApplication application)
+        {
+            Interlocked.Exchange(ref _pending, 0);
+            try
+            {
+                _handler.Execute(application);
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine($"Revit: the external event {_handler.GetName()} failed: {e.Message}");
+            }
         }
 
         public void Dispose()

@@ -12,6 +12,15 @@ internal static class Program
 {
     private static async Task<int> Main(string[] args)
     {
+        int code = await RunAsync(args);
+
+        // Revit's process ends with all of its threads, the add-ins' own too (such as the test harness's pipe listener).
+        Environment.Exit(code);
+        return code;
+    }
+
+    private static async Task<int> RunAsync(string[] args)
+    {
         int at = Array.IndexOf(args, "--folder");
         string folder = at >= 0 && at + 1 < args.Length ? args[at + 1] : Path.Combine(Path.GetTempPath(), "RevitHost");
         var log = Console.Error;
