@@ -1,7 +1,8 @@
 // Stand-in for the in-house TestHarness.SignalR client libraries (Client, ClientInitializer, Contracts), through which
 // the 004 connector's test harness takes scenarios from a harness server and reports back, written on the served
 // Microsoft.AspNetCore.SignalR.Client. Only the members 004 calls are here. The hub protocol is this stand-in's own:
-// - on start the client calls the hub's "RegisterConnector"(connector name, metadata);
+// - on start the client connects (trying again every 2 s until the server is there) and calls the hub's
+//   "RegisterConnector"(connector name, metadata);
 // - a registered handler answers the hub method of its scenario name (e.g. "CreateDataExchange"): the server invokes
 //   it on the client with the request and gets the response back as the invocation's result;
 // - messages and errors go to the hub's "ReceiveMessage" / "ReceiveError" with a HarnessMessage.
@@ -84,9 +85,22 @@ namespace TestHarness.SignalR.Client
             connection.On<TRequest, TResponse>(method, handler);
         }
 
+        /// <summary>Connects (waiting for the harness server until it is there) and registers the connector.</summary>
         public async Task StartAsync()
         {
-            await connection.StartAsync().ConfigureAwait(false);
+            while (true)
+            {
+                try
+                {
+                    await connection.StartAsync().ConfigureAwait(false);
+                    break;
+                }
+                catch (HttpRequestException)
+                {
+                    await Task.Delay(2000).ConfigureAwait(false);
+                }
+            }
+
             await connection.InvokeAsync("RegisterConnector", ConnectorName, metadata).ConfigureAwait(false);
         }
 
