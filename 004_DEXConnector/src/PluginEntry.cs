@@ -86,6 +86,13 @@ namespace RevitConnector
                 InitializationSDKDefaults(null, null, null, out _, suppressValidation);
                 this.ExchangeUpdateMonitor = new ExchangeUpdateMonitor(application);
                 SetBaseLogPath();
+                if (bool.TryParse(GetAppConfiguration().AppSettings.Settings["EnableTestHarness"]?.Value, out EnableTestHarness) && EnableTestHarness)
+                {
+                    handler = new ExternalEventAddinHandler();
+                    externalEvent = ExternalEvent.Create(handler);
+                    listener = new ExternalEventListener();
+                    listener.StartListening();
+                }
                 viewUpdater = new ViewUpdater(application.ActiveAddInId);
                 UpdaterRegistry.RegisterUpdater(viewUpdater);
                 _thisApp = this;
@@ -573,7 +580,9 @@ namespace RevitConnector
                 });
                 viewUpdater.InteropBridge = _uiManager.InteropBridge;
                 ((global::RevitConnector.RevitAPI.RevitAPI)revitAPI).InteropBridge = _uiManager.InteropBridge;
-                connectorDefaults.ConnectorAPI = new ConnectorAPI(_uiManager.InteropBridge);
+                var connectorAPI = new ConnectorAPI(_uiManager.InteropBridge);
+                connectorDefaults.ConnectorAPI = connectorAPI;
+                ConfigureSignal(uiapp, connectorAPI, client);
                 Logger?.Information("DEBUG is NOT active", "ShowForm");
             }
             else

@@ -21,7 +21,7 @@ namespace Report
             {
                 extent = new ExtentReports();
                 string dataValue = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-                string subDirectory = @"\TestResults\RevitConnector_TestHarnes_TestReport.html".TrimStart('\\');
+                string subDirectory = @"\TestResults\RevitConnector_TestHarnes_TestReport.html".TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar);
                 var spark = new ExtentSparkReporter(Path.Combine(dataValue, subDirectory));
                 extent.AttachReporter(spark);
                 extent.AddSystemInfo("Environment", Utilities.Env);

@@ -693,8 +693,7 @@ namespace BaseRevitConnector.TestHarness
             foreach (var geometryAsset1 in geometryAssetList.Values)
             {
 
-                renderStyleList = ((Node)geometryAsset1).GetChildrenByType<RenderStyleAsset>()
-                    .ToList();
+                renderStyleList.AddRange(((Node)geometryAsset1).GetChildrenByType<RenderStyleAsset>());
 
             }
             return renderStyleList;
@@ -839,7 +838,7 @@ namespace BaseRevitConnector.TestHarness
             {
                 if (dxElementParameter != null)
                 {
-                    dxElementParameterValue = dxElementParameter.Value;
+                    dxElementParameterValue = dxElementParameter.Value.Value;
                 }
 
                 switch (revitParams.StorageType)
@@ -1021,7 +1020,7 @@ namespace BaseRevitConnector.TestHarness
             var typeId = parameter.Definition.GetDataType().TypeId;
             if (string.IsNullOrEmpty(typeId))
             {
-                return (T)(object)parameter.AsInteger();
+                return (T)(object)(long)parameter.AsInteger();
             }
 
             var dataTypeName = typeId.Split(':')[1].Split('-')[0];
@@ -1053,7 +1052,7 @@ namespace BaseRevitConnector.TestHarness
             }
             else if (!dataTypeName.Contains("spec") && (parameter.StorageType == StorageType.Integer))
             {
-                return (T)(object)parameter.AsInteger();
+                return (T)(object)(long)parameter.AsInteger();
             }
             return (T)(object)parameter.AsValueString();
         }

@@ -55,8 +55,13 @@ namespace Autodesk.DataExchange.UI.TestHarness
             suppressUIArgs[args.GetType()] = args;
         }
 
+        /// <summary>
+        /// Creates an exchange as the UI does: its create panel first shows the connector's advanced create form (which
+        /// the connector reads when it validates the creation), then it asks for the exchange.
+        /// </summary>
         public async Task<ExchangeItem> CreateExchangeAsync(string name, string folderId, string projectId, string hubId)
         {
+            await SendAsync<GetCustomFormResponse>(new GetCustomFormRequest { FormId = CustomForm.Enums.CustomFormId.AdvancedCreateOptions });
             var response = await SendAsync<CreateExchangeResponse>(new CreateExchangeRequest
             {
                 Params = new CreateExchangeParams { ExchangeName = name, FolderId = folderId, ProjectId = projectId, HubId = hubId }

@@ -123,8 +123,7 @@ namespace BaseRevitConnector.TestHarness
                 }
                 else
                 {
-                    Utilities.GetCopyModel(model);
-                    _openDocumentHandler.ModelPath = model;
+                    _openDocumentHandler.ModelPath = Utilities.GetCopyModel(model);
                     _externalOpenDocumentEvent.Raise();
                     while (_openDocumentHandler.Document is null || !_openDocumentHandler.IsActiveViewSet)
                     {
@@ -167,7 +166,8 @@ namespace BaseRevitConnector.TestHarness
                    };
                     ValidateExchangeResponse? validateExchangeResponse = null;
 
-                    var loadExchangeResponse = Application.Current?.Dispatcher.InvokeAsync(async () =>
+                    // On Revit's main thread through Revit.Async: WPF's Application.Current.Dispatcher can't run here.
+                    var loadExchangeResponse = Revit.Async.RevitTask.RunAsync(async () =>
                     {
                         var exchangeItem = await _connectorAPI.LoadExchangeAsync(dataExchangeIdentifier).ConfigureAwait(false);
                         if (exchangeItem == null)
@@ -213,7 +213,7 @@ namespace BaseRevitConnector.TestHarness
                             return loadExchangeResponse;
                         }
                     });
-                    dxResponse = await loadExchangeResponse.Result;
+                    dxResponse = await loadExchangeResponse;
                     if (validateExchangeResponse != null)
                     {
                         dxResponse.Status = validateExchangeResponse.Status;
@@ -229,7 +229,7 @@ namespace BaseRevitConnector.TestHarness
             finally
             {
                 PluginEntry.IsSuppressWarning = false;
-                PluginEntry.IsLoadExchangeUsingTestHarness = true;
+                PluginEntry.IsLoadExchangeUsingTestHarness = false;
                 if (isDocumentOpened)
                 {
                     try

@@ -324,6 +324,11 @@ namespace BaseRevitConnector.TestHarness
                     }
                     request.Name = createDataExchangeRequest.Name;
                 }
+                else
+                {
+                    var stored = Globals.Exchanges.FirstOrDefault(e => e.Name == request.Name);
+                    exchangeItem = new ExchangeItem { ExchangeID = stored?.ExchangeID, ContainerID = stored?.CollectionID, HubId = stored?.HubId, Name = request.Name, FileVersion = stored?.FileVersionUrn };
+                }
                 var exchangeValidator = new ExchangeValidator(_client, _manager, "UpdateExchange", _application);
 
                 bool isValid = false;
@@ -356,7 +361,7 @@ namespace BaseRevitConnector.TestHarness
                         await RevitTask.RunAsync(async () =>
                         {
                             var previousVersion = exchangeItem.FileVersion;
-                            command.ModifyData(_application, request.Update[0]);
+                            command.ModifyData(_application, "Element");
                             exchangeItem = await _connectorAPI.UpdateExchangeAsync(request.Name).ConfigureAwait(false);
                             await Task.Delay(30000).ConfigureAwait(false);
                             if (previousVersion != exchangeItem.FileVersion)
@@ -382,7 +387,7 @@ namespace BaseRevitConnector.TestHarness
                         await RevitTask.RunAsync(async () =>
                         {
                             var previousVersion = exchangeItem.FileVersion;
-                            command.ModifyData(_application, request.Update[1]);
+                            command.ModifyData(_application, "InstanceParameter");
                             exchangeItem = await _connectorAPI.UpdateExchangeAsync(request.Name).ConfigureAwait(false);
                             await Task.Delay(30000).ConfigureAwait(false);
                             if (previousVersion != exchangeItem.FileVersion)
@@ -408,7 +413,7 @@ namespace BaseRevitConnector.TestHarness
                         await RevitTask.RunAsync(async () =>
                         {
                             var previousVersion = exchangeItem.FileVersion;
-                            command.ModifyData(_application, request.Update[2]);
+                            command.ModifyData(_application, "TypeParameter");
                             exchangeItem = await _connectorAPI.UpdateExchangeAsync(request.Name).ConfigureAwait(false);
                             await Task.Delay(30000).ConfigureAwait(false);
                             if (previousVersion != exchangeItem.FileVersion)
@@ -435,7 +440,7 @@ namespace BaseRevitConnector.TestHarness
                         await RevitTask.RunAsync(async () =>
                         {
                             var previousVersion = exchangeItem.FileVersion;
-                            command.ModifyData(_application, request.Update[3]);
+                            command.ModifyData(_application, "Generic");
                             exchangeItem = await _connectorAPI.UpdateExchangeAsync(request.Name).ConfigureAwait(false);
                             await Task.Delay(30000).ConfigureAwait(false);
                             if (previousVersion != exchangeItem.FileVersion)
