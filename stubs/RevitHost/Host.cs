@@ -16,22 +16,37 @@ namespace RevitHost;
 
 public sealed class Host : IAsyncDisposable
 {
-    /// <summary>The sample model: walls, doors and windows on a level, a default {3D} view and a plan (lengths in feet).</summary>
+    /// <summary>The sample model: walls, doors and windows of their types on a level, a default {3D} view and a plan (lengths in feet).</summary>
     public const string SampleModel = """
         {"title":"Sample","elements":[
           {"class":"Level","id":1001,"name":"Level 1","category":"OST_Levels"},
           {"class":"ViewFamilyType","id":1002,"name":"3D View","viewFamily":"ThreeDimensional"},
           {"class":"View3D","id":1003,"name":"{3D}","category":"OST_Views","viewType":"ThreeD","typeId":1002},
           {"class":"ViewPlan","id":1004,"name":"Level 1","category":"OST_Views","viewType":"FloorPlan","levelId":1001},
-          {"class":"Wall","id":1010,"name":"Wall 1","category":"OST_Walls","levelId":1001,"min":[0,0,0],"max":[30,0.5,10]},
-          {"class":"Wall","id":1011,"name":"Wall 2","category":"OST_Walls","levelId":1001,"min":[29.5,0,0],"max":[30,20,10]},
-          {"class":"Wall","id":1012,"name":"Wall 3","category":"OST_Walls","levelId":1001,"min":[0,19.5,0],"max":[30,20,10]},
-          {"class":"Wall","id":1013,"name":"Wall 4","category":"OST_Walls","levelId":1001,"min":[0,0,0],"max":[0.5,20,10]},
-          {"class":"FamilyInstance","id":1020,"name":"Door 1","category":"OST_Doors","levelId":1001,"min":[12,0,0],"max":[15,0.5,7],"instanced":true},
-          {"class":"FamilyInstance","id":1021,"name":"Door 2","category":"OST_Doors","levelId":1001,"min":[29.5,8,0],"max":[30,11,7],"instanced":true},
-          {"class":"FamilyInstance","id":1030,"name":"Window 1","category":"OST_Windows","levelId":1001,"min":[4,0,3],"max":[8,0.5,7],"instanced":true},
-          {"class":"FamilyInstance","id":1031,"name":"Window 2","category":"OST_Windows","levelId":1001,"min":[20,19.5,3],"max":[24,20,7],"instanced":true},
-          {"class":"FamilyInstance","id":1032,"name":"Window 3","category":"OST_Windows","levelId":1001,"min":[0,8,3],"max":[0.5,12,7],"instanced":true}
+          {"class":"WallType","id":1005,"name":"Generic - 8\"","category":"OST_Walls","kind":"Basic"},
+          {"class":"Family","id":1006,"name":"Single-Flush"},
+          {"class":"FamilySymbol","id":1007,"name":"36\" x 84\"","category":"OST_Doors","familyId":1006},
+          {"class":"Family","id":1008,"name":"Fixed"},
+          {"class":"FamilySymbol","id":1009,"name":"36\" x 48\"","category":"OST_Windows","familyId":1008},
+          {"class":"Wall","id":1010,"name":"Wall 1","category":"OST_Walls","typeId":1005,"levelId":1001,"min":[0,0,0],"max":[30,0.5,10]},
+          {"class":"Wall","id":1011,"name":"Wall 2","category":"OST_Walls","typeId":1005,"levelId":1001,"min":[29.5,0,0],"max":[30,20,10]},
+          {"class":"Wall","id":1012,"name":"Wall 3","category":"OST_Walls","typeId":1005,"levelId":1001,"min":[0,19.5,0],"max":[30,20,10]},
+          {"class":"Wall","id":1013,"name":"Wall 4","category":"OST_Walls","typeId":1005,"levelId":1001,"min":[0,0,0],"max":[0.5,20,10]},
+          {"class":"FamilyInstance","id":1020,"name":"Door 1","category":"OST_Doors","typeId":1007,"levelId":1001,"min":[12,0,0],"max":[15,0.5,7],"instanced":true},
+          {"class":"FamilyInstance","id":1021,"name":"Door 2","category":"OST_Doors","typeId":1007,"levelId":1001,"min":[29.5,8,0],"max":[30,11,7],"instanced":true},
+          {"class":"FamilyInstance","id":1030,"name":"Window 1","category":"OST_Windows","typeId":1009,"levelId":1001,"min":[4,0,3],"max":[8,0.5,7],"instanced":true},
+          {"class":"FamilyInstance","id":1031,"name":"Window 2","category":"OST_Windows","typeId":1009,"levelId":1001,"min":[20,19.5,3],"max":[24,20,7],"instanced":true},
+          {"class":"FamilyInstance","id":1032,"name":"Window 3","category":"OST_Windows","typeId":1009,"levelId":1001,"min":[0,8,3],"max":[0.5,12,7],"instanced":true}
+        ]}
+        """;
+
+    /// <summary>The default project template that Revit's installation ships: a level, its plan and a {3D} view.</summary>
+    public const string DefaultTemplate = """
+        {"title":"Default","elements":[
+          {"class":"Level","id":1001,"name":"Level 1","category":"OST_Levels"},
+          {"class":"ViewFamilyType","id":1002,"name":"3D View","viewFamily":"ThreeDimensional"},
+          {"class":"View3D","id":1003,"name":"{3D}","category":"OST_Views","viewType":"ThreeD","typeId":1002},
+          {"class":"ViewPlan","id":1004,"name":"Level 1","category":"OST_Views","viewType":"FloorPlan","levelId":1001}
         ]}
         """;
 
@@ -66,6 +81,8 @@ public sealed class Host : IAsyncDisposable
     {
         Directory.CreateDirectory(folder);
         var host = new Host(Path.GetFullPath(folder));
+        host.Application.DefaultProjectTemplate = Path.Combine(host.Folder, "Default.rte");
+        File.WriteAllText(host.Application.DefaultProjectTemplate, DefaultTemplate);
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DATAEXCHANGE_SERVICE_URL")))
         {
             host.service = await LocalDataExchangeService.StartAsync(Path.Combine(host.Folder, "service"));

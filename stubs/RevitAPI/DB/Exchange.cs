@@ -10,7 +10,8 @@
 // or ".../exchanges/{e}") is cut to its path and query and asked of the service found by env DATAEXCHANGE_SERVICE_URL
 // (default http://127.0.0.1:5080), with the signed-in user's token (AdWebServicesBase). Per element:
 // {"id":<unique id>,"name","category":<category name>,"type","family","transformation":[16, rows: basis X, Y, Z with
-//  the origin as 4th column],"instanceParameters"/"typeParameters":[{"schemaId","name","value","specName":<storage>}],
+//  the origin as 4th column],"instanceParameters"/"typeParameters":[{"schemaId","name","value" (a yes/no one as true or
+//  false),"specName":<storage>}],
 //  "geometries":[{"format":"Obj"}],"box":{"min","max"}} with lengths in feet; "box" is in the element's own coordinates.
 using System.Net.Http.Headers;
 using System.Text;
@@ -165,7 +166,8 @@ namespace Autodesk.Revit.DB
             new(element.ParameterList.Where(p => p.HasValue && p.StorageType != StorageType.ElementId && p.BuiltIn != BuiltInParameter.ALL_MODEL_URL)
                 .Select(p => (JsonNode)new JsonObject
                 {
-                    ["schemaId"] = p.GetTypeId().TypeId, ["name"] = p.Definition.Name, ["value"] = p.Write()["value"]?.DeepClone(), ["specName"] = p.StorageType.ToString(),
+                    ["schemaId"] = p.GetTypeId().TypeId, ["name"] = p.Definition.Name, ["specName"] = p.StorageType.ToString(),
+                    ["value"] = p.Definition.GetDataType() == SpecTypeId.Boolean.YesNo ? p.AsInteger() != 0 : p.Write()["value"]?.DeepClone(),
                 }).ToArray());
 
         private static void Apply(Element element, JsonObject item)
@@ -183,7 +185,7 @@ namespace Autodesk.Revit.DB
                 var parameter = element.LookupParameter((string)p["name"]) ?? element.AddParameter((string)p["name"], storage);
                 parameter.RawValue = p["value"] == null ? null : storage switch
                 {
-                    StorageType.Integer => (int)p["value"],
+                    StorageType.Integer => p["value"].GetValueKind() is System.Text.Json.JsonValueKind.True or System.Text.Json.JsonValueKind.False ? ((bool)p["value"] ? 1 : 0) : (int)p["value"],
                     StorageType.Double => (double)p["value"],
                     _ => p["value"].ToString(),
                 };

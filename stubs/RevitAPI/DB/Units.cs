@@ -1,6 +1,7 @@
 // Stand-in for Autodesk Revit's API (Autodesk.Revit.DB): units. Lengths are kept internally in feet, as the connector
 // expects; a document shows lengths in one display unit (feet unless its file says otherwise). The type ids are the
-// stand-in's own.
+// stand-in's own, but for integer and yes/no specs, which take the form "<namespace>:spec.<kind>-<version>" that the
+// connector's ExchangeValidator reads.
 namespace Autodesk.Revit.DB
 {
     public class ForgeTypeId : IEquatable<ForgeTypeId>
@@ -28,12 +29,12 @@ namespace Autodesk.Revit.DB
 
         public static class Int
         {
-            public static ForgeTypeId Integer => new ForgeTypeId("spec:int.integer");
+            public static ForgeTypeId Integer => new ForgeTypeId("autodesk.spec:spec.int64-1.0.0");
         }
 
         public static class Boolean
         {
-            public static ForgeTypeId YesNo => new ForgeTypeId("spec:bool.yesno");
+            public static ForgeTypeId YesNo => new ForgeTypeId("autodesk.spec:spec.bool-1.0.0");
         }
     }
 
