@@ -3,10 +3,12 @@ using System.Net.Http.Headers;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Autodesk.Revit.DB;
 using BaseRevitConnector.TestHarness;
 using DataExchangeService;
 using RevitHost;
+using TestHarnessServer;
 
 // The connector's jobs share one plug-in (Revit starts it once), its statics and the service's environment variable.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,14 +16,18 @@ using RevitHost;
 namespace RevitConnector.Tests;
 
 /// <summary>
-/// Revit's stand-in host starts the plug-in and runs the Data Exchange command; the tests act as the connector UI on
-/// the bridge's WebSocket (beside the UI stand-in the bridge launches) and as the person at Revit.
+/// Revit's stand-in host starts the plug-in, with its test harness enabled and pointed at the harness server stand-in,
+/// and runs the Data Exchange command; the tests act as the connector UI on the bridge's WebSocket (beside the UI
+/// stand-in the bridge launches), as the person at Revit and as the test harness.
 /// </summary>
 public sealed class ConnectorFixture : IAsyncLifetime
 {
+    private static readonly string PluginConfig = typeof(PluginEntry).Assembly.Location + ".config";
+    private string pluginSettings;
     public string Folder { get; } = Path.Combine(Path.GetTempPath(), "revit-connector-" + Guid.NewGuid().ToString("N"));
     public LocalDataExchangeService Service { get; private set; }
     public Host Host { get; private set; }
+    public HarnessServer Harness { get; private set; }
     public Ui Ui { get; private set; }
     public ConcurrentQueue<string> AdpData { get; } = new();
     private string uiConfig;
@@ -31,6 +37,10 @@ public sealed class ConnectorFixture : IAsyncLifetime
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(Folder, "config")).FullName);
         Service = await LocalDataExchangeService.StartAsync(Path.Combine(Folder, "service"));
         Environment.SetEnvironmentVariable("DATAEXCHANGE_SERVICE_URL", Service.Url);
+        Harness = await HarnessServer.StartAsync();
+        pluginSettings = File.ReadAllText(PluginConfig);
+        File.WriteAllText(PluginConfig, Regex.Replace(pluginSettings, "(EnableTestHarness|TestHarnessServerURL)(\" value=)\"[^\"]*\"",
+            m => m.Groups[1].Value + m.Groups[2].Value + (m.Groups[1].Value == "EnableTestHarness" ? "\"true\"" : $"\"{Harness.Url}\"")));
         Host = await Host.StartAsync(Folder);
         Host.Application.AdpDataSent += (_, data) => AdpData.Enqueue(data);
         await Host.OpenAsync();
@@ -48,13 +58,21 @@ public sealed class ConnectorFixture : IAsyncLifetime
     public async Task DisposeAsync()
     {
         await Host.DisposeAsync();
+        File.WriteAllText(PluginConfig, pluginSettings);
+        await Harness.DisposeAsync();
         await Service.DisposeAsync();
         File.Delete(uiConfig);
         Directory.Delete(Folder, true);
     }
 }
 
-public class ConnectorJobTests(ConnectorFixture fixture) : IClassFixture<ConnectorFixture>
+[CollectionDefinition("Connector")]
+public class ConnectorCollection : ICollectionFixture<ConnectorFixture>
+{
+}
+
+[Collection("Connector")]
+public class ConnectorJobTests(ConnectorFixture fixture)
 {
     private const string CreateForm = "advanced-create-options", LoadForm = "advanced-load-options";
     private Host Host => fixture.Host;
