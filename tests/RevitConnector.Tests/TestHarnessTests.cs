@@ -64,11 +64,12 @@ public class TestHarnessTests(ConnectorFixture fixture)
             File.Delete(Report);
         }
 
-        await HarnessServer.SendPipeCommandAsync("FlushReportCommand");
-        for (int waited = 0; !File.Exists(Report); waited += 100)
+        // (The plug-in makes its report just after it registered with the harness.)
+        for (int waited = 0; !File.Exists(Report); waited += 500)
         {
             Assert.True(waited < 10000, "no report");
-            await Task.Delay(100);
+            await HarnessServer.SendPipeCommandAsync("FlushReportCommand");
+            await Task.Delay(500);
         }
 
         fixture.Ui.Events.Clear();
