@@ -5,7 +5,8 @@
 // filter; rooms only when ExportRooms) to the exchange on the local Data Exchange service: their data as the exchange's
 // elements, in the form the Data Exchange SDK stand-in reads (top of stubs/DataExchangeSDK/DataModels.cs), and their
 // boxes as the exchange's geometry file, an OBJ with one object per element. Import/Update read the elements back and
-// create, or update, elements; each one keeps the exchange element's id in its URL parameter (ALL_MODEL_URL).
+// create, or update, elements (a parameter is made again as the built-in one its schema id names, a true/false one as
+// yes/no); each one keeps the exchange element's id in its URL parameter (ALL_MODEL_URL).
 // The cloud URL the connector builds (".../exchange/v1/collections/{c}/exchanges?filters=attribute.exchangeFileUrn==<urn>"
 // or ".../exchanges/{e}") is cut to its path and query and asked of the service found by env DATAEXCHANGE_SERVICE_URL
 // (default http://127.0.0.1:5080), with the signed-in user's token (AdWebServicesBase). Per element:
@@ -182,10 +183,14 @@ namespace Autodesk.Revit.DB
             foreach (JsonObject p in (JsonArray)item["instanceParameters"] ?? new JsonArray())
             {
                 var storage = Enum.TryParse<StorageType>((string)p["specName"], out var st) ? st : StorageType.String;
-                var parameter = element.LookupParameter((string)p["name"]) ?? element.AddParameter((string)p["name"], storage);
+                var yesNo = p["value"]?.GetValueKind() is System.Text.Json.JsonValueKind.True or System.Text.Json.JsonValueKind.False;
+                var schema = (string)p["schemaId"] ?? string.Empty;
+                var builtIn = schema.StartsWith("parameter:") && Enum.TryParse<BuiltInParameter>(schema["parameter:".Length..], out var b) ? b : BuiltInParameter.INVALID;
+                var parameter = element.LookupParameter((string)p["name"])
+                    ?? element.AddParameter((string)p["name"], storage, builtIn: builtIn, dataType: yesNo ? SpecTypeId.Boolean.YesNo : null);
                 parameter.RawValue = p["value"] == null ? null : storage switch
                 {
-                    StorageType.Integer => p["value"].GetValueKind() is System.Text.Json.JsonValueKind.True or System.Text.Json.JsonValueKind.False ? ((bool)p["value"] ? 1 : 0) : (int)p["value"],
+                    StorageType.Integer => yesNo ? ((bool)p["value"] ? 1 : 0) : (int)p["value"],
                     StorageType.Double => (double)p["value"],
                     _ => p["value"].ToString(),
                 };
