@@ -47,13 +47,13 @@ public sealed class HarnessServer : IAsyncDisposable
     /// <summary>The hub's URL, the connector's TestHarnessServerURL: "http://127.0.0.1:port/testharness".</summary>
     public string Url { get; private set; }
 
-    /// <summary>The connection of the connector that registered last, and its name.</summary>
-    public string ConnectionId { get; private set; }
+    // The connection of the connector that registered last, and its name.
+    private string ConnectionId { get; set; }
 
-    public string ConnectorName { get; private set; }
+    private string ConnectorName { get; set; }
 
-    /// <summary>What the connectors sent, in order (errors too).</summary>
-    public List<HarnessMessage> Messages { get; } = new();
+    // What the connectors sent, in order (errors too).
+    private List<HarnessMessage> Messages { get; } = new();
 
     private TextWriter Log { get; }
 
@@ -107,8 +107,8 @@ public sealed class HarnessServer : IAsyncDisposable
         }
     }
 
-    /// <summary>A request with the fields every scenario carries (Model: a model file, or "Empty model").</summary>
-    public JsonObject Request(string testName, string model = null) => new()
+    // A request with the fields every scenario carries (Model: a model file, or "Empty model").
+    private JsonObject Request(string testName, string model = null) => new()
     {
         ["executionId"] = Guid.NewGuid().ToString(),
         ["testId"] = testName + "-" + Interlocked.Increment(ref sequence),
@@ -152,8 +152,8 @@ public sealed class HarnessServer : IAsyncDisposable
         return RunAsync("LoadDataExchange", request);
     }
 
-    /// <summary>Sends the scenario to the connector and answers what it answered.</summary>
-    public async Task<ScenarioRun> RunAsync(string scenario, JsonObject request)
+    // Sends the scenario to the connector and answers what it answered.
+    private async Task<ScenarioRun> RunAsync(string scenario, JsonObject request)
     {
         await WaitForConnectorAsync();
         Log.WriteLine($"harness: sending {scenario} {request.ToJsonString()}");
