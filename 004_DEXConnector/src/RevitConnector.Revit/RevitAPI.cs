@@ -254,7 +254,7 @@ internal class RevitAPI : IRevitAPI
         try
         {
             var view = new FilteredElementCollector(document).OfClass(typeof(View)).Cast<View>().FirstOrDefault(view => view.Id.ToString() == view3dId);
-            return view == null ? null : view is View3D view3d ? new RevitView3D(view3d) : new RevitView(view);
+            return view == null ? null : (IRevitView)RevitDocument.WrapElement(view);
         }
         catch (Exception e)
         {

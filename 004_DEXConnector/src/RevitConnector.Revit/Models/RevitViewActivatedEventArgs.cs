@@ -1,4 +1,3 @@
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI.Events;
 using RevitConnector.RevitAPI.Interfaces;
 
@@ -38,10 +37,5 @@ internal class RevitViewActivatedEventArgs : IViewActivatedEventArgs
         return (T)(object)ViewActivatedEventArgs;
     }
 
-    private static IRevitView Wrap(View view) => view switch
-    {
-        null => null,
-        View3D view3D => new RevitView3D(view3D),
-        _ => new RevitView(view),
-    };
+    private static IRevitView Wrap(View view) => view is null ? null : (IRevitView)Models.RevitDocument.WrapElement(view);
 }
