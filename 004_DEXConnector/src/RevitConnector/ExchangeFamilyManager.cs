@@ -167,7 +167,7 @@ internal class ExchangeFamilyManager
             using (var transaction = _revitAPI.Factory.CreateTransaction(familyDocument, "Update Exchange in Family"))
             {
                 transaction.Start();
-                var updateResult = familyDocument.UpdateInFamily(exchangeItem.ExchangeID, exchangeFiles);
+                var updateResult = familyDocument.UpdateInFamily(exchangeItem.ExchangeID, exchangeFiles, true);
 
                 if (updateResult == null || updateResult.Count == 0)
                 {

@@ -45,7 +45,8 @@ internal interface IRevitDocument
 
     List<(IRevitElementId iElementId, string exchangeId)> UpdateInFamily(
         string exchangeId,
-        Dictionary<string, List<string>> exchangeFiles
+        Dictionary<string, List<string>> exchangeFiles,
+        bool centerAtOrigin = false
     );
 
     (List<(IRevitElementId iElementId, string exchangeId)> newElementIds, IXYZProxy exchangeGeometryCenter) ImportInFamily(

@@ -155,7 +155,7 @@ namespace RevitConnector.RevitAPI.Models
     /// Re-import specific exchange files and swap in-place in an already-loaded Family.
     /// </summary>
     public List<(IRevitElementId iElementId, string exchangeId)> UpdateInFamily(
-        string exchangeId, Dictionary<string, List<string>> exchangeFiles)
+        string exchangeId, Dictionary<string, List<string>> exchangeFiles, bool centerAtOrigin = false)
     {
         // 1. Load old exchange entries
         var oldExchangeEntries = this.GetFamilyElementExchangeMap(exchangeId);
@@ -193,9 +193,9 @@ namespace RevitConnector.RevitAPI.Models
             }
         }
 
-        // Centre the new geometry at the origin, as ImportInFamily did when the family was created
+        // Centre the new geometry at the origin when asked, as ImportInFamily does when the family is created
         var newIds = newIdPairs.Select(p => p.iElementId).ToList();
-        var center = newIds.Count > 0 ? GetElementsBoundingBoxCenter(newIds) : null;
+        var center = centerAtOrigin && newIds.Count > 0 ? GetElementsBoundingBoxCenter(newIds) : null;
         if (center != null)
             TransformElements(newIds, center, new XYZProxy(0, 0, 0));
 
