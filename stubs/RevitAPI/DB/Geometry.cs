@@ -105,6 +105,19 @@ namespace Autodesk.Revit.DB
     {
         public XYZ Min { get; set; }
         public XYZ Max { get; set; }
+
+        /// <summary>The axis-aligned box around the points, or null when there are none.</summary>
+        internal static BoundingBoxXYZ Around(IEnumerable<XYZ> points)
+        {
+            var all = points.ToList();
+            return all.Count == 0
+                ? null
+                : new BoundingBoxXYZ
+                {
+                    Min = new XYZ(all.Min(p => p.X), all.Min(p => p.Y), all.Min(p => p.Z)),
+                    Max = new XYZ(all.Max(p => p.X), all.Max(p => p.Y), all.Max(p => p.Z)),
+                };
+        }
     }
 
     public class Outline
@@ -173,12 +186,8 @@ namespace Autodesk.Revit.DB
 
         public GeometryElement GetInstanceGeometry()
         {
-            var a = Transform.OfPoint(_symbol.Min);
-            var b = Transform.OfPoint(_symbol.Max);
-            return new GeometryElement(new List<GeometryObject>
-            {
-                new Solid(new XYZ(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z)), new XYZ(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z))),
-            });
+            var box = BoundingBoxXYZ.Around(new[] { Transform.OfPoint(_symbol.Min), Transform.OfPoint(_symbol.Max) });
+            return new GeometryElement(new List<GeometryObject> { new Solid(box.Min, box.Max) });
         }
     }
 

@@ -172,14 +172,8 @@ namespace Autodesk.Revit.DB
 
         public override BoundingBoxXYZ get_BoundingBox(View view)
         {
-            var boxes = GetMemberIds().Select(id => Document.GetElement(id).get_BoundingBox(view)).Where(b => b != null).ToList();
-            return boxes.Count == 0
-                ? null
-                : new BoundingBoxXYZ
-                {
-                    Min = new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
-                    Max = new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z)),
-                };
+            return BoundingBoxXYZ.Around(GetMemberIds().Select(id => Document.GetElement(id).get_BoundingBox(view)).Where(b => b != null)
+                .SelectMany(b => new[] { b.Min, b.Max }));
         }
     }
 
