@@ -154,10 +154,10 @@ namespace Autodesk.Revit.DB
                     t.BasisZ.X, t.BasisZ.Y, t.BasisZ.Z, t.Origin.Z, 0, 0, 0, 1);
             }
 
-            var box = element.Instanced ? (element.LocalMin, element.LocalMax) : (element.get_BoundingBox(null)?.Min, element.get_BoundingBox(null)?.Max);
-            if (box.Item1 != null)
+            var box = element.Instanced ? new BoundingBoxXYZ { Min = element.LocalMin, Max = element.LocalMax } : element.get_BoundingBox(null);
+            if (box?.Min != null)
             {
-                o["box"] = new JsonObject { ["min"] = Json.Point(box.Item1), ["max"] = Json.Point(box.Item2) };
+                o["box"] = new JsonObject { ["min"] = Json.Point(box.Min), ["max"] = Json.Point(box.Max) };
             }
 
             return o;
