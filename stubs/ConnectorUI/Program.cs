@@ -42,8 +42,7 @@ internal class ConnectorUi
         LocalFolder = "urn:adsk.wipprod:fs.folder:co.local-project-files", LocalFolderPath = "Project Files";
 
     private readonly JsonObject config;
-    private readonly ClientWebSocket socket = new();
-    private readonly SemaphoreSlim sending = new(1, 1);
+    private readonly BridgeConnection bridge;
     private static readonly JsonSerializerOptions Readable = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     private readonly Dictionary<string, (TaskCompletionSource<JsonObject> Answer, string Command)> pending = new();
     private readonly List<JsonObject> exchanges = new();
@@ -57,6 +56,7 @@ internal class ConnectorUi
     public ConnectorUi(JsonObject config)
     {
         this.config = config;
+        bridge = new BridgeConnection((string)config["connectionString"]);
         commands = new()
         {
             ["token"] = ("token", 0, w => Request("GetAccessTokenRequest")),
@@ -113,11 +113,10 @@ internal class ConnectorUi
 
     public async Task RunAsync()
     {
-        var url = new Uri(Regex.Replace((string)config["connectionString"], "^http", "ws"));
         Print($"Connector UI stand-in for {config["connectorName"]} {config["connectorVersion"]} in {config["hostApplicationName"]} {config["hostApplicationVersion"]}");
         Print($"mode {config["applicationMode"]}, environment {config["environment"]}, features {config["featureCapabilities"]?.ToJsonString()}");
-        Print($"connecting to {url}");
-        await socket.ConnectAsync(url, CancellationToken.None);
+        Print($"connecting to {bridge.Url}");
+        await bridge.ConnectAsync();
         Print("connected; type \"help\" for the commands");
 
         _ = Task.Run(ReceiveAsync);
@@ -127,28 +126,9 @@ internal class ConnectorUi
 
     private async Task ReceiveAsync()
     {
-        var buffer = new byte[64 * 1024];
         try
         {
-            while (socket.State == WebSocketState.Open)
-            {
-                using var data = new MemoryStream();
-                WebSocketReceiveResult result;
-                do
-                {
-                    result = await socket.ReceiveAsync(buffer, CancellationToken.None);
-                    data.Write(buffer, 0, result.Count);
-                }
-                while (!result.EndOfMessage && result.MessageType != WebSocketMessageType.Close);
-
-                if (result.MessageType == WebSocketMessageType.Close)
-                {
-                    await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "closed by the bridge", CancellationToken.None);
-                    break;
-                }
-
-                Handle(JsonNode.Parse(data.ToArray()).AsObject());
-            }
+            await bridge.ReceiveAsync(Handle);
         }
         catch (Exception e)
         {
@@ -244,7 +224,7 @@ internal class ConnectorUi
     {
         if (words[0] == "quit")
         {
-            await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "quit", CancellationToken.None);
+            await bridge.CloseAsync("quit");
             closed.TrySetResult();
             return;
         }
@@ -272,15 +252,7 @@ internal class ConnectorUi
         }
 
         Print($"request {request["messageType"]} {id}");
-        await sending.WaitAsync();
-        try
-        {
-            await socket.SendAsync(Encoding.UTF8.GetBytes(request.ToJsonString()), WebSocketMessageType.Binary, true, CancellationToken.None);
-        }
-        finally
-        {
-            sending.Release();
-        }
+        await bridge.SendAsync(request);
 
         if (wait)
         {
@@ -385,4 +357,63 @@ internal class ConnectorUi
             }
         }
     }
+}
+
+/// <summary>
+/// The UI's end of the bridge's WebSocket (the connection string of the bridge's configuration file, http turned into
+/// ws): JSON messages in binary frames, sent one at a time.
+/// </summary>
+public sealed class BridgeConnection
+{
+    private readonly ClientWebSocket socket = new();
+    private readonly SemaphoreSlim sending = new(1, 1);
+
+    public BridgeConnection(string connectionString)
+    {
+        Url = new Uri(Regex.Replace(connectionString, "^http", "ws"));
+    }
+
+    public Uri Url { get; }
+
+    public Task ConnectAsync() => socket.ConnectAsync(Url, CancellationToken.None);
+
+    public async Task SendAsync(JsonObject message)
+    {
+        await sending.WaitAsync();
+        try
+        {
+            await socket.SendAsync(Encoding.UTF8.GetBytes(message.ToJsonString()), WebSocketMessageType.Binary, true, CancellationToken.None);
+        }
+        finally
+        {
+            sending.Release();
+        }
+    }
+
+    /// <summary>Hands each message received to <paramref name="handle"/> until the bridge closes the connection (the close is answered).</summary>
+    public async Task ReceiveAsync(Action<JsonObject> handle)
+    {
+        var buffer = new byte[64 * 1024];
+        while (socket.State == WebSocketState.Open)
+        {
+            using var data = new MemoryStream();
+            WebSocketReceiveResult result;
+            do
+            {
+                result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                data.Write(buffer, 0, result.Count);
+            }
+            while (!result.EndOfMessage && result.MessageType != WebSocketMessageType.Close);
+
+            if (result.MessageType == WebSocketMessageType.Close)
+            {
+                await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "closed by the bridge", CancellationToken.None);
+                return;
+            }
+
+            handle(JsonNode.Parse(data.ToArray()).AsObject());
+        }
+    }
+
+    public Task CloseAsync(string reason) => socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, reason, CancellationToken.None);
 }

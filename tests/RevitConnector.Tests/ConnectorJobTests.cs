@@ -1,11 +1,10 @@
 using System.Collections.Concurrent;
 using System.Net.Http.Headers;
-using System.Net.WebSockets;
-using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Autodesk.Revit.DB;
 using BaseRevitConnector.TestHarness;
+using ConnectorUIStandIn;
 using DataExchangeService;
 using RevitHost;
 using TestHarnessServer;
@@ -310,17 +309,22 @@ public class ConnectorJobTests(ConnectorFixture fixture)
 /// <summary>The connector UI's end of the bridge's WebSocket: requests answered by messageId; host events kept in order.</summary>
 public sealed class Ui
 {
-    private readonly ClientWebSocket socket = new();
     private readonly ConcurrentDictionary<string, TaskCompletionSource<JsonObject>> waiting = new();
+    private readonly BridgeConnection bridge;
     private int lastId;
+
+    private Ui(string connectionString)
+    {
+        bridge = new BridgeConnection(connectionString);
+    }
 
     public ConcurrentQueue<JsonObject> Events { get; } = new();
 
     public static async Task<Ui> ConnectAsync(string connectionString)
     {
-        var ui = new Ui();
-        await ui.socket.ConnectAsync(new Uri("ws" + connectionString[4..]), CancellationToken.None);
-        _ = Task.Run(ui.ReceiveAsync);
+        var ui = new Ui(connectionString);
+        await ui.bridge.ConnectAsync();
+        _ = Task.Run(() => ui.bridge.ReceiveAsync(ui.Receive));
         return ui;
     }
 
@@ -330,7 +334,7 @@ public sealed class Ui
         request["messageType"] = messageType;
         request["messageId"] = id;
         var answer = waiting[id] = new TaskCompletionSource<JsonObject>(TaskCreationOptions.RunContinuationsAsynchronously);
-        await socket.SendAsync(Encoding.UTF8.GetBytes(request.ToJsonString()), WebSocketMessageType.Binary, true, CancellationToken.None);
+        await bridge.SendAsync(request);
         return await answer.Task.WaitAsync(TimeSpan.FromSeconds(60));
     }
 
@@ -350,34 +354,15 @@ public sealed class Ui
         }
     }
 
-    private async Task ReceiveAsync()
+    private void Receive(JsonObject message)
     {
-        var buffer = new byte[1 << 16];
-        while (socket.State == WebSocketState.Open)
+        if (waiting.TryRemove((string)message["messageId"] ?? string.Empty, out var answer))
         {
-            using var data = new MemoryStream();
-            WebSocketReceiveResult result;
-            do
-            {
-                result = await socket.ReceiveAsync(buffer, CancellationToken.None);
-                data.Write(buffer, 0, result.Count);
-            }
-            while (!result.EndOfMessage && result.MessageType != WebSocketMessageType.Close);
-            if (result.MessageType == WebSocketMessageType.Close)
-            {
-                await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                return;
-            }
-
-            var message = JsonNode.Parse(data.ToArray()).AsObject();
-            if (waiting.TryRemove((string)message["messageId"] ?? string.Empty, out var answer))
-            {
-                answer.TrySetResult(message);
-            }
-            else
-            {
-                Events.Enqueue(message);
-            }
+            answer.TrySetResult(message);
+        }
+        else
+        {
+            Events.Enqueue(message);
         }
     }
 }
