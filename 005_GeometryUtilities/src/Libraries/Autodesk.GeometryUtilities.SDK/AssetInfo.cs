@@ -60,16 +60,7 @@ namespace Autodesk.GeometryUtilities.SDK
             {
                 if (string.IsNullOrEmpty(Path))
                     return IsInMemoryGeometryObject ? "ttmesh" : string.Empty;
-                switch (SourceType)
-                {
-                    case SourceType.FDX:
-                    case SourceType.SMB: return "stp";
-                    case SourceType.STEP:
-                    case SourceType.IFC: return "smb";
-                    case SourceType.OBJ: return "ttmesh";
-                    case SourceType.TTMESH: return "obj";
-                    default: return string.Empty;
-                }
+                return ConvertOptions.GetOutputFormat(Path, null);
             }
         }
 

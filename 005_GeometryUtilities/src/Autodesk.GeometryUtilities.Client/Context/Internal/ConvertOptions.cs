@@ -273,7 +273,7 @@ internal class ConvertOptions
         };
     }
 
-    private string GetOutputFormat(string sourcePath, string target)
+    internal static string GetOutputFormat(string sourcePath, string target)
     {
         string outputFormat = string.Empty;
         switch (Path.GetExtension(sourcePath).ToLower())
