@@ -1157,16 +1157,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     var bodyInfos = client.SourceBodyInfo(new AutoGen.ConversionAPI.FileSourceSpec { Path = fileTarget.Path });
                     foreach (var bi in bodyInfos)
                     {
-                        bodyInfoListFromTarget.Add(new BodyInfoMsg
-                        {
-                            Id = bi.BodyId ?? string.Empty,
-                            BodyType = bi.Type switch
-                            {
-                                AutoGen.ConversionAPI.BodyType.BRep => 0,
-                                AutoGen.ConversionAPI.BodyType.Mesh => 1,
-                                _ => 2,
-                            }
-                        });
+                        bodyInfoListFromTarget.Add(ToBodyInfoMsg(bi));
                     }
                 }
                 catch
