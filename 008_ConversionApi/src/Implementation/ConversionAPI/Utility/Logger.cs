@@ -65,7 +65,7 @@ public class Logger
     public void Log(Level level, string message, Exception? exception = null, string? identifier = null) 
     {
         LogException(exception);
-        InnerLog(level, identifier == null ? message : $"[{identifier}] {message}");
+        InnerLog(level, message);
     }
     private void LogException(Exception? exception)
     {
