@@ -12,8 +12,16 @@ public enum MessageContext
     Command
 }
 
+/// <summary>
+/// A message; its type is the name of its class (a request read from the UI takes the type it came with).
+/// </summary>
 public abstract class BaseMessage : IMessage
 {
+    protected BaseMessage()
+    {
+        MessageType = GetType().Name;
+    }
+
     public string MessageId { get; set; }
 
     public string MessageType { get; set; }
@@ -26,11 +34,6 @@ public abstract class BaseMessage : IMessage
 /// </summary>
 public class BaseRequest : BaseMessage
 {
-    public BaseRequest()
-    {
-        MessageType = GetType().Name;
-    }
-
     public MessageContext Context { get; set; } = MessageContext.Query;
 }
 
@@ -53,7 +56,6 @@ public abstract class BaseResponse : BaseMessage
     protected BaseResponse(IMessage request)
     {
         MessageId = request?.MessageId;
-        MessageType = GetType().Name;
     }
 }
 

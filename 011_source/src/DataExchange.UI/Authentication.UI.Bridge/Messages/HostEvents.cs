@@ -13,7 +13,6 @@ public static class HostEvents
         protected HostEvent()
         {
             MessageId = Guid.NewGuid().ToString();
-            MessageType = GetType().Name;
         }
     }
 
