@@ -37,13 +37,8 @@ public sealed class DataExchangeServiceFixture : IAsyncLifetime
     // What the host's exporter does: puts element data on the exchange, which makes a new version.
     public async Task PutElementsAsync(string collectionId, string exchangeId, string json)
     {
-        using var http = new HttpClient();
-        using var request = new HttpRequestMessage(HttpMethod.Put, $"{Service.Url}/v1/collections/{collectionId}/exchanges/{exchangeId}/elements")
-        {
-            Content = new StringContent(json)
-        };
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", "host");
-        (await http.SendAsync(request)).EnsureSuccessStatusCode();
+        using var http = Exchanges(collectionId);
+        (await http.PutAsync($"{exchangeId}/elements", new StringContent(json))).EnsureSuccessStatusCode();
     }
 }
 
