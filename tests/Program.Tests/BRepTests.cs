@@ -34,7 +34,7 @@ public class BRepTests
     private static Vector3d Direction(Autodesk.GeometryUtilities.BRepAPI.Vertex from, Autodesk.GeometryUtilities.BRepAPI.Vertex to) =>
         new Vector3d(to.Position.X - from.Position.X, to.Position.Y - from.Position.Y, to.Position.Z - from.Position.Z);
 
-    private static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "BRepTests_" + Guid.NewGuid().ToString("N"))).FullName;
+    private static string NewFolder() => TranslatorTests.NewFolder();
 
     [Fact]
     public void BodyIsBuiltAndValidated()
