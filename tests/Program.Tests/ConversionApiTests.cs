@@ -209,26 +209,34 @@ public class ConversionApiExchangeTests(DataExchangeServiceFixture service)
 [Collection("Process cancellation")]
 public class ConversionApiCancellationTests
 {
+    // A few rounds: each cancel must leave the next conversion in the same process alone.
     [Fact]
     public void CancelTranslationStopsARunningConversion()
     {
-        string folder = TranslatorTests.NewFolder(), log = Path.Combine(folder, "client.log");
-        var client = new Client(folder);
-        client.Context.TranslatorFileTimeoutPeriod = 120;
-        ((FullContext)client.Context).TranslationCancellationTesting = true;
-        client.Context.Logger.LogTarget = Logger.Target.File;
-        client.Context.Logger.LogFile = log;
-        client.Context.Logger.LogLevel = Logger.Level.Info;
-        var clock = Stopwatch.StartNew();
-        var run = Task.Run(() => ConversionApiTests.Convert(client, new FileSourceSpec { Path = TranslatorTests.WriteObj(folder) }, DataFormat.TTMESH));
+        for (int round = 0; round < 12; round++)
+        {
+            string folder = TranslatorTests.NewFolder(), log = Path.Combine(folder, "client.log");
+            var client = new Client(folder);
+            client.Context.TranslatorFileTimeoutPeriod = 120;
+            ((FullContext)client.Context).TranslationCancellationTesting = true;
+            client.Context.Logger.LogTarget = Logger.Target.File;
+            client.Context.Logger.LogFile = log;
+            client.Context.Logger.LogLevel = Logger.Level.Info;
+            var clock = Stopwatch.StartNew();
+            var run = Task.Run(() => ConversionApiTests.Convert(client, new FileSourceSpec { Path = TranslatorTests.WriteObj(folder) }, DataFormat.TTMESH));
 
-        while (!(File.Exists(log) && File.ReadAllText(log).Contains("Running DesignTranslator")) && clock.Elapsed < TimeSpan.FromSeconds(30))
-            Thread.Sleep(20);
-        client.CancelTranslation();
+            while (!(File.Exists(log) && File.ReadAllText(log).Contains("Running DesignTranslator")) && clock.Elapsed < TimeSpan.FromSeconds(30))
+                Thread.Sleep(20);
+            Thread.Sleep(round % 6 * 50); // another moment of the translator's run each round
+            client.CancelTranslation();
 
-        var error = Assert.Throws<AggregateException>(() => run.Wait(TimeSpan.FromSeconds(60)));
-        Assert.IsType<GeometryConversionException>(error.InnerException);
-        Assert.Contains("cancel requested", File.ReadAllText(log));
-        Assert.False(File.Exists(Path.Combine(folder, "part.ttmesh")));
+            var error = Assert.Throws<AggregateException>(() => run.Wait(TimeSpan.FromSeconds(60)));
+            Assert.IsType<GeometryConversionException>(error.InnerException);
+            Assert.Contains("cancel requested", File.ReadAllText(log));
+            Assert.False(File.Exists(Path.Combine(folder, "part.ttmesh")));
+
+            var next = ConversionApiTests.Convert(new Client(folder), new FileSourceSpec { Path = Path.Combine(folder, "part.obj") }, DataFormat.TTMESH);
+            Assert.Equal(ConversionStatus.Succeeded, next.Status);
+        }
     }
 }

@@ -33,7 +33,7 @@ namespace Autodesk.NativeInterop
         }
         public static void Cancel(Process? process, int timeout = 5000)
         {
-            if (process == null || process.HasExited)
+            if (process == null || HasExited(process))
             {
                 return;
             }
@@ -65,6 +65,23 @@ namespace Autodesk.NativeInterop
                 Remove(processId);
                 throw new GeneralException($"Failed to cancel process {processId}.", ex);
             }
+        }
+
+        // A process that is gone or disposed counts as exited, and leaves the list.
+        private static bool HasExited(Process process)
+        {
+            try
+            {
+                if (!process.HasExited) return false;
+            }
+            catch (InvalidOperationException)
+            {
+            }
+            foreach (var entry in runningProcesses.Where(entry => entry.Value == process))
+            {
+                Remove(entry.Key);
+            }
+            return true;
         }
     }
 }

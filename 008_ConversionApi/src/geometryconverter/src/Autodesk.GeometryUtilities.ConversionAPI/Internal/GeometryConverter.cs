@@ -123,11 +123,17 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 catch (Exception ex)
                 {
                     // Catch-all for unexpected exceptions to ensure processes are cancelled.
-                    ProcessManager.CancelAll();
-                    context.Logger.Log(Logger.Level.Error,
-                        string.Format(LogMessages.GeometryExchangeUnexpectedError, ex), identifier: null);
-                    translationsFinished = true;
-                    cancelMonitoringTask.Wait();
+                    try
+                    {
+                        ProcessManager.CancelAll();
+                        context.Logger.Log(Logger.Level.Error,
+                            string.Format(LogMessages.GeometryExchangeUnexpectedError, ex), identifier: null);
+                    }
+                    finally
+                    {
+                        translationsFinished = true;
+                        cancelMonitoringTask.Wait();
+                    }
                     throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedErrorLog, ex);
                 }
             }
@@ -162,11 +168,17 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                 catch (Exception ex)
                 {
                     // Catch-all for unexpected exceptions to ensure processes are cancelled.
-                    ProcessManager.CancelAll();
-                    context.Logger.Log(Logger.Level.Error,
-                        string.Format(LogMessages.GeometryExchangeUnexpectedError, ex), identifier: null);
-                    translationsFinished = true;
-                    cancelMonitoringTask.Wait();
+                    try
+                    {
+                        ProcessManager.CancelAll();
+                        context.Logger.Log(Logger.Level.Error,
+                            string.Format(LogMessages.GeometryExchangeUnexpectedError, ex), identifier: null);
+                    }
+                    finally
+                    {
+                        translationsFinished = true;
+                        cancelMonitoringTask.Wait();
+                    }
                     throw new GeometryConversionException(LogMessages.GeometryExchangeUnexpectedErrorLog, ex);
                 }
             }
