@@ -51,7 +51,8 @@ namespace Autodesk.DataExchange
 
     /// <summary>
     /// Options with working defaults: a log file and a JSON storage file under ConnectorRootPath, the local hub as
-    /// hosting provider and the local user's sign-in.
+    /// hosting provider, the local user's sign-in and an update check every minute (the environment variable
+    /// DATAEXCHANGE_UPDATE_CHECK_FREQUENCY gives other minutes; 0 = off).
     /// </summary>
     public class SDKOptionsDefaultSetup : SDKOptions
     {
@@ -61,6 +62,8 @@ namespace Autodesk.DataExchange
             Storage = new JsonFileStorage(this);
             HostingProvider = new LocalHostingProvider(this);
             AuthProvider = new Authentication.LocalAuth();
+            UpdateCheckFrequency = double.TryParse(Environment.GetEnvironmentVariable("DATAEXCHANGE_UPDATE_CHECK_FREQUENCY"),
+                System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double minutes) ? minutes : 1;
         }
     }
 
@@ -73,6 +76,7 @@ namespace Autodesk.DataExchange
         {
             SDKOptions = sdkOptions ?? throw new ArgumentNullException(nameof(sdkOptions));
             service = new ServiceConnection(() => SDKOptions.AuthProvider?.GetAuthToken());
+            EventsController = new EventsController(service);
             SessionManager.GetInstance().Analytics = sdkOptions.AdpAnalytics;
         }
 
@@ -81,7 +85,7 @@ namespace Autodesk.DataExchange
         /// <summary>Attributes the connector adds to every exchange it creates.</summary>
         public Func<Dictionary<string, string>> PlatformAttributes { get; set; }
 
-        public IEventsController EventsController { get; } = new EventsController();
+        public IEventsController EventsController { get; }
         public IFeatureFlagController FeatureFlagController { get; } = new FeatureFlagController();
         public IProgressStepsManager ProgressStepsManager { get; } = new ProgressStepsManager();
 

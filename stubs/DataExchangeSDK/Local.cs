@@ -4,8 +4,10 @@
 //   exchanges are kept in the collection "co.<project id>" of the local Data Exchange service.
 // - FileLogger: {ConnectorRootPath}/logs/DataExchangeSDK.log. JsonFileStorage: {ConnectorRootPath}/DataExchangeStorage.json.
 // - LocalAuth: a token for the local user, who is signed in; no licence is checked.
-// - EventsController, FeatureFlagController: record what they are given; a flag is on only when listed in the
-//   environment variable DATAEXCHANGE_FEATURE_FLAGS (comma-separated).
+// - EventsController: while exchanges are subscribed, asks the service for their versions every 5 s and raises
+//   ExchangeModified once per version newer than the one subscribed (or last raised).
+// - FeatureFlagController: a flag is on only when listed in the environment variable DATAEXCHANGE_FEATURE_FLAGS
+//   (comma-separated).
 using System.Text.RegularExpressions;
 using Autodesk.DataExchange.Core.Enums;
 using Autodesk.DataExchange.Core.Events;
@@ -211,15 +213,76 @@ namespace Autodesk.DataExchange
 
     internal class EventsController : IEventsController
     {
+        private static readonly TimeSpan CheckPeriod = TimeSpan.FromSeconds(5);
+
+        private readonly ServiceConnection service;
+        private readonly Dictionary<string, int> versions = new Dictionary<string, int>();
+        private Timer timer;
+        private int checking;
+
+        internal EventsController(ServiceConnection service)
+        {
+            this.service = service;
+        }
+
         public event EventHandler<ExchangeUpdatedEventArgs> ExchangeModified;
 
         /// <summary>The exchanges whose changes the UI has asked to hear of.</summary>
         internal List<Core.Models.DataExchange> Subscribed { get; private set; } = new List<Core.Models.DataExchange>();
 
+        /// <summary>Subscribes the exchanges (in place of the last ones): their versions are checked while any are subscribed.</summary>
         public Task SetSubscribeStatusForCachedExchanges(List<Core.Models.DataExchange> exchanges)
         {
-            Subscribed = exchanges.ToList();
+            lock (versions)
+            {
+                Subscribed = exchanges.ToList();
+                foreach (var exchange in Subscribed)
+                {
+                    versions[exchange.ExchangeID] = Math.Max(versions.GetValueOrDefault(exchange.ExchangeID), exchange.GetExchangeVersion());
+                }
+
+                if (Subscribed.Count == 0)
+                {
+                    timer?.Dispose();
+                    timer = null;
+                }
+                else
+                {
+                    timer ??= new Timer(_ => _ = CheckAsync(), null, CheckPeriod, CheckPeriod);
+                }
+            }
             return Task.CompletedTask;
+        }
+
+        // Asks the service for the subscribed exchanges' versions; raises ExchangeModified once per newer version.
+        private async Task CheckAsync()
+        {
+            if (Interlocked.Exchange(ref checking, 1) == 1)
+            {
+                return;
+            }
+
+            try
+            {
+                foreach (var exchange in Subscribed)
+                {
+                    var found = await service.SendAsync(HttpMethod.Get, $"/v1/collections/{exchange.CollectionID}/exchanges/{exchange.ExchangeID}");
+                    int version = found.IsFailed ? 0 : (int?)found.Value?["version"] ?? 1;
+                    lock (versions)
+                    {
+                        if (version <= versions[exchange.ExchangeID])
+                        {
+                            continue;
+                        }
+                        versions[exchange.ExchangeID] = version;
+                    }
+                    ExchangeModified?.Invoke(this, new ExchangeUpdatedEventArgs { ExchangeID = exchange.ExchangeID });
+                }
+            }
+            finally
+            {
+                Interlocked.Exchange(ref checking, 0);
+            }
         }
     }
 

@@ -219,6 +219,23 @@ public class ConnectorJobTests(ConnectorFixture fixture)
     }
 
     [Fact]
+    public async Task AListedExchange_UpdatedFromAnotherDocument_IsMarkedAsUpdatedInTheUi()
+    {
+        var source = await OpenCopyAsync("Publishing");
+        var exchange = await CreateFromViewAsync("Published");
+        await Host.DoAsync("new Subscribing");
+        await LoadAsync(exchange);
+        await ListAsync();
+        Ui.Events.Clear();
+
+        await Host.OpenAsync(source.PathName);
+        await Host.DoAsync("move Wall 1 0 2 0");
+        await Host.DoAsync("save");
+        Assert.Equal("UpdateExchangeResponse", (string)(await Ui.RequestAsync("UpdateExchangeRequest", new() { ["params"] = exchange.DeepClone() }))["messageType"]);
+        await Ui.EventAsync("MarkExchangesAsUpdated", e => ((JsonArray)e["exchangeIds"]).Select(id => (string)id).SequenceEqual(new[] { (string)exchange["exchangeID"] }));
+    }
+
+    [Fact]
     public async Task SelectHideAndUnhide_ActOnTheLoadedElements_AndUnloadRemovesThem()
     {
         await OpenCopyAsync("Exchanging");
