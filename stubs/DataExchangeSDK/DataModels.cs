@@ -7,7 +7,8 @@
 //                 "typeParameters":[...],
 //                 "geometries":[{"format":"Brep|Mesh|Obj|Glb|Primitive",
 //                                "renderStyle":{"name":.., "diffuseColor":[r,g,b (0-255)], "transparency":0..1}}]}]}
-// The geometry of an element is the exchange's geometry file (GET .../exchanges/{e}/file), downloaded once.
+// The geometry of an element is its group ("o <element id>") of the exchange's geometry file, an OBJ (GET
+// .../exchanges/{e}/file), downloaded once; a file of another format is every element's.
 using Autodesk.DataExchange.Models.Components;
 using Autodesk.DataExchange.SchemaObjects.Assets;
 using Autodesk.DataExchange.SchemaObjects.Relationships;
@@ -104,23 +105,59 @@ namespace Autodesk.DataExchange.DataModels
         }
 
         /// <summary>
-        /// The geometry files of the elements: the exchange's geometry file, as stored (no conversion to the asked
-        /// formats), for each element that has geometry.
+        /// The geometry files of the elements, as stored (no conversion to the asked formats), for each element that has
+        /// geometry: its own group ("o &lt;element id&gt;") of the exchange's OBJ file, or the exchange's file of another format.
         /// </summary>
         public async Task<Dictionary<Element, List<ElementGeometry>>> GetElementGeometriesAsync(IEnumerable<Element> elements,
             CancellationToken cancellationToken = default, GeometryOutputOptions geometryOutputOptions = null)
         {
             var result = new Dictionary<Element, List<ElementGeometry>>();
             FileGeometry file = null;
+            Dictionary<string, FileGeometry> groups = null;
             foreach (var element in elements)
             {
                 if (element.HasGeometry && file == null)
                 {
                     file = await client.DownloadGeometryFileAsync(ExchangeData.Identifier, cancellationToken);
+                    groups = file.Format == GeometryFormat.Obj ? ObjGroups(file) : null;
                 }
-                result[element] = element.HasGeometry ? new List<ElementGeometry> { file } : new List<ElementGeometry>();
+                var geometry = groups == null ? file : groups.GetValueOrDefault(element.Id);
+                result[element] = element.HasGeometry && geometry != null ? new List<ElementGeometry> { geometry } : new List<ElementGeometry>();
             }
             return result;
+        }
+
+        /// <summary>The OBJ file's groups, each written to a file of its own (named by the group) with its faces numbered from its first vertex.</summary>
+        private static Dictionary<string, FileGeometry> ObjGroups(FileGeometry file)
+        {
+            var groups = new Dictionary<string, List<string>>();
+            List<string> group = null;
+            int vertices = 0, first = 0;
+            foreach (var line in File.ReadLines(file.FilePath))
+            {
+                var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (words.Length > 1 && words[0] == "o")
+                {
+                    groups[string.Join(' ', words.Skip(1))] = group = new List<string> { line };
+                    first = vertices;
+                }
+                else if (words.Length > 1 && words[0] == "f")
+                {
+                    group?.Add("f " + string.Join(' ', words.Skip(1).Select(index => int.Parse(index) - first)));
+                }
+                else
+                {
+                    group?.Add(line);
+                    vertices += words.Length > 0 && words[0] == "v" ? 1 : 0;
+                }
+            }
+
+            return groups.ToDictionary(g => g.Key, g =>
+            {
+                var path = Path.Combine(Path.GetDirectoryName(file.FilePath), g.Key + ".obj");
+                File.WriteAllLines(path, g.Value);
+                return new FileGeometry { Format = GeometryFormat.Obj, FilePath = path };
+            });
         }
 
         private static Element ReadElement(JObject item)

@@ -206,6 +206,11 @@ public class ConnectorJobTests(ConnectorFixture fixture)
         Assert.Equal("LoadExchangeResponse", (string)(await LoadAsync(exchange))["messageType"]);
         Assert.True(File.Exists(Path.Combine(fixture.Folder, "As family.rfa")));
         Assert.Contains("As family", await ElementsAsync());
+        // The family holds each of the exchange's walls, doors and windows once: nine imports, each with its own box.
+        var imports = ((JsonArray)JsonNode.Parse(File.ReadAllText(Path.Combine(fixture.Folder, "As family.rfa")))["elements"])
+            .Where(e => (string)e["category"] == "OST_ImportObjectStyles").Select(e => e["min"].ToJsonString() + e["max"].ToJsonString()).ToList();
+        Assert.Equal(9, imports.Count);
+        Assert.Equal(9, imports.Distinct().Count());
     }
 
     [Fact]
