@@ -156,7 +156,10 @@ public class ConnectorJobTests(ConnectorFixture fixture)
         await FilterAsync("filter-by-category");
         var walls = ((long)BuiltInCategory.OST_Walls).ToString();
         await InputAsync(CreateForm, "category-selector", "selector", "selected", new JsonArray(walls));
+        Ui.Events.Clear();
         var byCategory = (JsonObject)(await CreateAsync("By category"))["exchange"];
+        // The form's isolation of the walls was rolled back: the saved copy is unchanged, so nothing asks to save it.
+        Assert.DoesNotContain(Ui.Events, e => (string)e["windowState"] == "Hidden");
 
         await Host.DoAsync("select Door 1, Window 2");
         await FilterAsync("filter-by-selection");

@@ -106,7 +106,7 @@ namespace Autodesk.Revit.DB.Events
                 return;
             }
 
-            document.IsModified = true;
+            document.IsModified |= operation == UndoOperation.TransactionCommitted;
             document.Application.OnDocumentChanged(new DocumentChangedEventArgs(document, added, modified, deleted, new List<string> { name }, operation));
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for Autodesk Revit's API (Autodesk.Revit.DB): transactions, sub-transactions, transaction groups and failures.
-// Each one snapshots the document when it starts; rolling back restores that snapshot. Committing a transaction hands
-// the failures posted during it to the failures preprocessor, then raises DocumentChanged with what changed.
+// Each one snapshots the document when it starts; rolling back restores that snapshot (IsModified included). Committing
+// a transaction hands the failures posted during it to the failures preprocessor, then raises DocumentChanged with what
+// changed; rolling back a group raises it with what the rollback changed back.
 using System.Text.Json.Nodes;
 using Autodesk.Revit.DB.Events;
 
@@ -20,6 +21,7 @@ namespace Autodesk.Revit.DB
     public abstract class TransactionBase : IDisposable
     {
         private JsonObject _snapshot;
+        private bool _wasModified;
 
         internal TransactionBase(Document document, string name)
         {
@@ -45,6 +47,7 @@ namespace Autodesk.Revit.DB
             }
 
             _snapshot = Document.Snapshot();
+            _wasModified = Document.IsModified;
             Document.OpenTransactions.Push(this);
             return Status = TransactionStatus.Started;
         }
@@ -60,6 +63,7 @@ namespace Autodesk.Revit.DB
             if (!commit)
             {
                 Document.Restore(_snapshot);
+                Document.IsModified = _wasModified;
             }
 
             return Status = commit ? TransactionStatus.Committed : TransactionStatus.RolledBack;
