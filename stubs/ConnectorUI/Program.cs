@@ -9,7 +9,8 @@
 // "&" (so that "cancel" can follow a long one). It ends when the bridge tells it to close (SetWindowState Close), when
 // the connection closes, or on "quit".
 // Exchanges are named by their number in the last list (or by id); "create" without a place uses the local hub,
-// project and folder of the Data Exchange SDK stand-in.
+// project and folder of the Data Exchange SDK stand-in. On the host event InvalidateCustomForm it fetches that form
+// again, as the "form" command does.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -151,6 +152,11 @@ internal class ConnectorUi
         if (waiting.Answer == null)
         {
             Print($"event {type} {Body(message)}");
+            if (type == "InvalidateCustomForm")
+            {
+                // The form is stale (another view or document): fetch it again, as the "form" command does.
+                _ = RunAsync(new[] { "form", (string)message["formId"] }, false);
+            }
             if (type == "SetWindowState" && (string)message["windowState"] == "Close")
             {
                 // The window closes: the bridge closes the connection next (else this process ends in a moment).

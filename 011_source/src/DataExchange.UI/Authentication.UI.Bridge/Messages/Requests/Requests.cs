@@ -6,7 +6,8 @@ using CoreDataExchange = Autodesk.DataExchange.Core.Models.DataExchange;
 namespace Autodesk.DataExchange.UI.Messages.Requests;
 
 // The requests the UI sends, one class per message type (the type is the class name). Those that change the host's
-// document are commands (see MessageContext).
+// document, and the form requests that reach it (the connector's form reads and isolates in it), are commands (see
+// MessageContext).
 
 public class GetAccessTokenRequest : BaseRequest { }
 
@@ -143,12 +144,12 @@ public class DeleteExchangesRequest : BaseCommandRequest
     public List<CoreDataExchange> Params { get; set; } = new();
 }
 
-public class GetCustomFormRequest : BaseRequest
+public class GetCustomFormRequest : BaseCommandRequest
 {
     public string FormId { get; set; }
 }
 
-public class InvalidateFormRequest : BaseRequest
+public class InvalidateFormRequest : BaseCommandRequest
 {
     public string FormId { get; set; }
 }
@@ -161,7 +162,7 @@ public class DestroyCustomFormRequest : BaseRequest
 /// <summary>
 /// An input of the form that the user changed, with its new value.
 /// </summary>
-public class ValidateInputRequest : BaseRequest
+public class ValidateInputRequest : BaseCommandRequest
 {
     public string FormId { get; set; }
 
@@ -175,7 +176,7 @@ public class GetCustomInputContentRequest : BaseRequest
     public string InputId { get; set; }
 }
 
-public class HandleFormSubmissionRequest : BaseRequest
+public class HandleFormSubmissionRequest : BaseCommandRequest
 {
     public string FormId { get; set; }
 
