@@ -130,6 +130,7 @@ namespace Autodesk.DataExchange.Insights.SessionManager
         {
             lock (sync)
             {
+                current?.Exchanges.Clear();
                 current?.Exchanges.AddRange(exchangeInfos);
             }
         }

@@ -299,6 +299,7 @@ public class ConnectorJobTests(ConnectorFixture fixture)
         Assert.Contains("\"name\":\"Create\"", create);
         Assert.Contains("\"Rvt.Attr.ProcessStatus\":\"Success\"", create);
         Assert.Contains((string)exchange["exchangeID"], create);
+        Assert.DoesNotContain("Exchange.1.", create);
     }
 
     [Fact]
