@@ -156,7 +156,10 @@ public class ConnectorJobTests(ConnectorFixture fixture)
         await FilterAsync("filter-by-category");
         var walls = ((long)BuiltInCategory.OST_Walls).ToString();
         await InputAsync(CreateForm, "category-selector", "selector", "selected", new JsonArray(walls));
+        Ui.Events.Clear();
         var byCategory = (JsonObject)(await CreateAsync("By category"))["exchange"];
+        // The form's isolation of the walls was rolled back: the saved copy is unchanged, so nothing asks to save it.
+        Assert.DoesNotContain(Ui.Events, e => (string)e["windowState"] == "Hidden");
 
         await Host.DoAsync("select Door 1, Window 2");
         await FilterAsync("filter-by-selection");
@@ -206,6 +209,11 @@ public class ConnectorJobTests(ConnectorFixture fixture)
         Assert.Equal("LoadExchangeResponse", (string)(await LoadAsync(exchange))["messageType"]);
         Assert.True(File.Exists(Path.Combine(fixture.Folder, "As family.rfa")));
         Assert.Contains("As family", await ElementsAsync());
+        // The family holds each of the exchange's walls, doors and windows once: nine imports, each with its own box.
+        var imports = ((JsonArray)JsonNode.Parse(File.ReadAllText(Path.Combine(fixture.Folder, "As family.rfa")))["elements"])
+            .Where(e => (string)e["category"] == "OST_ImportObjectStyles").Select(e => e["min"].ToJsonString() + e["max"].ToJsonString()).ToList();
+        Assert.Equal(9, imports.Count);
+        Assert.Equal(9, imports.Distinct().Count());
     }
 
     [Fact]
@@ -308,6 +316,7 @@ public class ConnectorJobTests(ConnectorFixture fixture)
         Assert.Contains("\"name\":\"Create\"", create);
         Assert.Contains("\"Rvt.Attr.ProcessStatus\":\"Success\"", create);
         Assert.Contains((string)exchange["exchangeID"], create);
+        Assert.DoesNotContain("Exchange.1.", create);
     }
 
     [Fact]
