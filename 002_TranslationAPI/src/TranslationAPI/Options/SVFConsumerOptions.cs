@@ -132,7 +132,8 @@ namespace Autodesk.DesignTranslator
                 }
                 Vector3 upVector = new Vector3(ViewData[0], ViewData[1], ViewData[2]);
                 Vector3 frontVector = new Vector3(ViewData[3], ViewData[4], ViewData[5]);
-                if (Math.Abs(Vector3.Dot(upVector, frontVector)) > kZEROTOLERANCE)
+                float tolerance = Math.Max(kZEROTOLERANCE, 3 * (1.0f / (1 << 23)) * Vector3.Dot(Vector3.Abs(upVector), Vector3.Abs(frontVector)));
+                if (Math.Abs(Vector3.Dot(upVector, frontVector)) > tolerance)
                 {
                     throw new ValidationException("SVFConsumerOptions: property \"Up and front vector\" need to be perpendicular.");
                 }
