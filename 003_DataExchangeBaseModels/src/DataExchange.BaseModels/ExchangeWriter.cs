@@ -70,8 +70,11 @@ namespace Autodesk.DataExchange.BaseModels
                 if (string.IsNullOrEmpty(projectName))
                 {
                     // Get project name from SDK consumer...
-                    var projectInfo = await _sDKOptions?.HostingProvider?.GetProjectInformationAsync(exchange?.HubId, exchange?.ProjectID);
-                    projectName = projectInfo?.ProjectName ?? string.Empty;
+                    if (_sDKOptions?.HostingProvider != null)
+                    {
+                        var projectInfo = await _sDKOptions.HostingProvider.GetProjectInformationAsync(exchange?.HubId, exchange?.ProjectID);
+                        projectName = projectInfo?.ProjectName ?? string.Empty;
+                    }
                 }
 
                 _sDKOptions?.Logger.Debug("Exchange Creation Success.", nameof(CreateExchangeAsync));
