@@ -130,7 +130,7 @@ namespace Autodesk.DataExchange.BaseModels
 
 			if (IsExchangeFileActive(exchangeMetadataDescriptor))
 			{
-				latestVersion = exchangeMetadataDescriptor.Metadata.Included?.Min(n => n?.Attributes?.VersionNumber) ?? currentVersion;
+				latestVersion = exchangeMetadataDescriptor.Metadata.Included?.Max(n => n?.Attributes?.VersionNumber) ?? currentVersion;
 				exchangeDetails = await GetExchangeDetailsForActiveFile(dataExchange, response, syncObject);
 				if (exchangeDetails is null)
 				{
