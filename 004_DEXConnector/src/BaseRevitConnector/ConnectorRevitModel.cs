@@ -1292,7 +1292,30 @@ namespace RevitConnector
                     viewId = ProcessFirstUpdateRevitLinkExclusion(storedExchange, selectedViewId, allViews, ref viewStateSnapshot, out selectedView);
                     if (selectedFilter != FilterType.None && selectedView != null)
                     {
+                        var linkExclusionFilterId = viewStateSnapshot.TemporaryFilterId;
                         viewId = ProcessFirstUpdateWithFilters(storedExchange, selectedViewId, selectedFilter, allViews, fDXExportOptions, ref viewStateSnapshot, out selectedView);
+                        if (linkExclusionFilterId != null && !linkExclusionFilterId.Equals(revitAPI.Factory.InvalidElementId) && !linkExclusionFilterId.Equals(viewStateSnapshot.TemporaryFilterId))
+                        {
+                            try
+                            {
+                                ExchangeUpdateMonitor.SetRevitDocumentChangedEvent(false);
+                                using (IRevitTransaction deleteFilterTransaction = revitAPI.Factory.CreateTransaction(Document, "Delete Revit Link Filter"))
+                                {
+                                    deleteFilterTransaction.Start();
+                                    Document.Delete(linkExclusionFilterId);
+                                    deleteFilterTransaction.Commit();
+                                }
+                                viewStateSnapshot.DisabledFilterIds?.Remove(linkExclusionFilterId);
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger?.Error($"Failed to delete temporary view filter: {ex.Message}", nameof(ProcessFirstUpdateExchange));
+                            }
+                            finally
+                            {
+                                ExchangeUpdateMonitor.SetRevitDocumentChangedEvent(true);
+                            }
+                        }
                     }
                 }
                 else if (!string.IsNullOrEmpty(selectedViewId))
@@ -1633,7 +1656,7 @@ namespace RevitConnector
             var categories = revitView
                 .GetSelectedCategoriesFromView(selectedCategoryIds, false);
 
-            if (!selectedCategoryIds.Any())
+            if (!categories.Any())
             {
                 PluginEntry.Logger?.Warning("No valid categories found for filtering in non-3D view", nameof(ProcessCategoryFilterNon3DView));
                 return;
