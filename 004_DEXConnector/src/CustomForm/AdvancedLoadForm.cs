@@ -174,7 +174,7 @@ namespace RevitConnector.CustomForm
                 case InputFieldId.XCoordinateId:
                     if (descriptor is TextFieldDescriptor xTextBoxDescriptor)
                     {
-                        _ = double.TryParse(xTextBoxDescriptor.Value, out double xCoordinate);
+                        _ = double.TryParse(xTextBoxDescriptor.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double xCoordinate);
                         X = xCoordinate;
                     }
 
@@ -182,7 +182,7 @@ namespace RevitConnector.CustomForm
                 case InputFieldId.YCoordinateId:
                     if (descriptor is TextFieldDescriptor yTextBoxDescriptor)
                     {
-                        _ = double.TryParse(yTextBoxDescriptor.Value, out double yCoordinate);
+                        _ = double.TryParse(yTextBoxDescriptor.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double yCoordinate);
                         Y = yCoordinate;
                     }
 
@@ -190,7 +190,7 @@ namespace RevitConnector.CustomForm
                 case InputFieldId.ZCoordinateId:
                     if (descriptor is TextFieldDescriptor zTextBoxDescriptor)
                     {
-                        _ = double.TryParse(zTextBoxDescriptor.Value, out double zCoordinate);
+                        _ = double.TryParse(zTextBoxDescriptor.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double zCoordinate);
                         Z = zCoordinate;
                     }
 
