@@ -313,7 +313,7 @@ namespace BaseRevitConnector.TestHarness
                         ContainerID = createExchangeResponse.CollectionID,
                         Name = createDataExchangeRequest.Name
                     };
-                    if (exchangeItem == null)
+                    if (createExchangeResponse.ExchangeID == null)
                     {
                         await SendMessageToHarnessUpdate(request, "Create Exchange exchangeItem is null " + request.ConnectorName);
                         return new UpdateExchangeResponse() { Status = "Failed" };
@@ -466,7 +466,7 @@ namespace BaseRevitConnector.TestHarness
                     new UpdateExchangeResponse
                     {
                         ExchangeItem = exchangeItem,
-                        Status = "Success",
+                        Status = (isValid || !request.Update.Any()) ? "Success" : "Failed",
                     });
                 return response;
             }
