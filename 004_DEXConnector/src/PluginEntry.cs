@@ -351,6 +351,8 @@ namespace RevitConnector
 
         private async void ConfigureSignal(UIApplication application, ConnectorAPI connectorAPI, Client client)
         {
+            try
+            {
             Logger.Information($"ConfigureSignal entered", "ConfigureSignal");
             System.Configuration.Configuration config = GetAppConfiguration();
             bool signalRResult = Boolean.TryParse(config?.AppSettings?.Settings["EnableTestHarness"]?.Value, out EnableTestHarness);
@@ -377,6 +379,11 @@ namespace RevitConnector
                 await _signalRClient.StartAsync();
                 Report.ExtentReport.ReportInitialize(_installedVersion);
                 Logger.Information($"ConfigureSignal ended", "ConfigureSignal");
+            }
+            }
+            catch (Exception ex)
+            {
+                Logger?.Error(ex);
             }
 
         }
@@ -545,6 +552,8 @@ namespace RevitConnector
             if (_uiManager == null)
             {
                 _uiManager = new ConnectorUiManager();
+                try
+                {
                 RevitVersion = new Version(uiapp.Application.VersionBuild);
                 var client = InitializationSDKDefaults(uiapp.Application.SendAdpData, uiapp.Application.VersionName, uiapp.Application.VersionBuild, out var connectorDefaults);
                 InitializeFeatureFlags(client);
@@ -584,6 +593,12 @@ namespace RevitConnector
                 connectorDefaults.ConnectorAPI = connectorAPI;
                 ConfigureSignal(uiapp, connectorAPI, client);
                 Logger?.Information("DEBUG is NOT active", "ShowForm");
+                }
+                catch
+                {
+                    _uiManager = null;
+                    throw;
+                }
             }
             else
             {
