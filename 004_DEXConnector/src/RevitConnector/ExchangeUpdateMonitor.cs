@@ -363,7 +363,7 @@ namespace RevitConnector
                         {
                             modifiedExchanges[exchange.ExchangeID] = new UpdatedExchange
                             {
-                                Exchange = exchange.ExchangeID, Transactions = transactions
+                                Exchange = exchange.ExchangeID, Transactions = transactions.ToList()
                             };
                         }
                         else
@@ -385,7 +385,7 @@ namespace RevitConnector
                     {
                         modifiedExchanges[exchange.ExchangeID] = new UpdatedExchange
                         {
-                            Exchange = exchange.ExchangeID, Transactions = transactions
+                            Exchange = exchange.ExchangeID, Transactions = transactions.ToList()
                         };
                     }
                     else
