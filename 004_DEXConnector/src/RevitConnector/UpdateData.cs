@@ -66,7 +66,7 @@ internal class UpdateData
                     new AddSharedParameter().CreateSharedParameters(sharedParameterPath, application1, doc, elementWall, isInstance: false);
 
                     //2. Type parameter
-                    UpdateParameter(elementDoor);
+                    UpdateParameter(elementDoor, doc);
 
                 }
 
@@ -160,7 +160,7 @@ internal class UpdateData
         var doorElement = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Windows).FirstOrDefault();
         if (doorElement == null)
         {
-            doorElement = new FilteredElementCollector(doc).WhereElementIsNotElementType().FirstOrDefault();
+            doorElement = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).FirstOrDefault();
         }
         if (doorElement != null)
         {
