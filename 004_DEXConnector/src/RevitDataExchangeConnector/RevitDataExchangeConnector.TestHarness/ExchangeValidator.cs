@@ -83,7 +83,7 @@ namespace BaseRevitConnector.TestHarness
                     PluginEntry.Logger.Information($"End GetExchangeDataAsync", "ValidateExchange");
                     await SendMessageToTestHarness(request, "DXSDK Load Exchange ended.").ConfigureAwait(false);
                 }
-                catch (AggregateException ex)
+                catch (Exception ex)
                 {
                     await SendErrorToHarness(request, ex).ConfigureAwait(false);
                 }
@@ -116,7 +116,7 @@ namespace BaseRevitConnector.TestHarness
                         await SendMessageToTestHarness(request, "Validation : Fail").ConfigureAwait(false);
                     }
                 }
-                catch (AggregateException ex)
+                catch (Exception ex)
                 {
                     await SendMessageToTestHarness(request, "Validation Exception : Fail" + Environment.NewLine + ex.Message)
                         .ConfigureAwait(false);
@@ -210,7 +210,7 @@ namespace BaseRevitConnector.TestHarness
             PluginEntry.Logger.Information($"Validation of Exchange started for Exchange ID: {exchangeIdentifier.ExchangeId}", "ValidateExchange");
             StringBuilder validationErrors = new StringBuilder();
             if (revitElementDataModel == null)
-                return validationErrors.ToString();
+                return validationErrors.AppendLine("Exchange data model is not available for validation.").ToString();
 
             StringBuilder elementValidationErrors = new StringBuilder();
             StringBuilder transformationValidationErrors = new StringBuilder();
@@ -456,7 +456,7 @@ namespace BaseRevitConnector.TestHarness
             if (!element.HasGeometry)
                 return geometryErrors.ToString();
 
-            var dxElementGeometries = GetGeometryAssets(element);
+            var dxElementGeometries = GetGeometryAssets(element) ?? Enumerable.Empty<GeometryAsset>();
             int dxElementBrepGeometries = dxElementGeometries.Where(x => x.Geometry.Geometry.GeometryFormat == GeometryFormat.Brep).Count();
             int dxElementMeshGeometries = dxElementGeometries.Where(x => x.Geometry.Geometry.GeometryFormat == GeometryFormat.Mesh).Count();
             int dxElementPrimitiveGeometries = dxElementGeometries.Where(x => x.Geometry.Geometry.GeometryFormat != GeometryFormat.Brep && x.Geometry.Geometry.GeometryFormat != GeometryFormat.Mesh).Count();
