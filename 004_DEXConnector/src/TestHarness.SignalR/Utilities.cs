@@ -269,7 +269,7 @@ namespace BaseRevitConnector.TestHarness
 
 
                 // Get the currently active document.
-                var activeDoc = app.ActiveUIDocument.Document;
+                var activeDoc = app.ActiveUIDocument?.Document;
                 if (this.DocumentAction == DocumentAction.Close)
                 {
                     // Find the first document that isn't the active one.
