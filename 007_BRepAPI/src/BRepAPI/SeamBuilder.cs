@@ -58,8 +58,8 @@ namespace Autodesk.GeometryUtilities.BRepAPI
             {
                 // Single seam at v = ±acos(|rMajor|/rMinor)
                 var za = System.Math.Acos(majorR / minorR);
-                t.URange = new ParamRange(ParamRange.RangeType.Finite, -za, za);
-                t.VRange = new ParamRange(ParamRange.RangeType.Finite, -System.Math.PI, System.Math.PI);
+                t.URange = new ParamRange(ParamRange.RangeType.Finite, -System.Math.PI, System.Math.PI);
+                t.VRange = new ParamRange(ParamRange.RangeType.Finite, -za, za);
                 var vpos = minorR * System.Math.Sin(za);
 
                 var v1 = body.AddVertex(C + A * vpos);
@@ -118,13 +118,13 @@ namespace Autodesk.GeometryUtilities.BRepAPI
             {
                 // Two circular seams (one around the tube, one around the axis)
                 var outerCenter = C + X * majorR;
-                var outerCircle = new Circle(outerCenter, Y, A * minorR);
-                var outerVertex = body.AddVertex(outerCenter + A * minorR);
+                var outerCircle = new Circle(outerCenter, Y, -X * minorR);
+                var outerVertex = body.AddVertex(outerCenter - X * minorR);
                 var outerEdge = body.AddEdge(outerCircle, outerVertex, outerVertex, false);
 
                 var innerCenter = C;
                 var innerCircle = new Circle(innerCenter, A, X * (majorR - minorR));
-                var innerVertex = body.AddVertex(innerCenter + X * (majorR - minorR));
+                var innerVertex = outerVertex;
                 var innerEdge = body.AddEdge(innerCircle, innerVertex, innerVertex, false);
 
                 var loop = face.AddLoop();
