@@ -128,5 +128,6 @@ public class InstanceSpec : SourceSpec
                 }
             }
         }
+        visitedInstances.Remove(this);
     }
 }
