@@ -150,7 +150,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                                 ulong faceId = UInt64.Parse(color.EntityId);
                                 int index = styleList.IndexOf(color.RenderStyleId);
 
-                                dacMap.Add(faceId, (ulong)index);
+                                dacMap[faceId] = (ulong)index;
                             }
                         }
                     }
