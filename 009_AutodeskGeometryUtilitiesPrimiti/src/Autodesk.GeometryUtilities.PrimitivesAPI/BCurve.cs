@@ -92,7 +92,18 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override bool Equals(object obj) => Equals(obj as BCurve);
 
-        public override int GetHashCode() => base.GetHashCode() ^ Degree.GetHashCode() ^ Knots.GetHashCode() ^ ControlPoints.GetHashCode() ^ Weights.GetHashCode();
+        public override int GetHashCode() => base.GetHashCode() ^ Degree.GetHashCode() ^ SequenceHash(Knots) ^ SequenceHash(ControlPoints) ^ SequenceHash(Weights);
+
+        private static int SequenceHash<T>(IEnumerable<T> items)
+        {
+            unchecked
+            {
+                int hash = 17;
+                foreach (var item in items)
+                    hash = hash * 31 + EqualityComparer<T>.Default.GetHashCode(item);
+                return hash;
+            }
+        }
 
         public static bool operator ==(BCurve left, BCurve right) => left is null ? right is null : left.Equals(right);
 
