@@ -62,7 +62,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
         /// data structures such as a hash table.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ Path.GetHashCode();
+            return base.GetHashCode() ^ (Path?.GetHashCode() ?? 0);
         }
 
         /// <summary>
