@@ -65,7 +65,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         /// data structures such as a hash table.</returns>
         public override int GetHashCode()
         {
-            return this.RenderStyleId.GetHashCode();
+            return this.RenderStyleId == null ? 0 : this.RenderStyleId.Trim().ToLower().GetHashCode();
         }
     }
 }
