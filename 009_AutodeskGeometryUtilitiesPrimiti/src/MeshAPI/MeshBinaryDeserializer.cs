@@ -45,7 +45,10 @@ namespace Autodesk.GeometryUtilities.MeshAPI
                 pos += 4;
 
                 var mesh = new Mesh();
-                byte[] id = new byte[ReadCount(accessor, ref pos)];
+                uint idLength = ReadCount(accessor, ref pos);
+                if (idLength > accessor.Capacity - pos)
+                    throw new MeshException("The mesh data is truncated or damaged: the mesh ID is longer than the data.");
+                byte[] id = new byte[idLength];
                 accessor.ReadArray(pos, id, 0, id.Length);
                 pos += id.Length;
                 mesh.ID = Encoding.UTF8.GetString(id);
