@@ -26,6 +26,11 @@ namespace Autodesk.GeometryUtilities.MeshAPI
 
             var buffer = new MemoryStream();
             Write(mesh, buffer);
+            lock (_activeMemoryMappedFiles)
+            {
+                if (_activeMemoryMappedFiles.Remove(mappedFileName, out var previous))
+                    previous.Dispose();
+            }
             var mappedFile = OperatingSystem.IsWindows()
                 ? MemoryMappedFile.CreateNew(mappedFileName, buffer.Length)
                 : MemoryMappedFile.CreateFromFile(Path.Combine(Path.GetTempPath(), mappedFileName), FileMode.Create, null, buffer.Length);
