@@ -177,7 +177,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
                 /// </summary>
                 public static bool IsNullOrEmpty(this JToken token)
                 {
-                    return (token is null) || !token.HasValues || token.ToString() == string.Empty || token.Type == JTokenType.Null;
+                    return (token is null) || (token is JContainer && !token.HasValues) || token.ToString() == string.Empty || token.Type == JTokenType.Null;
                 }
             }
         }
