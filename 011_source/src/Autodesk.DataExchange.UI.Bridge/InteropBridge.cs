@@ -453,9 +453,9 @@ internal class InteropBridge : IInteropBridge
 
     private void LogConnectorDetails()
     {
-        options.Logger.Information("********************************************************************************", nameof(LogConnectorDetails));
-        options.Logger.Information($"Connector Name: {options.ConnectorName}, Connector Version: {options.ConnectorVersion}", nameof(LogConnectorDetails));
-        options.Logger.Information("********************************************************************************", nameof(LogConnectorDetails));
+        options.Logger?.Information("********************************************************************************", nameof(LogConnectorDetails));
+        options.Logger?.Information($"Connector Name: {options.ConnectorName}, Connector Version: {options.ConnectorVersion}", nameof(LogConnectorDetails));
+        options.Logger?.Information("********************************************************************************", nameof(LogConnectorDetails));
     }
 
 }
