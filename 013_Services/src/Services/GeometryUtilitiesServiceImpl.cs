@@ -556,7 +556,11 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 };
 
                 ct.ThrowIfCancellationRequested();
-                translator.Run(false);
+                string result = translator.Run(false);
+                if (string.IsNullOrEmpty(result))
+                {
+                    throw new InvalidOperationException("DesignTranslator.Run() returned empty for SVF conversion");
+                }
                 ct.ThrowIfCancellationRequested();
 
                 return new GenerateSVFViewableResponse { Success = true, OutputFilePath = request.OutputPath };
@@ -818,6 +822,11 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     // The caller staged bytes instead of a file: write them out
                     // so the SDK can read them from disk.
                     string ttmeshPath = Path.Combine(shortOutputDir, asset.Id + ".ttmesh");
+                    if (!string.Equals(Path.GetDirectoryName(Path.GetFullPath(ttmeshPath)),
+                            Path.GetFullPath(shortOutputDir), StringComparison.OrdinalIgnoreCase))
+                    {
+                        throw new ArgumentException("Asset id is not a valid file name: " + asset.Id);
+                    }
                     File.WriteAllBytes(ttmeshPath, asset.TtmeshBytes.ToByteArray());
                     ai.Path = ttmeshPath;
                 }
