@@ -232,17 +232,22 @@ public static class MeshHelpers
             bool hasNormals = mesh.Faces.Any(f => f.Normals?.Count > 0);
             if (hasNormals)
             {
-                int totalNormalFloats = mesh.Faces.Sum(f => f.Normals?.Count ?? 0) * 3;
+                int totalNormalFloats = totalCorners * 3;
                 var packedNormals = new double[totalNormalFloats];
                 int ni = 0;
                 foreach (var face in mesh.Faces)
                 {
-                    if (face.Normals is null) continue;
-                    foreach (var n in face.Normals)
+                    int faceCornerCount = face.Corners?.Count ?? 0;
+                    for (int c = 0; c < faceCornerCount; c++)
                     {
-                        packedNormals[ni++] = n.X;
-                        packedNormals[ni++] = n.Y;
-                        packedNormals[ni++] = n.Z;
+                        if (face.Normals is not null && c < face.Normals.Count)
+                        {
+                            var n = face.Normals[c];
+                            packedNormals[ni] = n.X;
+                            packedNormals[ni + 1] = n.Y;
+                            packedNormals[ni + 2] = n.Z;
+                        }
+                        ni += 3;
                     }
                 }
                 md.PackedNormals = Google.Protobuf.ByteString.CopyFrom(MemoryMarshal.AsBytes(packedNormals.AsSpan()));
