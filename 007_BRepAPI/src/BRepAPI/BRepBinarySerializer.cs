@@ -73,6 +73,12 @@ namespace Autodesk.GeometryUtilities.BRepAPI
             // Calculate required buffer size
             long bufferSize = CalculateBufferSize(body);
 
+            lock (_activeMemoryMappedFiles)
+            {
+                if (_activeMemoryMappedFiles.Remove(mappedFileName, out var previous))
+                    previous.Dispose();
+            }
+
             // Create memory mapped file with the required size (off Windows, named maps are backed by a temp file of that name)
             var mappedFile = OperatingSystem.IsWindows()
                 ? MemoryMappedFile.CreateNew(mappedFileName, bufferSize)
