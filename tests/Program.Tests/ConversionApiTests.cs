@@ -167,6 +167,23 @@ public class ConversionApiMultiSourceTests
     }
 
     [Fact]
+    public void AnAssemblyPlacedTwiceInAnotherIsNoCycle()
+    {
+        string folder = TranslatorTests.NewFolder();
+        var assembly = Assembly(Part(folder));
+        var site = new MultiSourceSpec { ID = "site", LengthUnits = UnitType.MilliMeter };
+        foreach (var id in new[] { "north", "south" })
+            site.Sources.Add(new InstanceSpec { ID = id, InstanceOf = assembly });
+        var campus = new MultiSourceSpec { ID = "campus", LengthUnits = UnitType.MilliMeter };
+        campus.Sources.Add(new InstanceSpec { ID = "whole", InstanceOf = site });
+
+        var step = ConversionApiTests.Convert(new Client(folder), campus, DataFormat.STEP);
+
+        Assert.Equal(ConversionStatus.Succeeded, step.Status);
+        Assert.Equal(Path.Combine(folder, "campus.stp"), step.Path);
+    }
+
+    [Fact]
     public void SpecJsonListsThePartBeforeItsInstancesAndTheAssemblyLast()
     {
         string folder = TranslatorTests.NewFolder(), json = Path.Combine(folder, "assembly.json");

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Numerics;
 using Autodesk.DesignTranslator;
 using Autodesk.GeometryUtilities.MeshAPI;
 using Autodesk.GeometryUtilities.PrimitivesAPI;
@@ -66,6 +67,19 @@ public class TranslatorTests
         Assert.Equal(mesh.Faces.Select(f => string.Join(' ', f.Corners)), again.Faces.Select(f => string.Join(' ', f.Corners)));
         Assert.Equal(mesh.Faces.Select(f => f.FaceColor), again.Faces.Select(f => f.FaceColor));
         Assert.Equal(4, again.Faces[0].Normals.Count);
+    }
+
+    // A tilted camera's up and front are perpendicular only to float precision: accepted. A skewed pair is refused.
+    [Fact]
+    public void SvfViewDataNeedsPerpendicularUpAndFront()
+    {
+        var up = Vector3.Normalize(new Vector3(1, 2, 3));
+        var front = Vector3.Normalize(Vector3.Cross(up, Vector3.UnitY));
+        var options = new SVFConsumerOptions { OutputFolder = NewFolder(), ViewData = new[] { up.X, up.Y, up.Z, front.X, front.Y, front.Z, up.X, up.Y, up.Z } };
+
+        options.Validate();
+        options.ViewData[3] += 0.5f;
+        Assert.Throws<ValidationException>(options.Validate);
     }
 
     [Fact]
