@@ -171,6 +171,28 @@ public class ConnectorJobTests(ConnectorFixture fixture)
         Assert.Equal(new[] { "By category", "By selection", "By view" }, Names(await ListAsync()));
     }
 
+    // Links left out of an exchange of the plan, filtered by category: the view filters made for the export are all deleted.
+    [Fact]
+    public async Task Create_OfAPlanWithoutLinks_ByCategory_LeavesNoViewFilterInTheModel()
+    {
+        var linked = Path.Combine(fixture.Folder, "Linked.rvt");
+        File.WriteAllText(linked, Host.SampleModel);
+        var path = Path.Combine(fixture.Folder, "WithLink.rvt");
+        var link = $",{{\"class\":\"RevitLinkType\",\"id\":1040,\"name\":\"Linked.rvt\",\"path\":{JsonValue.Create(linked).ToJsonString()}}}"
+            + ",{\"class\":\"RevitLinkInstance\",\"id\":1041,\"name\":\"Linked.rvt\",\"category\":\"OST_RvtLinks\",\"typeId\":1040}";
+        File.WriteAllText(path, Host.SampleModel.Replace("\n]}", link + "\n]}"));
+        var document = await Host.OpenAsync(path);
+        await Ui.RequestAsync("GetCustomFormRequest", new() { ["formId"] = CreateForm });
+        await InputAsync(CreateForm, "view-selector", "selector", "selected", new JsonArray("1004"));
+        await InputAsync(CreateForm, "exclude-revit-link-elements", "checkbox", "checked", true);
+        await FilterAsync("filter-by-category");
+        await InputAsync(CreateForm, "category-selector", "selector", "selected", new JsonArray(((long)BuiltInCategory.OST_Walls).ToString()));
+        var exchange = (JsonObject)(await CreateAsync("Plan walls"))["exchange"];
+
+        Assert.Equal(new[] { "Wall 1", "Wall 2", "Wall 3", "Wall 4" }, await ExchangedAsync(exchange));
+        Assert.Empty(await Host.OnMainThreadAsync(() => new FilteredElementCollector(document).OfClass(typeof(SelectionFilterElement)).ToElementIds()));
+    }
+
     [Fact]
     public async Task Update_IsRefusedUntilTheModelChanges_ThenExportsTheChange()
     {
