@@ -1,3 +1,6 @@
+using System.Runtime.InteropServices;
+using Autodesk.GeometryUtilities.MeshAPI;
+using Autodesk.GeometryUtilities.PrimitivesAPI;
 using Autodesk.GeometryUtilitiesService.Grpc;
 
 namespace Program.Tests;
@@ -74,6 +77,18 @@ public class GeometryUtilitiesServiceTests : GrpcProgramTests
         Assert.EndsWith("tri.obj", back.OutputPath);
         Assert.Equal(1, back.ResultMeshData.FaceCount);
         Assert.True(back.ResultMeshData.WantOutputColorInfo);
+        // A face without normals, then one with them: the normals come back on the second face's corners.
+        var mixed = new Mesh { ID = "mixed" };
+        mixed.Vertices.AddRange(new[] { new Vertex(0, 0, 0), new Vertex(1, 0, 0), new Vertex(0, 1, 0), new Vertex(0, 0, 1) });
+        mixed.Faces.Add(new Face { Corners = { 0, 1, 2 } });
+        mixed.Faces.Add(new Face { Corners = { 0, 1, 3 }, Normals = { new Normal(0, -1, 0), new Normal(0, -1, 0), new Normal(0, -1, 0) } });
+        MeshIO.WriteTo(mixed, Path.Combine(_folder, "mixed.ttmesh"));
+        var mixedBack = Assert.Single(_client.InternalToGeometries(new InternalToGeometriesRequest
+        {
+            Context = new ConversionContext { WantInMemoryMesh = true },
+            Assets = { new AssetInfoMsg { Id = "mixed", TtmeshBytes = Google.Protobuf.ByteString.CopyFrom(File.ReadAllBytes(Path.Combine(_folder, "mixed.ttmesh"))) } }
+        }).Results);
+        Assert.Equal(new double[] { 0, -1, 0 }, MemoryMarshal.Cast<byte, double>(mixedBack.ResultMeshData.PackedNormals.Span)[9..12].ToArray());
 
         var stepOut = _client.DownloadExchangeAsSTEP(new DownloadExchangeAsSTEPRequest
         {
