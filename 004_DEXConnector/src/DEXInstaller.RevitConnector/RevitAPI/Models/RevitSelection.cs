@@ -23,7 +23,7 @@ namespace RevitConnector.RevitAPI.Models
 
         public void SetElementIds(ICollection<IRevitElementId> elementIds)
         {
-            var nativeIds = elementIds.Select(eid => ((RevitElementId)eid).GetNativeElement<ElementId>()).ToList();
+            var nativeIds = elementIds.Select(eid => eid.GetNativeElement<ElementId>()).ToList();
             _selection.SetElementIds(nativeIds);
         }
 
