@@ -2,7 +2,6 @@ using System;
 using Autodesk.Revit.DB;
 using RevitConnector.RevitAPI.Enums;
 using RevitConnector.RevitAPI.Interfaces;
-using TransactionStatus = RevitConnector.RevitAPI.Enums.RevitTransactionStatus;
 
 namespace RevitConnector.RevitAPI.Models
 {
@@ -20,7 +19,7 @@ namespace RevitConnector.RevitAPI.Models
             _transaction.Start();
         }
 
-        public TransactionStatus Commit()
+        public RevitTransactionStatus Commit()
         {
             return MapToWrapperTransactionStatus(_transaction.Commit());
         }
@@ -46,7 +45,7 @@ namespace RevitConnector.RevitAPI.Models
             _transaction?.Dispose();
         }
 
-        private static TransactionStatus MapToWrapperTransactionStatus(Autodesk.Revit.DB.TransactionStatus nativeStatus)
+        private static RevitTransactionStatus MapToWrapperTransactionStatus(Autodesk.Revit.DB.TransactionStatus nativeStatus)
         {
             switch (nativeStatus)
             {
