@@ -75,11 +75,11 @@ namespace Autodesk.GeometryUtilities.BRepAPI
                     // next get the result node for the input
                     if (jsonObject.ContainsKey(inputKey))
                     {
-                        JToken represent = jsonObject[inputKey];
-                        if (represent != null && represent.HasValues)
+                        JToken resultNode = jsonObject[inputKey];
+                        if (resultNode != null && resultNode.HasValues)
                         {
                             // Extract the boundingBox and rotationTransform nodes and parse them
-                            JToken boundingBoxNode = represent["boundingBox"];
+                            JToken boundingBoxNode = resultNode["boundingBox"];
                             if (boundingBoxNode != null && boundingBoxNode.Type == JTokenType.String)
                             {
                                 // Parse the boundingBox string: an object holding "min" and "max" arrays
@@ -187,11 +187,11 @@ namespace Autodesk.GeometryUtilities.BRepAPI
                     // next get the result node for the input
                     if (jsonObject.ContainsKey(fileKey))
                     {
-                        JToken represent = jsonObject[fileKey];
-                        if (represent != null && represent.HasValues)
+                        JToken resultNode = jsonObject[fileKey];
+                        if (resultNode != null && resultNode.HasValues)
                         {
                             // Extract the boundingBox and rotationTransform nodes and parse them
-                            JToken boundingBoxNode = represent["boundingBox"];
+                            JToken boundingBoxNode = resultNode["boundingBox"];
                             if (boundingBoxNode != null && boundingBoxNode.Type == JTokenType.String)
                             {
                                 // Parse the boundingBox string: an object holding "min" and "max" arrays
