@@ -56,22 +56,22 @@ public class Toolkit
           procToRun.StartInfo.Arguments = "/pipe " + '\"' + pipeName + '\"';
           try
           {
-            using (var pipeloop = new NamedPipeServerStream(pipeName,
-                                                            PipeDirection.InOut,
-                                                            1))
+            using (var pipeServer = new NamedPipeServerStream(pipeName,
+                                                              PipeDirection.InOut,
+                                                              1))
             {
               // start the process after the pipe has been created
               procToRun.Start();
               ProcessManager.Add(procToRun);
 
-              pipeloop.WaitForConnection();
-              StreamWriter writer = new StreamWriter(pipeloop);
+              pipeServer.WaitForConnection();
+              StreamWriter writer = new StreamWriter(pipeServer);
               writer.Write(options);
               writer.Write('\0');
               writer.Flush();
-              if (OperatingSystem.IsWindows()) pipeloop.WaitForPipeDrain(); // not supported (throws) on other systems
+              if (OperatingSystem.IsWindows()) pipeServer.WaitForPipeDrain(); // not supported (throws) on other systems
               // and ask the client how it went
-              using (StreamReader reader = new StreamReader(pipeloop))
+              using (StreamReader reader = new StreamReader(pipeServer))
               {
                 string buffer = reader.ReadToEnd();
                 if (string.IsNullOrWhiteSpace(buffer))
