@@ -83,7 +83,6 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 			// this will hold the output mesh file name
 			String outputfileName = null;
 			MemoryMappedFile? meshMemoryMappedFile = null;
-			var outputFolderLocal = outputFolder;
 
 			try
 			{
@@ -124,7 +123,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 					}
 
 					// Health check: Verify the backing file exists before attempting deserialization
-					var backingFilePath = Path.Combine(outputFolderLocal, outputfileName + ".tmp");
+					var backingFilePath = Path.Combine(outputFolder, outputfileName + ".tmp");
 					if (!File.Exists(backingFilePath))
 					{
 						throw new MeshException($"Backing file not found at '{backingFilePath}'. C++ toolkit may have failed to create the memory-mapped file.");
@@ -185,7 +184,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 				// Clean up temporary output file (safe to do after copying data)
 				if (!string.IsNullOrEmpty(outputfileName))
 				{
-					BRepBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolderLocal);
+					BRepBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolder);
 				}
 			}
 
@@ -271,7 +270,6 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 			// this will hold the output mesh file name
 			String outputfileName = null;
 			MemoryMappedFile? meshMemoryMappedFile = null;
-			var outputFolderLocal = outputFolder;
 
 			try
 			{
@@ -312,7 +310,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 					}
 
 					// Health check: Verify the backing file exists before attempting deserialization
-					var backingFilePath = Path.Combine(outputFolderLocal, outputfileName + ".tmp");
+					var backingFilePath = Path.Combine(outputFolder, outputfileName + ".tmp");
 					if (!File.Exists(backingFilePath))
 					{
 						throw new MeshException($"Backing file not found at '{backingFilePath}'. C++ toolkit may have failed to create the memory-mapped file.");
@@ -370,7 +368,7 @@ namespace Autodesk.GeometryUtilities.BRepAPI
 				// Clean up temporary output file (safe to do after copying data)
 				if (!string.IsNullOrEmpty(outputfileName))
 				{
-					BRepBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolderLocal);
+					BRepBinarySerializer.CleanupTemporaryFile(outputfileName, outputFolder);
 				}
 			}
 
