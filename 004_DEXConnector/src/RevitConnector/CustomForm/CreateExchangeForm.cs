@@ -37,14 +37,14 @@ namespace RevitConnector.CustomForm
             {
                 var options = new List<LabeledOption>
                 {
-                    new("filter-by-none", "None"),
-                    new("filter-by-category", "Category"),
-                    new("filter-by-selection", "Selection"),
+                    new(FilterBy.None, "None"),
+                    new(FilterBy.Category, "Category"),
+                    new(FilterBy.Selection, "Selection"),
                 };
 
                 if (FeatureFlags.EnableVisibilityFilter)
                 {
-                    options.Add(new("filter-by-revit-visibility-filter", "Visibility Filter [Beta]"));
+                    options.Add(new(FilterBy.RevitVisibilityFilter, "Visibility Filter [Beta]"));
                 }
 
                 return options;
@@ -305,7 +305,7 @@ namespace RevitConnector.CustomForm
                 .Select(i => new LabeledOption(i.Key, i.Value))
                 .ToList();
 
-            var categorySelector = new SelectorDescriptor("category-selector")
+            var categorySelector = new SelectorDescriptor(InputFieldId.CategorySelector)
             {
                 Title = "Category",
                 Required = true,
@@ -324,7 +324,7 @@ namespace RevitConnector.CustomForm
                 .Select(i => new LabeledOption(i.ElementId.ToString(), i.Name))
                 .ToList();
 
-            var visibilityFilterSelector = new SelectorDescriptor("visibility-filter")
+            var visibilityFilterSelector = new SelectorDescriptor(InputFieldId.VisibilityFilter)
             {
                 Title = "Visibility Filter",
                 Required = true,
