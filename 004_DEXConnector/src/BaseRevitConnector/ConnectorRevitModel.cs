@@ -2113,7 +2113,7 @@ namespace RevitConnector
                 // Same key as create: on load, value = elements loaded from exchange.
                 if (effectiveTotal.HasValue)
                 {
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.TotalElements", effectiveTotal.Value.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.TotalElements, effectiveTotal.Value.ToString());
                 }
                 else
                 {
@@ -2125,9 +2125,9 @@ namespace RevitConnector
                     ?? Globals.Exchanges?.FirstOrDefault(x => x.ExchangeID == exchangeId)?.ExchangeImportDetails;
                 if (exchangePlacementDetails != null)
                 {
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.ImportLevel", exchangePlacementDetails.ImportLevel.ToString());
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.ExchangeGroup", exchangePlacementDetails.ExchangeGroup.ToString());
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.ExchangePlacementOptions", exchangePlacementDetails.ExchangePlacementOptions.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.ImportLevel, exchangePlacementDetails.ImportLevel.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.ExchangeGroup, exchangePlacementDetails.ExchangeGroup.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.ExchangePlacementOptions, exchangePlacementDetails.ExchangePlacementOptions.ToString());
                 }
             }
             catch (Exception ex)
@@ -2136,7 +2136,7 @@ namespace RevitConnector
                 var errMessage = "Failed to send Connector ADP Analytics";
                 try
                 {
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.ConnectorADPAnalyticsError", errMessage);
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.AdpAnalyticsError, errMessage);
                 }
                 catch (Exception nestedEx)
                 {
@@ -2170,7 +2170,7 @@ namespace RevitConnector
                 // Selected filter type
                 if (storedExchange != null)
                 {
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.SelectedFilter", storedExchange.SelectedFilter.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.SelectedFilter, storedExchange.SelectedFilter.ToString());
                 }
 
                 // Document type: file extension of the loaded document (e.g. ".rvt", ".rfa").
@@ -2182,7 +2182,7 @@ namespace RevitConnector
                         var documentType = Path.GetExtension(documentPath)?.ToLowerInvariant();
                         if (!string.IsNullOrEmpty(documentType))
                         {
-                            sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.DocumentType", documentType);
+                            sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.DocumentType, documentType);
                         }
                     }
                 }
@@ -2206,7 +2206,7 @@ namespace RevitConnector
                             Logger?.Debug("Could not get exchange element count for ADP analytics: " + elementCountEx.Message, nameof(SendCreateConnectorAdpAnalytics));
                         }
                     }
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.TotalElements", elementCount.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.TotalElements, elementCount.ToString());
 
                     // View type (3D / Plan / Section / Elevation / Drafting)
                     if (storedExchange.ViewId != -1 && Document != null)
@@ -2216,7 +2216,7 @@ namespace RevitConnector
                             var exportedView = revitAPI.GetViewFromId(Document, storedExchange.ViewId.ToString());
                             if (exportedView != null)
                             {
-                                sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.ViewType", exportedView.ViewType.ToString());
+                                sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.ViewType, exportedView.ViewType.ToString());
                             }
                         }
                         catch (Exception viewTypeEx)
@@ -2226,10 +2226,10 @@ namespace RevitConnector
                     }
 
                     // Revit Link inclusion flag (Exclude = true means links NOT exported)
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.ExcludeRvtLink", storedExchange.ExcludeRvtLink.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.ExcludeRvtLink, storedExchange.ExcludeRvtLink.ToString());
 
                     // Rooms export flag
-                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, "Rvt.Attr.DXSDK.Connector.ExportRooms", storedExchange.ExportRooms.ToString());
+                    sessionManager.AddExchangeWorkflowAttribute(exchangeId, AdpAnalyticsKeys.ExportRooms, storedExchange.ExportRooms.ToString());
                 }
             }
             catch (Exception analyticsEx)
