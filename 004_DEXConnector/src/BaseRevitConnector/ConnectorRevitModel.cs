@@ -624,7 +624,7 @@ namespace RevitConnector
             Dictionary<string, object> parameters)
         {
             var validationResult = new List<string>() { };
-            ExchangeStoreItem? dXStoreType = null;
+            ExchangeStoreItem? storedExchange = null;
             if (Document.IsReadOnlyFile)
             {
                 validationResult.Add(RevitConnector.Properties.Resources.ReadOnlyFileOperation);
@@ -637,15 +637,15 @@ namespace RevitConnector
             {
                 var exchangeId = parameters[Resources.ExchangeId] as string;
                 ExchangeUpdateMonitor.IsExchangeReadyForUpdate(exchangeId);
-                dXStoreType = Globals.Exchanges.Where(x => x.ExchangeID == exchangeId).FirstOrDefault();
+                storedExchange = Globals.Exchanges.Where(x => x.ExchangeID == exchangeId).FirstOrDefault();
             }
 
             var document = Document;
 
             // Check if the view is deleted from the model then update wont work.
-            if (dXStoreType != null && dXStoreType.ViewId != -1)
+            if (storedExchange != null && storedExchange.ViewId != -1)
             {
-                var viewElement = document.GetElement(dXStoreType.ViewId);
+                var viewElement = document.GetElement(storedExchange.ViewId);
                 if (viewElement == null)
                 {
                     validationResult.Add("This Data Exchange won't update as the relevant view is deleted from the Revit file");
@@ -675,10 +675,10 @@ namespace RevitConnector
                 validationResult.Add(Resources.DocumentInEditMode);
             }
 
-            if (dXStoreType != null && dXStoreType.ViewId != -1 && !document.IsFamilyDocument)
+            if (storedExchange != null && storedExchange.ViewId != -1 && !document.IsFamilyDocument)
             {
                 // Check whether there isn't any changes in View Document
-                if (!ExchangeUpdateMonitor.IsExchangeReadyForUpdate(dXStoreType.ExchangeID) && validationResult.Count == 0)
+                if (!ExchangeUpdateMonitor.IsExchangeReadyForUpdate(storedExchange.ExchangeID) && validationResult.Count == 0)
                 {
                     validationResult.Add(Resources.ViewNotModifiedMessage);
                 }
