@@ -20,9 +20,9 @@ namespace Report
             try
             {
                 extent = new ExtentReports();
-                string dataValue = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                string appDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                 string subDirectory = @"\TestResults\RevitConnector_TestHarnes_TestReport.html".TrimStart('\\').Replace('\\', Path.DirectorySeparatorChar);
-                var spark = new ExtentSparkReporter(Path.Combine(dataValue, subDirectory));
+                var spark = new ExtentSparkReporter(Path.Combine(appDataFolder, subDirectory));
                 extent.AttachReporter(spark);
                 extent.AddSystemInfo("Environment", Utilities.Env);
                 extent.AddSystemInfo("Build Number", buildNum);
