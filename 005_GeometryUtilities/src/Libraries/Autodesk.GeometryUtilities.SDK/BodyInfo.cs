@@ -117,9 +117,9 @@ namespace Autodesk.GeometryUtilities.SDK
                                 // add to map if needed
                                 if (!outSubEntityStyles.SubEntityStylesMap.ContainsKey(srcInfo[i].ColorInfoList[j].EntityId))
                                 {
-                                    FDX.Proto.StyleIdSet img = new FDX.Proto.StyleIdSet(); // create a style id set for this entity
-                                    img.StyleIds.Add(srcInfo[i].ColorInfoList[j].RenderStyleId); // add the style info to the set
-                                    outSubEntityStyles.SubEntityStylesMap.Add(srcInfo[i].ColorInfoList[j].EntityId, img); // add the id-set object to the map
+                                    FDX.Proto.StyleIdSet styleIdSet = new FDX.Proto.StyleIdSet(); // create a style id set for this entity
+                                    styleIdSet.StyleIds.Add(srcInfo[i].ColorInfoList[j].RenderStyleId); // add the style info to the set
+                                    outSubEntityStyles.SubEntityStylesMap.Add(srcInfo[i].ColorInfoList[j].EntityId, styleIdSet); // add the id-set object to the map
                                 }
                                 else if (!outSubEntityStyles.SubEntityStylesMap[srcInfo[i].ColorInfoList[j].EntityId].StyleIds.Contains(srcInfo[i].ColorInfoList[j].RenderStyleId))
                                 {
@@ -175,9 +175,9 @@ namespace Autodesk.GeometryUtilities.SDK
                 // for each styleId found in the array of color ids, create a IDSet object and add it to the overall IDSetSet message to be returned
                 for (int i = 0; i < srcColorSetArray.Length; i++)
                 {
-                    FDX.Proto.IdSet idSetArray = new FDX.Proto.IdSet();
-                    idSetArray.Id.Add(srcColorSetArray[i]);
-                    inOutSetSet.Idsets.Add(idSetArray);
+                    FDX.Proto.IdSet idSet = new FDX.Proto.IdSet();
+                    idSet.Id.Add(srcColorSetArray[i]);
+                    inOutSetSet.Idsets.Add(idSet);
                 }
 
                 // now find the mapping of EntityId.Ids to the URN of the style Ids.
