@@ -116,7 +116,7 @@ internal class ConvertOptions
             };
             if (source.ContainsKey("units"))
             {
-                sf.Units = (Unit)(long)(int)source["units"];
+                sf.Units = (Unit)(int)source["units"];
                 sf.OverrideSourceUnits = true;
             }
             if(source.ContainsKey("style"))
