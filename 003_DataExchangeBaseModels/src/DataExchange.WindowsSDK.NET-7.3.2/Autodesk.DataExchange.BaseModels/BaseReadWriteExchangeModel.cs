@@ -215,8 +215,7 @@ namespace Autodesk.DataExchange.BaseModels
         /// <returns>A task representing the creation operation.</returns>
         public virtual async Task<Core.Models.DataExchange> CreateExchangeAsync(ExchangeInput exchange, CancellationToken cancellationToken = default)
         {
-            Core.Models.DataExchange dataexchange = await writer.CreateExchangeAsync(exchange, cancellationToken);
-            return dataexchange;
+            return await writer.CreateExchangeAsync(exchange, cancellationToken);
         }
 
         /// <summary>
@@ -283,8 +282,7 @@ namespace Autodesk.DataExchange.BaseModels
         /// <returns>Returns exchange details.</returns> 
         public virtual async Task<Core.Models.DataExchange> GetExchangeAsync(DataExchangeIdentifier exchangeIdentifier)
         {
-            var response = await reader.GetExchangeAsync(exchangeIdentifier);
-            return response;
+            return await reader.GetExchangeAsync(exchangeIdentifier);
         }
 
         /// <summary>
@@ -294,8 +292,7 @@ namespace Autodesk.DataExchange.BaseModels
         /// <returns>A list of exchangeIdentifiers with the new contentVersion.</returns>
         public virtual async Task<List<Core.Models.DataExchange>> GetLatestUpdatesForExchangesAsync(List<Core.Models.DataExchange> dataExchanges)
         {
-            var response = await reader.GetLatestUpdatesForExchangesAsync(dataExchanges);
-            return response;
+            return await reader.GetLatestUpdatesForExchangesAsync(dataExchanges);
         }
 
         /// <summary>
@@ -341,8 +338,7 @@ namespace Autodesk.DataExchange.BaseModels
                 List<Task> tasks = new List<Task>();
                 foreach (Func<GetLatestExchangeDetailsEventArgs, Task> subscriber in GetLatestExchangeDetails.GetInvocationList())
                 {
-                    Task task = subscriber(args);
-                    tasks.Add(task);
+                    tasks.Add(subscriber(args));
                 }
 
                 // Wait for all async methods

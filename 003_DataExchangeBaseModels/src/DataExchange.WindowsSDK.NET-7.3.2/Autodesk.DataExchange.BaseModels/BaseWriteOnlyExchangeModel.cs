@@ -190,8 +190,7 @@ namespace Autodesk.DataExchange.BaseModels
         /// <returns>A task representing the creation operation.</returns>
         public virtual async Task<Core.Models.DataExchange> CreateExchangeAsync(ExchangeInput exchange, CancellationToken cancellationToken = default)
         {
-            Core.Models.DataExchange dataexchange = await writer.CreateExchangeAsync(exchange, cancellationToken);
-            return dataexchange;
+            return await writer.CreateExchangeAsync(exchange, cancellationToken);
         }
 
         /// <summary>
