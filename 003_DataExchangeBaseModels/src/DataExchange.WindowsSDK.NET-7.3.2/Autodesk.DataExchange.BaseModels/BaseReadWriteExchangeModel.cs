@@ -314,11 +314,11 @@ namespace Autodesk.DataExchange.BaseModels
         {
             await RaiseBeforeGetExchangeEventAsync(exchangeSearchFilter);
 
-            var _dataExchanges = await reader.GetValidExchangesAsync(exchangeSearchFilter, dataExchanges);
+            var validExchanges = await reader.GetValidExchangesAsync(exchangeSearchFilter, dataExchanges);
 
-            await RaiseAfterGetExchangeEventAsync(exchangeSearchFilter, _dataExchanges);
+            await RaiseAfterGetExchangeEventAsync(exchangeSearchFilter, validExchanges);
 
-            return _dataExchanges;
+            return validExchanges;
         }
         /// <summary>
         ///  This method invokes the GetLatestExchangeDetails delegate and passes the exchange details along as its parameter.
