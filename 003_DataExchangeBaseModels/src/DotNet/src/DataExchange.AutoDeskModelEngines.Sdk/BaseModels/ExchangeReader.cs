@@ -308,9 +308,9 @@ namespace Autodesk.DataExchange.BaseModels
 					exFolders.RemoveAll(f => f == null);
 
 					var delectionFolderTask = new List<Task<List<DeletedFolders>>>();
-					foreach (var exchanges1 in regionWiseGroupedExchange.GroupBy(n => n.ProjectURN).Select(n => n.ToList()).ToList())
+					foreach (var projectExchanges in regionWiseGroupedExchange.GroupBy(n => n.ProjectURN).Select(n => n.ToList()).ToList())
 					{
-						var task = _sDKOptions?.HostingProvider.CheckDeletedFoldersAsync(exchanges1.First().ProjectURN, exchanges1.Select(nn => nn.FolderURN).ToList());
+						var task = _sDKOptions?.HostingProvider.CheckDeletedFoldersAsync(projectExchanges.First().ProjectURN, projectExchanges.Select(nn => nn.FolderURN).ToList());
 						delectionFolderTask.Add(task);
 					}
 					await Task.WhenAll(delectionFolderTask);
