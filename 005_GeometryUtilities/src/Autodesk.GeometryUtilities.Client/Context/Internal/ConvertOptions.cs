@@ -63,17 +63,17 @@ internal class ConvertOptions
 
         if (!string.IsNullOrWhiteSpace(sourcePath))
         {
-            JObject _source = new JObject()
+            JObject source = new JObject()
             {
                 ["name"] = sourcePath
             };
 
-            JArray _sources = new JArray()
+            JArray sources = new JArray()
             {
-                _source
+                source
             };
 
-            fullOptions["source-files"] = _sources;
+            fullOptions["source-files"] = sources;
         }
     }
 
