@@ -73,7 +73,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             {
                 return Knots.Count == 0
                     ? base.Range.Type == ParamRange.RangeType.Infinite
-                    : base.Range.Type == ParamRange.RangeType.Finite && Tolerance.AreEssentiallyEqual(base.Range.Low, Knots[0], 1.0E-11) && Tolerance.AreEssentiallyEqual(base.Range.High, Knots[Knots.Count - 1], 1.0E-11); ;
+                    : base.Range.Type == ParamRange.RangeType.Finite && Tolerance.AreEssentiallyEqual(base.Range.Low, Knots[0], Tolerance.Machine) && Tolerance.AreEssentiallyEqual(base.Range.High, Knots[Knots.Count - 1], Tolerance.Machine); ;
             }
         }
 

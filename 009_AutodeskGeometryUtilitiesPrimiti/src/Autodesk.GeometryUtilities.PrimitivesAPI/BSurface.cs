@@ -54,8 +54,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
                 return UKnots.Count == 0
                     ? base.URange.Type == ParamRange.RangeType.Infinite :
                       base.URange.Type == ParamRange.RangeType.Finite &&
-                      Tolerance.AreEssentiallyEqual(base.URange.Low, UKnots[0], 1.0E-11) &&
-                      Tolerance.AreEssentiallyEqual(base.URange.High, UKnots[UKnots.Count - 1], 1.0E-11);
+                      Tolerance.AreEssentiallyEqual(base.URange.Low, UKnots[0], Tolerance.Machine) &&
+                      Tolerance.AreEssentiallyEqual(base.URange.High, UKnots[UKnots.Count - 1], Tolerance.Machine);
             }
         }
 
@@ -103,8 +103,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
                 return VKnots.Count == 0
                     ? base.VRange.Type == ParamRange.RangeType.Infinite :
                       base.VRange.Type == ParamRange.RangeType.Finite &&
-                      Tolerance.AreEssentiallyEqual(base.VRange.Low, VKnots[0], 1.0E-11) &&
-                      Tolerance.AreEssentiallyEqual(base.VRange.High, VKnots[VKnots.Count - 1], 1.0E-11);
+                      Tolerance.AreEssentiallyEqual(base.VRange.Low, VKnots[0], Tolerance.Machine) &&
+                      Tolerance.AreEssentiallyEqual(base.VRange.High, VKnots[VKnots.Count - 1], Tolerance.Machine);
             }
         }
 

@@ -63,13 +63,13 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             base.Validate();
             if (Center.IsValid == false)
                 throw new ValidateGeometryException("Circle center point contains bad data.");
-            if (Normal.IsValid == false || Normal.IsNull(1.0E-06))
+            if (Normal.IsValid == false || Normal.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Circle normal vector contains bad data or is null.");
-            if (Radius.IsValid == false || Radius.IsNull(1.0E-06))
+            if (Radius.IsValid == false || Radius.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Circle radius vector contains bad data or is null.");
             if (!Normal.IsUnit)
                 Normal.Unitize();
-            if (!Normal.IsOrthogonalTo(Radius, 1.0E-10))
+            if (!Normal.IsOrthogonalTo(Radius, Tolerance.Angular))
                 throw new ValidateGeometryException("Circle normal and radius vectors must be orthogonal.");
         }
 

@@ -66,8 +66,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
                 && Center.Equals(other.Center) 
                 && Axis.Equals(other.Axis) 
                 && Radius.Equals(other.Radius) 
-                && Tolerance.AreEssentiallyEqual(Angle, other.Angle, 1.0E-11) 
-                && Tolerance.AreEssentiallyEqual(Scale, other.Scale, 1.0E-11);
+                && Tolerance.AreEssentiallyEqual(Angle, other.Angle, Tolerance.Machine) 
+                && Tolerance.AreEssentiallyEqual(Scale, other.Scale, Tolerance.Machine);
         }
 
         public override bool Equals(object obj) => Equals(obj as Cone);
@@ -83,18 +83,18 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             base.Validate();
             if (Center.IsValid is false)
                 throw new ValidateGeometryException("Cone center point contains bad data.");
-            if (Axis.IsValid is false || Axis.IsNull(1.0E-06))
+            if (Axis.IsValid is false || Axis.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Cone axis vector contains bad data or is null.");
-            if (Radius.IsValid is false || Radius.IsNull(1.0E-06))
+            if (Radius.IsValid is false || Radius.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Cone radius vector contains bad data or is null.");
             if (!Axis.IsUnit)
                 Axis.Unitize();
-            if (!Axis.IsOrthogonalTo(Radius, 1.0E-10))
+            if (!Axis.IsOrthogonalTo(Radius, Tolerance.Angular))
                 throw new ValidateGeometryException("Cone axis and radius vectors must be orthogonal.");
             double halfPI = 0.5 * Math.PI;
             if (Angle < -halfPI || Angle > halfPI)
                 throw new ValidateGeometryException("Cone angle must be between -PI/2 and PI/2.");
-            if (Tolerance.IsEssentiallyZero(Scale, 1.0E-11) || Scale < 0.0)
+            if (Tolerance.IsEssentiallyZero(Scale, Tolerance.Machine) || Scale < 0.0)
                 throw new ValidateGeometryException("Cone scale value must be positive and non-zero.");
         }
 

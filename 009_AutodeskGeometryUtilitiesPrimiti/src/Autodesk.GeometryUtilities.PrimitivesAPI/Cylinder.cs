@@ -52,7 +52,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
                 && Center.Equals(other.Center) 
                 && Axis.Equals(other.Axis) 
                 && Radius.Equals(other.Radius) 
-                && Tolerance.AreEssentiallyEqual(GenCoordScale, other.GenCoordScale, 1.0E-11);
+                && Tolerance.AreEssentiallyEqual(GenCoordScale, other.GenCoordScale, Tolerance.Machine);
         }
 
         public override bool Equals(object obj) => Equals(obj as Cylinder);
@@ -68,15 +68,15 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             base.Validate();
             if (Center.IsValid is false)
                 throw new ValidateGeometryException("Cylinder center point contains bad data.");
-            if (Axis.IsValid is false || Axis.IsNull(1.0E-06))
+            if (Axis.IsValid is false || Axis.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Cylinder axis vector contains bad data or is null.");
-            if (Radius.IsValid is false || Radius.IsNull(1.0E-06))
+            if (Radius.IsValid is false || Radius.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Cylinder radius vector contains bad data or is null.");
             if (!Axis.IsUnit)
                 Axis.Unitize();
-            if (!Axis.IsOrthogonalTo(Radius, 1.0E-10))
+            if (!Axis.IsOrthogonalTo(Radius, Tolerance.Angular))
                 throw new ValidateGeometryException("Cylinder axis and radius vectors must be orthogonal.");
-            if (Tolerance.IsEssentiallyZero(GenCoordScale, 1.0E-11) || GenCoordScale < 0.0)
+            if (Tolerance.IsEssentiallyZero(GenCoordScale, Tolerance.Machine) || GenCoordScale < 0.0)
                 throw new ValidateGeometryException("Cylinder scale value must be positive and non-zero.");
         }
 

@@ -72,15 +72,15 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             base.Validate();
             if (Center.IsValid == false)
                 throw new ValidateGeometryException("Ellipse center point contains bad data.");
-            if (Normal.IsValid == false || Normal.IsNull(1.0E-06))
+            if (Normal.IsValid == false || Normal.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Ellipse normal vector contains bad data or is null.");
-            if (MajorRadius.IsValid == false || MajorRadius.IsNull(1.0E-06))
+            if (MajorRadius.IsValid == false || MajorRadius.IsNull(Tolerance.Length))
                 throw new ValidateGeometryException("Ellipse radius vector contains bad data or is null.");
             if (!Normal.IsUnit)
                 Normal.Unitize();
-            if (!Normal.IsOrthogonalTo(MajorRadius, 1.0E-10))
+            if (!Normal.IsOrthogonalTo(MajorRadius, Tolerance.Angular))
                 throw new ValidateGeometryException("Ellipse normal and radius vectors must be orthogonal.");
-            if (RadiusRatio <= 1.0E-11 || RadiusRatio > 1.0)
+            if (RadiusRatio <= Tolerance.Machine || RadiusRatio > 1.0)
                 throw new ValidateGeometryException("Ellipse radius ratio must be between 0 and 1 (not inclusive).");
         }
 

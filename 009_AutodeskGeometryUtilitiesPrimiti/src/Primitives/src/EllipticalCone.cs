@@ -99,7 +99,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             if (!Axis.IsOrthogonalTo(MajorRadius))
                 throw new ValidateGeometryException("Elliptical cone axis and radius vectors must be orthogonal.");
 
-            if (RadiusRatio <= 1e-11 || RadiusRatio > 1.0)
+            if (RadiusRatio <= Tolerance.Machine || RadiusRatio > 1.0)
                 throw new ValidateGeometryException("Elliptical cone radius ratio must be between 0 and 1 (not inclusive).");
 
             if (Angle < -System.Math.PI / 2.0 || Angle > System.Math.PI / 2.0)

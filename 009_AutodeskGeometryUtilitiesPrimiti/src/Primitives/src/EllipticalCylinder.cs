@@ -95,7 +95,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
             if (!Axis.IsOrthogonalTo(MajorRadius))
                 throw new ValidateGeometryException("Elliptical cylinder axis and radius vectors must be orthogonal.");
 
-            if (RadiusRatio <= 1e-11 || RadiusRatio > 1.0)
+            if (RadiusRatio <= Tolerance.Machine || RadiusRatio > 1.0)
                 throw new ValidateGeometryException("Elliptical cylinder radius ratio must be between 0 and 1 (not inclusive).");
 
             if (GenCoordScale <= 0.0 || Tolerance.IsEssentiallyZero(GenCoordScale))
