@@ -148,7 +148,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                     {
                         DataFormat targetFormat = Extensions.InferTargetFormat(sourceSpec.SourceFormat);
 
-                        if ((int)targetFormat == 0)
+                        if (targetFormat == DataFormat.Unknown)
                         {
                             throw new StylesException("Unsupported source format for body count.");
                         }
@@ -195,7 +195,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
 
                 DataFormat targetFormat = Extensions.InferTargetFormat(sourceSpec.SourceFormat);
 
-                if ((int)targetFormat == 0)
+                if (targetFormat == DataFormat.Unknown)
                 {
                     throw new BodyCountException("Unsupported source format for body count.");
                 }
@@ -244,7 +244,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
 
                 DataFormat targetFormat = Extensions.InferTargetFormat(sourceSpec.SourceFormat);
 
-                if ((int)targetFormat == 0)
+                if (targetFormat == DataFormat.Unknown)
                 {
                     throw new BodyInfoException("Unsupported source format for body info query.");
                 }
@@ -298,7 +298,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                             TargetFormat = targetFormat
                         };
 
-                        if ((int)targetFormat == 0)
+                        if (targetFormat == DataFormat.Unknown)
                         {
                             throw new SourceInfoException("Unsupported source format for source info query.");
                         }

@@ -51,7 +51,7 @@ namespace GeometryUtilities.ConversionAPI
         {
             JObject json = base.ToJSON();
 
-            json["type"] = 4;
+            json["type"] = (int)DataSourceType.Group;
             if (!string.IsNullOrWhiteSpace(Description))
             {
                 json["description"] = Description;

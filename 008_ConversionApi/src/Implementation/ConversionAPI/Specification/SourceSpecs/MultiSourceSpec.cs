@@ -88,7 +88,7 @@ public class MultiSourceSpec : SourceSpec
             if (Sources.Count == 0)
                 throw new SourceDataException("No sources give in multi-source spec.");
 
-            if (!isMulti && (long)LengthUnits == 0)
+            if (!isMulti && LengthUnits == UnitType.Undefined)
                 throw new UnitsException("LengthUnits is required in multi-source spec.");
 
             if (!idSet.Add(this))

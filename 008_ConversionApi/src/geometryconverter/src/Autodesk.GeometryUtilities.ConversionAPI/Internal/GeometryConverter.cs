@@ -812,7 +812,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
 
         private static void GetUnitInfoFromJson(TargetSpec targetSpec, JArray fileBodyInfoArr)
         {
-            if (targetSpec.LengthUnits != 0)
+            if (targetSpec.LengthUnits != UnitType.Undefined)
             {
                 return;
             }
