@@ -324,8 +324,8 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Properties
       var result = new JObject();
       result["type"] = "POINT2D";
       result["value"] = new JArray();
-      (result["value"] as JArray).Add((double)(Value.X));
-      (result["value"] as JArray).Add((double)(Value.Y));
+      (result["value"] as JArray).Add(Value.X);
+      (result["value"] as JArray).Add(Value.Y);
 
       return result;
     }
@@ -359,9 +359,9 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Properties
       var result = new JObject();
       result["type"] = "POINT3D";
       result["value"] = new JArray();
-      (result["value"] as JArray).Add((double)(Value.X));
-      (result["value"] as JArray).Add((double)(Value.Y));
-      (result["value"] as JArray).Add((double)(Value.Z));
+      (result["value"] as JArray).Add(Value.X);
+      (result["value"] as JArray).Add(Value.Y);
+      (result["value"] as JArray).Add(Value.Z);
 
       return result;
     }

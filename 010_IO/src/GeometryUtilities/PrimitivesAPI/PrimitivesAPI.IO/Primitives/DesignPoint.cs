@@ -149,7 +149,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
 
         public override void Validate()
         {
-            ((PrimitivesAPI.Geometry)Data).Validate();
+            Data.Validate();
         }
     }
 }

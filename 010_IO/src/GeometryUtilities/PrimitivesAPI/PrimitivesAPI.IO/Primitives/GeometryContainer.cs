@@ -190,7 +190,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Design
 
         public override void Validate()
         {
-            ((PrimitivesAPI.Geometry)Data).Validate();
+            Data.Validate();
         }
     }
 }
