@@ -116,7 +116,7 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
         /// </summary>
         static internal Dictionary<ulong, ulong> GetPolygonStylesAndMap(List<BodyInfo> srcInfo)
         { 
-            Dictionary<ulong, ulong> dacMap = new Dictionary<ulong, ulong>();
+            Dictionary<ulong, ulong> polygonStyleMap = new Dictionary<ulong, ulong>();
 
             if (srcInfo != null)
             {
@@ -150,13 +150,13 @@ namespace Autodesk.GeometryUtilities.ConversionAPI
                                 ulong faceId = UInt64.Parse(color.EntityId);
                                 int index = styleList.IndexOf(color.RenderStyleId);
 
-                                dacMap[faceId] = (ulong)index;
+                                polygonStyleMap[faceId] = (ulong)index;
                             }
                         }
                     }
                 }
             }
-            return dacMap;
+            return polygonStyleMap;
         }
     }
 }

@@ -48,13 +48,13 @@ public class MultiSourceSpec : SourceSpec
     {
         var json = base.ToJSON();
         json["type"] = (int)DataSourceType.MultiSource;
-        List<string?> poNames = new ();
+        List<string?> sourceIds = new ();
         foreach (var one in Sources)
         {
             if (one != null)
-                poNames.Add(one.ID);
+                sourceIds.Add(one.ID);
         }
-        json["sources"] = Newtonsoft.Json.Linq.JArray.FromObject(poNames);
+        json["sources"] = Newtonsoft.Json.Linq.JArray.FromObject(sourceIds);
         if (Properties.Count > 0)
         {
             // Add properties associated with this multi-source spec

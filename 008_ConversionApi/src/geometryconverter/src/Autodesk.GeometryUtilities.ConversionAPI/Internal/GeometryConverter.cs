@@ -267,9 +267,9 @@ namespace Autodesk.GeometryUtilities.ConversionAPI.Internal
                             {
                                 identifier = fileSource.Path;
                             }
-                            else if (conversion.Source is MultiSourceSpec mulisrc)
+                            else if (conversion.Source is MultiSourceSpec multiSource)
                             {
-                                identifier = mulisrc.TempJSONFilePath;
+                                identifier = multiSource.TempJSONFilePath;
                             }
                             if (identifier != null)
                             {
