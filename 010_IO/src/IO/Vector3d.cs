@@ -27,8 +27,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
                 {
                     switch (version)
                     {
-                        case "1.0.0":
-                        case "2.0.0":
+                        case Versions.Version_1_0_0:
+                        case Versions.Version_2_0_0:
                             try
                             {
                                 Data = new PrimitivesAPI.Vector3d()

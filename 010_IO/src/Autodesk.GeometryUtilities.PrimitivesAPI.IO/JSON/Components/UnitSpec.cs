@@ -54,7 +54,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Components
         internal override void ParseChangeSetJSON(string version, JToken jsonToken)
         {
             //Supports 1.0.0 and 2.0.0
-            if (version == "1.0.0" || version == "2.0.0")
+            if (version == JSON.Versions.Version_1_0_0 || version == JSON.Versions.Version_2_0_0)
             {
                 try
                 {

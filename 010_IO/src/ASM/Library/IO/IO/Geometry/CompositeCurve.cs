@@ -55,7 +55,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.IO.Geometry
         /// <inheritdoc />
         internal override void ParseChangeSetJSON(string version, JToken jsonToken)
         {
-            if ((version == "1.0.0") || (version == "2.0.0"))
+            if ((version == Versions.Version_1_0_0) || (version == Versions.Version_2_0_0))
             {
                 try
                 {
