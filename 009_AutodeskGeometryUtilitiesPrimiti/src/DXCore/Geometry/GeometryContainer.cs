@@ -146,8 +146,8 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
 namespace Autodesk.GeometryUtilities.PrimitivesAPI
 {
     /// <summary>
-    /// What a style colours. The one enum for 005, 008 and 013 alike: their callers use these two names
-    /// (BODY_COLOR for a whole body or mesh, FACE_COLOR per face or polygon), which are also the strings the native engines read.
+    /// What a style colours: BODY_COLOR a whole body or mesh, FACE_COLOR a single face or polygon. These names are
+    /// also the strings the native engines read.
     /// </summary>
     public enum ColorSourceType
     {
