@@ -342,10 +342,10 @@ namespace Autodesk.DataExchange.UI.Utilities
             {
                 this.sessionManager.SetCurrentSessionAsFailed(exception);
 
-                var apiException = exception.InnerExceptions?.FirstOrDefault(n => n is ViewableGenerationException);
-                if (apiException != null)
+                var viewableGenerationException = exception.InnerExceptions?.FirstOrDefault(n => n is ViewableGenerationException);
+                if (viewableGenerationException != null)
                 {
-                    throw apiException;
+                    throw viewableGenerationException;
                 }
 
                 throw new ExchangeOperationException(
