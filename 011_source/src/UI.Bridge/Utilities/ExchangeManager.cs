@@ -91,9 +91,7 @@ namespace Autodesk.DataExchange.UI.Utilities
 
             try
             {
-                var newExchange = await this.CreateInternalAsync(exchangeInput, cancellationToken);
-
-                return newExchange;
+                return await this.CreateInternalAsync(exchangeInput, cancellationToken);
             }
             catch (OperationCanceledException)
             {
@@ -232,9 +230,7 @@ namespace Autodesk.DataExchange.UI.Utilities
                 return Enumerable.Empty<string>();
             }
 
-            var unloadedExchangeNames = await this.exchangeReader.UnloadExchangesAsync(exchanges).ConfigureAwait(true);
-
-            return unloadedExchangeNames;
+            return await this.exchangeReader.UnloadExchangesAsync(exchanges).ConfigureAwait(true);
         }
 
         private async Task<Core.Models.DataExchange> CreateInternalAsync(
