@@ -163,7 +163,6 @@ namespace Autodesk.DataExchange.UI.Core
 			}
 
 			// Serialize message to binary
-			MessageSerializer messageSerializer = new MessageSerializer();
 			byte[] message = messageSerializer.Serialize(bundle);
 
 			List<Task<bool>> sendTasks = new List<Task<bool>>();
