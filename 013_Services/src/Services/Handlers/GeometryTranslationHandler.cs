@@ -52,7 +52,7 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
         {
           // Reconstruct Mesh from mesh data and pass as Geometry (in-memory path)
           Mesh mesh = MeshHelpers.ReconstructMesh(asset.MeshData);
-          sdkAsset.Geometry = (Autodesk.GeometryUtilities.PrimitivesAPI.Geometry) mesh;
+          sdkAsset.Geometry = mesh;
           meshAssets[id] = mesh;
         }
         else
@@ -195,8 +195,8 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
           };
       }
 
-      int count = ((IEnumerable<AssetResultMsg?>) assetResultArray).Count<AssetResultMsg>((Func<AssetResultMsg, bool>) (r => r.Success));
-      this._logger.LogInformation("GeometriesToInternal: {Succeeded}/{Total} succeeded", (object) count, (object) assetResultArray.Length);
+      int count = assetResultArray.Count(r => r.Success);
+      this._logger.LogInformation("GeometriesToInternal: {Succeeded}/{Total} succeeded", count, assetResultArray.Length);
       return assetResultArray;
     }
 
