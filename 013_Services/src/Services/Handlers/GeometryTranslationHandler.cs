@@ -122,7 +122,7 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
           {
             Id = id
           };
-          if (sdkResult.Geometry is Mesh || meshAssets.TryGetValue(id, out var mesh1))
+          if (sdkResult.Geometry is Mesh || meshAssets.TryGetValue(id, out _))
           {
             Mesh mesh = sdkResult.Geometry as Mesh ?? meshAssets[id];
             string outputPath = sdkResult.OutputPath ?? string.Empty;
@@ -185,9 +185,9 @@ namespace Autodesk.GeometryUtilitiesService.Services.Handlers
 
       for (int index = 0; index < assetResultArray.Length; ++index)
       {
-        ref AssetResultMsg? local = ref assetResultArray[index];
-        if (local == null)
-          local = new AssetResultMsg()
+        ref AssetResultMsg? result = ref assetResultArray[index];
+        if (result == null)
+          result = new AssetResultMsg()
           {
             Id = assets[index].Id ?? string.Empty,
             Success = false,
