@@ -121,27 +121,23 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
             Path = fileTarget.Path
           }))
           {
-            RepeatedField<GrpcBodyInfoMsg> repeatedField = bodyInfoListFromTarget;
-            GrpcBodyInfoMsg grpcBodyInfoMsg1;
-            GrpcBodyInfoMsg grpcBodyInfoMsg2 = grpcBodyInfoMsg1 = new GrpcBodyInfoMsg();
-            string bodyId = bodyInfo.BodyId;
-            string str = bodyId != null ? bodyId : string.Empty;
-            grpcBodyInfoMsg2.Id = str;
-            int num;
+            GrpcBodyInfoMsg bodyInfoMsg = new GrpcBodyInfoMsg();
+            bodyInfoMsg.Id = bodyInfo.BodyId ?? string.Empty;
+            int bodyType;
             switch (bodyInfo.Type)
             {
               case BodyType.BRep:
-                num = 0;
+                bodyType = 0;
                 break;
               case BodyType.Mesh:
-                num = 1;
+                bodyType = 1;
                 break;
               default:
-                num = 2;
+                bodyType = 2;
                 break;
             }
-            grpcBodyInfoMsg1.BodyType = num;
-            repeatedField.Add(grpcBodyInfoMsg1);
+            bodyInfoMsg.BodyType = bodyType;
+            bodyInfoListFromTarget.Add(bodyInfoMsg);
           }
         }
         catch
@@ -256,21 +252,19 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
       };
       foreach (KeyValuePair<ulong, ulong> keyValuePair in polygonStyleIndex)
       {
-        string str;
+        string renderStyleId;
         if ((int) keyValuePair.Value >= styleInfoOut.Count)
         {
-          str = string.Empty;
+          renderStyleId = string.Empty;
         }
         else
         {
-          string renderStyleId = styleInfoOut[(int) keyValuePair.Value].RenderStyleId;
-          str = renderStyleId != null ? renderStyleId : string.Empty;
+          renderStyleId = styleInfoOut[(int) keyValuePair.Value].RenderStyleId ?? string.Empty;
         }
-        string renderStyleId1 = str;
         grpcBodyInfoMsg.Styles.Add(new GrpcStyleInfoMsg()
         {
           EntityId = keyValuePair.Key.ToString(),
-          RenderStyleId = renderStyleId1,
+          RenderStyleId = renderStyleId,
           UsedFor = 1
         });
       }
