@@ -153,9 +153,9 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
           RenderStyleId = style.RenderStyleId ?? string.Empty,
           UsedFor = (int) style.UsedFor,
           Transparency = style.Transparency.GetValueOrDefault(),
-          DiffuseColorRed = style.DiffuseColor?.Red ?? (byte) 0,
-          DiffuseColorGreen = style.DiffuseColor?.Green ?? (byte) 0,
-          DiffuseColorBlue = style.DiffuseColor?.Blue ?? (byte) 0,
+          DiffuseColorRed = style.DiffuseColor?.Red ?? 0,
+          DiffuseColorGreen = style.DiffuseColor?.Green ?? 0,
+          DiffuseColorBlue = style.DiffuseColor?.Blue ?? 0,
           DiffuseColorAlpha = style.DiffuseColor?.Alpha ?? byte.MaxValue
         });
       if (fileTarget.SubEntStyles?.SubEntityStylesMap != null)
@@ -179,10 +179,10 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
           RenderStyleId = style.RenderStyleId ?? string.Empty,
           UsedFor = (int) style.UsedFor,
           Transparency = style.Transparency.GetValueOrDefault(),
-          DiffuseColorRed = style.DiffuseColor?.Red ?? (byte) 0,
-          DiffuseColorGreen = style.DiffuseColor?.Green ?? (byte) 0,
-          DiffuseColorBlue = style.DiffuseColor?.Blue ?? (byte) 0,
-          DiffuseColorAlpha = style.DiffuseColor?.Alpha ?? (byte) 0
+          DiffuseColorRed = style.DiffuseColor?.Red ?? 0,
+          DiffuseColorGreen = style.DiffuseColor?.Green ?? 0,
+          DiffuseColorBlue = style.DiffuseColor?.Blue ?? 0,
+          DiffuseColorAlpha = style.DiffuseColor?.Alpha ?? 0
         }
       }
     };
@@ -196,19 +196,19 @@ namespace Autodesk.GeometryUtilitiesService.Services.Helpers
         Console.Error.WriteLine("[WARN] MeshUtils.GetStylesAndIndexMapping returned false for asset " + msg.Id);
       foreach (MeshStyleInfo style in styleInfoOut)
         msg.BodyInfoList.Add(StyleHelpers.CreateBodyInfoMsgFromStyle(style));
-      msg.PolygonStyleIndex.Add((IDictionary<ulong, ulong>) faceStyleMap);
+      msg.PolygonStyleIndex.Add(faceStyleMap);
       if (idSetSetOut.Idsets.Count > 0)
       {
         using (MemoryStream ms = new MemoryStream())
         {
-          using (CodedOutputStream stream = new CodedOutputStream((Stream) ms))
+          using (CodedOutputStream stream = new CodedOutputStream(ms))
           {
             for (int index = 0; index < idSetSetOut.Idsets.Count; ++index)
             {
               IdSet idsets = idSetSetOut.Idsets[index];
               using (MemoryStream output = new MemoryStream())
               {
-                using (CodedOutputStream codedOutputStream = new CodedOutputStream((Stream) output))
+                using (CodedOutputStream codedOutputStream = new CodedOutputStream(output))
                 {
                   foreach (string id in idsets.Id)
                   {
