@@ -68,19 +68,16 @@ public sealed class ExecutionContext
                 var ct = BeginCancellableOperation(context);
                 lock (_ctsLock) { cts = _activeCts; }
                 ct.ThrowIfCancellationRequested();
-                var result = action(ct);
-                return Task.FromResult(result);
+                return Task.FromResult(action(ct));
             }
         }
         catch (OperationCanceledException)
         {
-            var cancelResult = onError(new OperationCanceledException("Translation was cancelled"));
-            return Task.FromResult(cancelResult);
+            return Task.FromResult(onError(new OperationCanceledException("Translation was cancelled")));
         }
         catch (Exception ex)
         {
-            var result = onError(ex);
-            return Task.FromResult(result);
+            return Task.FromResult(onError(ex));
         }
         finally
         {
