@@ -5,7 +5,7 @@ using Grpc.Core;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using System.Text.Json;
-using AutoGen = Autodesk.GeometryUtilities;
+using GeometryUtilities = Autodesk.GeometryUtilities;
 
 namespace Autodesk.GeometryUtilitiesService.Services
 {
@@ -20,8 +20,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
         private readonly System.Threading.Lock _lock = new();
 
         // The source queries run the translator too, which wants an output folder even when it writes nothing.
-        private readonly Lazy<AutoGen.ConversionAPI.Client> _conversionClient = new(() => new AutoGen.ConversionAPI.Client(Path.GetTempPath()));
-        private readonly Lazy<AutoGen.SDK.Client> _sdkClient = new(() => new AutoGen.SDK.Client());
+        private readonly Lazy<GeometryUtilities.ConversionAPI.Client> _conversionClient = new(() => new GeometryUtilities.ConversionAPI.Client(Path.GetTempPath()));
+        private readonly Lazy<GeometryUtilities.SDK.Client> _sdkClient = new(() => new GeometryUtilities.SDK.Client());
         private readonly object _ctsLock = new();
 
         /// <summary>
@@ -37,8 +37,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
             _logger = logger;
         }
 
-        private AutoGen.ConversionAPI.Client ConversionClient => _conversionClient.Value;
-        private AutoGen.SDK.Client SDKClient => _sdkClient.Value;
+        private GeometryUtilities.ConversionAPI.Client ConversionClient => _conversionClient.Value;
+        private GeometryUtilities.SDK.Client SDKClient => _sdkClient.Value;
 
         // ==================== Conversion RPCs ====================
 
@@ -50,7 +50,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
             return Execute(ct =>
             {
                 var response = new ConvertSourcesResponse { Success = true };
-                var specs = new List<AutoGen.ConversionAPI.ConversionSpec>();
+                var specs = new List<GeometryUtilities.ConversionAPI.ConversionSpec>();
                 var specIds = new List<string>(); // parallel list of Specification Ids
 
                 foreach (var specItem in request.Specs)
@@ -58,9 +58,9 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     switch (specItem.SpecCase)
                     {
                         case ConversionSpecItem.SpecOneofCase.ExchangeSpec:
-                            specs.Add(new AutoGen.ConversionAPI.ExchangeConversionSpec
+                            specs.Add(new GeometryUtilities.ConversionAPI.ExchangeConversionSpec
                             {
-                                Exchange = new AutoGen.ConversionAPI.Exchange
+                                Exchange = new GeometryUtilities.ConversionAPI.Exchange
                                 {
                                     CollectionId = specItem.ExchangeSpec.Exchange.CollectionId,
                                     ExchangeId = specItem.ExchangeSpec.Exchange.ExchangeId,
@@ -106,15 +106,15 @@ namespace Autodesk.GeometryUtilitiesService.Services
                         // Pair with Asset Id or Specification Id from request
                         conversionResult.AssetId = i < specIds.Count ? specIds[i] : string.Empty;
 
-                        if (targetSpecs[i] is AutoGen.ConversionAPI.FileTargetSpec fileTarget)
+                        if (targetSpecs[i] is GeometryUtilities.ConversionAPI.FileTargetSpec fileTarget)
                         {
-                            conversionResult.Success = fileTarget.Status == AutoGen.ConversionAPI.ConversionStatus.Succeeded;
+                            conversionResult.Success = fileTarget.Status == GeometryUtilities.ConversionAPI.ConversionStatus.Succeeded;
                             conversionResult.Status = ConvertStatus(fileTarget.Status);
                             conversionResult.OutputPath = fileTarget.Path ?? string.Empty;
 
                             PopulateBodyInfoFromTarget(conversionResult, fileTarget, conversionClient);
 
-                            if (fileTarget.TargetFormat == AutoGen.ConversionAPI.DataFormat.OBJ &&
+                            if (fileTarget.TargetFormat == GeometryUtilities.ConversionAPI.DataFormat.OBJ &&
                                 !string.IsNullOrEmpty(fileTarget.Path))
                             {
                                 conversionResult.IsMesh = true;
@@ -146,7 +146,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
             {
                 // Only needs the conversion client — no SDK state.
                 var conversionClient = this.ConversionClient;
-                var sourceSpec = new AutoGen.ConversionAPI.FileSourceSpec { Path = request.FilePath };
+                var sourceSpec = new GeometryUtilities.ConversionAPI.FileSourceSpec { Path = request.FilePath };
                 int bodyCount = conversionClient.SourceBodyCount(sourceSpec);
                 return new SourceBodyCountResponse { Success = true, BodyCount = bodyCount };
             },
@@ -161,7 +161,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
         {
             return Execute(ct =>
             {
-                var sourceSpec = new AutoGen.ConversionAPI.FileSourceSpec { Path = request.FilePath };
+                var sourceSpec = new GeometryUtilities.ConversionAPI.FileSourceSpec { Path = request.FilePath };
                 var response = new SourceBodyInfoResponse { Success = true };
                 response.BodyInfoList.AddRange(this.ConversionClient.SourceBodyInfo(sourceSpec).Select(ToBodyInfoMsg));
                 return response;
@@ -177,7 +177,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
         {
             return Execute(ct =>
             {
-                var sourceSpec = new AutoGen.ConversionAPI.FileSourceSpec { Path = request.FilePath };
+                var sourceSpec = new GeometryUtilities.ConversionAPI.FileSourceSpec { Path = request.FilePath };
                 var response = new StylesInfoResponse { Success = true };
                 response.Styles.AddRange(this.ConversionClient.GetStylesInfo(sourceSpec).Select(ToStyleInfoMsg));
                 return response;
@@ -193,7 +193,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
         {
             return Execute(ct =>
             {
-                var sourceSpecs = request.FilePaths.Select(path => new AutoGen.ConversionAPI.FileSourceSpec { Path = path }).ToList();
+                var sourceSpecs = request.FilePaths.Select(path => new GeometryUtilities.ConversionAPI.FileSourceSpec { Path = path }).ToList();
                 var response = new SourceInfoResponse { Success = true };
                 foreach (var info in this.ConversionClient.SourceInfo(sourceSpecs))
                 {
@@ -293,9 +293,9 @@ namespace Autodesk.GeometryUtilitiesService.Services
                         ErrorMessage = sdkResult.TranslationErrorMessage ?? string.Empty
                     };
 
-                    AutoGen.MeshAPI.Mesh? ownedMesh = null;
+                    GeometryUtilities.MeshAPI.Mesh? ownedMesh = null;
 
-                    if (sdkResult.Geometry is AutoGen.MeshAPI.Mesh mesh)
+                    if (sdkResult.Geometry is GeometryUtilities.MeshAPI.Mesh mesh)
                     {
                         ownedMesh = mesh;
                     }
@@ -308,7 +308,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                         // mesh back from the staged ttmesh and serialize that.
                         try
                         {
-                            var loaded = AutoGen.MeshAPI.MeshIO.ReadFrom(new[] { ttmeshPath });
+                            var loaded = GeometryUtilities.MeshAPI.MeshIO.ReadFrom(new[] { ttmeshPath });
                             if (loaded is not null && loaded.Count > 0)
                             {
                                 ownedMesh = loaded.Values.First();
@@ -325,10 +325,10 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     {
                         {
                             var sdkStyles = sdkResult.Styles?.FirstOrDefault();
-                            if (sdkStyles is not null && sdkStyles.UsedFor == AutoGen.PrimitivesAPI.ColorSourceType.BODY_COLOR)
+                            if (sdkStyles is not null && sdkStyles.UsedFor == GeometryUtilities.PrimitivesAPI.ColorSourceType.BODY_COLOR)
                             {
                                 var c = sdkStyles.DiffuseColor;
-                                ownedMesh.MeshColor = new AutoGen.PrimitivesAPI.Color(c.Red, c.Green, c.Blue, c.Alpha);
+                                ownedMesh.MeshColor = new GeometryUtilities.PrimitivesAPI.Color(c.Red, c.Green, c.Blue, c.Alpha);
                             }
                         }
                         resultMsg.IsMesh = true;
@@ -367,8 +367,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
 
                 conversionClient.Context.OutputDirectory = request.OutputPath;
                 conversionClient.Context.Logger.LogFile = request.LogFilePath;
-                conversionClient.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.File;
-                conversionClient.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.Info;
+                conversionClient.Context.Logger.LogTarget = GeometryUtilities.ConversionAPI.Logger.Target.File;
+                conversionClient.Context.Logger.LogLevel = GeometryUtilities.ConversionAPI.Logger.Level.Info;
                 conversionClient.Context.RunInParallel = false;
                 conversionClient.Context.TranslatorFileTimeoutPeriod = 7200;
 
@@ -380,15 +380,15 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 }
                 conversionClient.Context.Options.Exchange.WantParameters = false;
 
-                var exchangeSpec = new AutoGen.ConversionAPI.ExchangeConversionSpec
+                var exchangeSpec = new GeometryUtilities.ConversionAPI.ExchangeConversionSpec
                 {
-                    Exchange = new AutoGen.ConversionAPI.Exchange
+                    Exchange = new GeometryUtilities.ConversionAPI.Exchange
                     {
                         CollectionId = request.CollectionId,
                         ExchangeId = request.ExchangeId,
                         AccessToken = request.AccessToken
                     },
-                    TargetFormat = AutoGen.ConversionAPI.DataFormat.STEP
+                    TargetFormat = GeometryUtilities.ConversionAPI.DataFormat.STEP
                 };
 
                 ct.ThrowIfCancellationRequested();
@@ -412,8 +412,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
                         ErrorMessage = "STEP conversion returned no result (SDK likely logged the underlying failure)."
                     };
                 }
-                if (targetSpecs.FirstOrDefault() is not AutoGen.ConversionAPI.FileTargetSpec fileTarget
-                    || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Succeeded
+                if (targetSpecs.FirstOrDefault() is not GeometryUtilities.ConversionAPI.FileTargetSpec fileTarget
+                    || fileTarget.Status != GeometryUtilities.ConversionAPI.ConversionStatus.Succeeded
                     || string.IsNullOrEmpty(fileTarget.Path))
                 {
                     return new DownloadExchangeAsSTEPResponse
@@ -441,32 +441,32 @@ namespace Autodesk.GeometryUtilitiesService.Services
 
                 conversionClient.Context.OutputDirectory = request.OutputPath;
                 conversionClient.Context.Logger.LogFile = request.LogFilePath;
-                conversionClient.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.File;
-                conversionClient.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.Info;
+                conversionClient.Context.Logger.LogTarget = GeometryUtilities.ConversionAPI.Logger.Target.File;
+                conversionClient.Context.Logger.LogLevel = GeometryUtilities.ConversionAPI.Logger.Level.Info;
                 conversionClient.Context.RunInParallel = false;
                 conversionClient.Context.TranslatorFileTimeoutPeriod = 7200;
 
                 conversionClient.Context.Options.Exchange.WantParameters = true;
                 conversionClient.Context.Options.IFC.UseRevitToIFCParameterMapping = true;
-                conversionClient.Context.Options.IFC.GeometryConversion = AutoGen.ConversionAPI.IFCOptions.GeometryConversionEnum.AllToFacetedBRep;
+                conversionClient.Context.Options.IFC.GeometryConversion = GeometryUtilities.ConversionAPI.IFCOptions.GeometryConversionEnum.AllToFacetedBRep;
 
-                var exchangeSpec = new AutoGen.ConversionAPI.ExchangeConversionSpec
+                var exchangeSpec = new GeometryUtilities.ConversionAPI.ExchangeConversionSpec
                 {
-                    Exchange = new AutoGen.ConversionAPI.Exchange
+                    Exchange = new GeometryUtilities.ConversionAPI.Exchange
                     {
                         CollectionId = request.CollectionId,
                         ExchangeId = request.ExchangeId,
                         AccessToken = request.AccessToken
                     },
-                    TargetFormat = AutoGen.ConversionAPI.DataFormat.IFC
+                    TargetFormat = GeometryUtilities.ConversionAPI.DataFormat.IFC
                 };
 
                 ct.ThrowIfCancellationRequested();
                 var targetSpecs = conversionClient.ConvertSources(new[] { exchangeSpec });
-                var fileTarget = targetSpecs.FirstOrDefault() as AutoGen.ConversionAPI.FileTargetSpec;
+                var fileTarget = targetSpecs.FirstOrDefault() as GeometryUtilities.ConversionAPI.FileTargetSpec;
                 ct.ThrowIfCancellationRequested();
 
-                if (fileTarget is null || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Succeeded || string.IsNullOrEmpty(fileTarget.Path))
+                if (fileTarget is null || fileTarget.Status != GeometryUtilities.ConversionAPI.ConversionStatus.Succeeded || string.IsNullOrEmpty(fileTarget.Path))
                 {
                     return new DownloadExchangeAsIFCResponse { Success = false, ErrorMessage = "IFC conversion failed or output path is invalid" };
                 }
@@ -591,18 +591,18 @@ namespace Autodesk.GeometryUtilitiesService.Services
                     ApplyContext(conversionClient, request.Context);
                 }
 
-                var assetSpec = new AutoGen.ConversionAPI.AssetConversionSpec
+                var assetSpec = new GeometryUtilities.ConversionAPI.AssetConversionSpec
                 {
-                    Source = new AutoGen.ConversionAPI.FileSourceSpec { Path = request.MeshFilePath },
+                    Source = new GeometryUtilities.ConversionAPI.FileSourceSpec { Path = request.MeshFilePath },
                     TargetFormat = ConvertDataFormat(request.TargetFormat)
                 };
 
                 ct.ThrowIfCancellationRequested();
                 var targetSpecs = conversionClient.ConvertSources(new[] { assetSpec });
-                var fileTarget = targetSpecs.FirstOrDefault() as AutoGen.ConversionAPI.FileTargetSpec;
+                var fileTarget = targetSpecs.FirstOrDefault() as GeometryUtilities.ConversionAPI.FileTargetSpec;
                 ct.ThrowIfCancellationRequested();
 
-                if (fileTarget is null || fileTarget.Status != AutoGen.ConversionAPI.ConversionStatus.Succeeded)
+                if (fileTarget is null || fileTarget.Status != GeometryUtilities.ConversionAPI.ConversionStatus.Succeeded)
                 {
                     return new ConvertSerializedMeshResponse { Success = false, ErrorMessage = "Mesh conversion failed" };
                 }
@@ -747,7 +747,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
             return $"https://{host}/exchange/v1/collections/{collectionId}/exchanges/{exchangeId}";
         }
 
-        private static void ApplyContext(AutoGen.ConversionAPI.Client client, ConversionContext? ctx)
+        private static void ApplyContext(GeometryUtilities.ConversionAPI.Client client, ConversionContext? ctx)
         {
             if (ctx is null) return;
 
@@ -758,8 +758,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
             if (!string.IsNullOrEmpty(ctx.LogFilePath))
             {
                 client.Context.Logger.LogFile = ctx.LogFilePath;
-                client.Context.Logger.LogTarget = AutoGen.ConversionAPI.Logger.Target.File;
-                client.Context.Logger.LogLevel = AutoGen.ConversionAPI.Logger.Level.Info;
+                client.Context.Logger.LogTarget = GeometryUtilities.ConversionAPI.Logger.Target.File;
+                client.Context.Logger.LogLevel = GeometryUtilities.ConversionAPI.Logger.Level.Info;
             }
             client.Context.RunInParallel = ctx.RunInParallel;
             if (ctx.TranslatorFileTimeoutPeriod > 0)
@@ -773,7 +773,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
             client.Context.Options.IFC.GeometryConversion = FormatHelpers.ConvertIfcGeometryConversion(ctx.IfcGeometryConversion);
         }
 
-        private static void ApplySDKContext(AutoGen.SDK.Client client, ConversionContext? ctx)
+        private static void ApplySDKContext(GeometryUtilities.SDK.Client client, ConversionContext? ctx)
         {
             if (ctx is null) return;
 
@@ -784,8 +784,8 @@ namespace Autodesk.GeometryUtilitiesService.Services
             if (!string.IsNullOrEmpty(ctx.LogFilePath))
             {
                 client.Context.LogFile = ctx.LogFilePath;
-                client.Context.LogTarget = AutoGen.SDK.LogTarget.File;
-                client.Context.LogLevel = AutoGen.SDK.LogLevel.Info;
+                client.Context.LogTarget = GeometryUtilities.SDK.LogTarget.File;
+                client.Context.LogLevel = GeometryUtilities.SDK.LogLevel.Info;
             }
             client.Context.RunInParallel = ctx.RunInParallel;
             if (ctx.TranslatorFileTimeoutPeriod > 0)
@@ -802,15 +802,15 @@ namespace Autodesk.GeometryUtilitiesService.Services
         /// BuildSDKAssetInfos, this does NOT reconstruct the mesh into memory —
         /// the SDK loads the file at Path.
         /// </summary>
-        private static List<AutoGen.SDK.AssetInfo> BuildSDKAssetInfosForLoad(
+        private static List<GeometryUtilities.SDK.AssetInfo> BuildSDKAssetInfosForLoad(
             Google.Protobuf.Collections.RepeatedField<AssetInfoMsg> assets,
             string shortOutputDir)
         {
-            var sdkAssets = new AutoGen.SDK.AssetInfo[assets.Count];
+            var sdkAssets = new GeometryUtilities.SDK.AssetInfo[assets.Count];
             System.Threading.Tasks.Parallel.For(0, assets.Count, i =>
             {
                 var asset = assets[i];
-                var ai = new AutoGen.SDK.AssetInfo
+                var ai = new GeometryUtilities.SDK.AssetInfo
                 {
                     Id = asset.Id ?? string.Empty,
                     DisplayAngleUnits = asset.DisplayAngleUnits ?? string.Empty,
@@ -836,15 +836,15 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 }
                 sdkAssets[i] = ai;
             });
-            return new List<AutoGen.SDK.AssetInfo>(sdkAssets);
+            return new List<GeometryUtilities.SDK.AssetInfo>(sdkAssets);
         }
 
-        private static List<AutoGen.SDK.AssetInfo> BuildSDKAssetInfos(Google.Protobuf.Collections.RepeatedField<AssetInfoMsg> assets)
+        private static List<GeometryUtilities.SDK.AssetInfo> BuildSDKAssetInfos(Google.Protobuf.Collections.RepeatedField<AssetInfoMsg> assets)
         {
-            var sdkAssets = new List<AutoGen.SDK.AssetInfo>();
+            var sdkAssets = new List<GeometryUtilities.SDK.AssetInfo>();
             foreach (var asset in assets)
             {
-                var sdkAsset = new AutoGen.SDK.AssetInfo
+                var sdkAsset = new GeometryUtilities.SDK.AssetInfo
                 {
                     Id = asset.Id ?? string.Empty,
                     Path = asset.FilePath ?? string.Empty,
@@ -867,7 +867,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
         /// <summary>
         /// Copies the SDK result's body lists onto the <see cref="AssetResultMsg"/>.
         /// </summary>
-        private static void PopulateBodyInfoFromSDKResult(AssetResultMsg msg, AutoGen.SDK.AssetInfo sdkResult)
+        private static void PopulateBodyInfoFromSDKResult(AssetResultMsg msg, GeometryUtilities.SDK.AssetInfo sdkResult)
         {
             if (sdkResult.BodyInfoList is not null)
             {
@@ -893,7 +893,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
             }
         }
 
-        private static void PopulateBodyInfoFromSDKResult(ConversionResult result, AutoGen.SDK.AssetInfo sdkResult)
+        private static void PopulateBodyInfoFromSDKResult(ConversionResult result, GeometryUtilities.SDK.AssetInfo sdkResult)
         {
             if (sdkResult.BodyInfoList is not null)
             {
@@ -919,18 +919,18 @@ namespace Autodesk.GeometryUtilitiesService.Services
             }
         }
 
-        private static void PopulateStylesFromSDKResult(AssetResultMsg msg, AutoGen.SDK.AssetInfo sdkResult)
+        private static void PopulateStylesFromSDKResult(AssetResultMsg msg, GeometryUtilities.SDK.AssetInfo sdkResult)
         {
-            if (sdkResult.Geometry is not AutoGen.MeshAPI.Mesh mesh)
+            if (sdkResult.Geometry is not GeometryUtilities.MeshAPI.Mesh mesh)
             {
                 return;
             }
 
-            var stylesList = new List<AutoGen.PrimitivesAPI.StyleInfo>();
+            var stylesList = new List<GeometryUtilities.PrimitivesAPI.StyleInfo>();
             var emptyBindingInfo = new FDX.Proto.IdSetSet();
             var fdxStyleIdIndexMap = new Google.Protobuf.Collections.MapField<ulong, ulong>();
 
-            if (!AutoGen.SDK.MeshUtils.GetStylesAndIndexMapping(
+            if (!GeometryUtilities.SDK.MeshUtils.GetStylesAndIndexMapping(
                     mesh,
                     stylesList,
                     emptyBindingInfo,
@@ -980,18 +980,18 @@ namespace Autodesk.GeometryUtilitiesService.Services
             }
         }
 
-        private static void PopulateStylesFromSDKResult(ConversionResult result, AutoGen.SDK.AssetInfo sdkResult)
+        private static void PopulateStylesFromSDKResult(ConversionResult result, GeometryUtilities.SDK.AssetInfo sdkResult)
         {
-            if (sdkResult.Geometry is not AutoGen.MeshAPI.Mesh mesh)
+            if (sdkResult.Geometry is not GeometryUtilities.MeshAPI.Mesh mesh)
             {
                 return;
             }
 
-            var stylesList = new List<AutoGen.PrimitivesAPI.StyleInfo>();
+            var stylesList = new List<GeometryUtilities.PrimitivesAPI.StyleInfo>();
             var emptyBindingInfo = new FDX.Proto.IdSetSet();
             var fdxStyleIdIndexMap = new Google.Protobuf.Collections.MapField<ulong, ulong>();
 
-            if (!AutoGen.SDK.MeshUtils.GetStylesAndIndexMapping(
+            if (!GeometryUtilities.SDK.MeshUtils.GetStylesAndIndexMapping(
                     mesh,
                     stylesList,
                     emptyBindingInfo,
@@ -1024,13 +1024,13 @@ namespace Autodesk.GeometryUtilitiesService.Services
             }
         }
 
-        private static void PopulateStylesFromMesh(ConversionResult result, AutoGen.MeshAPI.Mesh mesh)
+        private static void PopulateStylesFromMesh(ConversionResult result, GeometryUtilities.MeshAPI.Mesh mesh)
         {
-            var stylesList = new List<AutoGen.PrimitivesAPI.StyleInfo>();
+            var stylesList = new List<GeometryUtilities.PrimitivesAPI.StyleInfo>();
             var emptyBindingInfo = new FDX.Proto.IdSetSet();
             var fdxStyleIdIndexMap = new Google.Protobuf.Collections.MapField<ulong, ulong>();
 
-            if (!AutoGen.SDK.MeshUtils.GetStylesAndIndexMapping(
+            if (!GeometryUtilities.SDK.MeshUtils.GetStylesAndIndexMapping(
                     mesh,
                     stylesList,
                     emptyBindingInfo,
@@ -1061,94 +1061,94 @@ namespace Autodesk.GeometryUtilitiesService.Services
             }
         }
 
-        private static AutoGen.ConversionAPI.DataFormat ConvertDataFormat(Grpc.DataFormat format)
+        private static GeometryUtilities.ConversionAPI.DataFormat ConvertDataFormat(Grpc.DataFormat format)
         {
             return format switch
             {
-                Grpc.DataFormat.Step => AutoGen.ConversionAPI.DataFormat.STEP,
-                Grpc.DataFormat.Ifc => AutoGen.ConversionAPI.DataFormat.IFC,
-                Grpc.DataFormat.Obj => AutoGen.ConversionAPI.DataFormat.OBJ,
-                Grpc.DataFormat.Svf => AutoGen.ConversionAPI.DataFormat.SVF,
-                Grpc.DataFormat.Smb => AutoGen.ConversionAPI.DataFormat.SMB,
-                Grpc.DataFormat.Ttmesh => AutoGen.ConversionAPI.DataFormat.TTMESH,
-                _ => AutoGen.ConversionAPI.DataFormat.STEP
+                Grpc.DataFormat.Step => GeometryUtilities.ConversionAPI.DataFormat.STEP,
+                Grpc.DataFormat.Ifc => GeometryUtilities.ConversionAPI.DataFormat.IFC,
+                Grpc.DataFormat.Obj => GeometryUtilities.ConversionAPI.DataFormat.OBJ,
+                Grpc.DataFormat.Svf => GeometryUtilities.ConversionAPI.DataFormat.SVF,
+                Grpc.DataFormat.Smb => GeometryUtilities.ConversionAPI.DataFormat.SMB,
+                Grpc.DataFormat.Ttmesh => GeometryUtilities.ConversionAPI.DataFormat.TTMESH,
+                _ => GeometryUtilities.ConversionAPI.DataFormat.STEP
             };
         }
 
-        private static AutoGen.ConversionAPI.DataFormat ConvertDataFormatFromString(string format)
+        private static GeometryUtilities.ConversionAPI.DataFormat ConvertDataFormatFromString(string format)
         {
             return format.ToUpperInvariant() switch
             {
-                "STEP" => AutoGen.ConversionAPI.DataFormat.STEP,
-                "IFC" => AutoGen.ConversionAPI.DataFormat.IFC,
-                "OBJ" => AutoGen.ConversionAPI.DataFormat.OBJ,
-                "SVF" => AutoGen.ConversionAPI.DataFormat.SVF,
-                "SMB" => AutoGen.ConversionAPI.DataFormat.SMB,
-                "TTMESH" => AutoGen.ConversionAPI.DataFormat.TTMESH,
-                _ => AutoGen.ConversionAPI.DataFormat.STEP
+                "STEP" => GeometryUtilities.ConversionAPI.DataFormat.STEP,
+                "IFC" => GeometryUtilities.ConversionAPI.DataFormat.IFC,
+                "OBJ" => GeometryUtilities.ConversionAPI.DataFormat.OBJ,
+                "SVF" => GeometryUtilities.ConversionAPI.DataFormat.SVF,
+                "SMB" => GeometryUtilities.ConversionAPI.DataFormat.SMB,
+                "TTMESH" => GeometryUtilities.ConversionAPI.DataFormat.TTMESH,
+                _ => GeometryUtilities.ConversionAPI.DataFormat.STEP
             };
         }
 
-        private static Grpc.ConversionStatus ConvertStatus(AutoGen.ConversionAPI.ConversionStatus status)
+        private static Grpc.ConversionStatus ConvertStatus(GeometryUtilities.ConversionAPI.ConversionStatus status)
         {
             return status switch
             {
-                AutoGen.ConversionAPI.ConversionStatus.Succeeded => Grpc.ConversionStatus.Succeeded,
-                AutoGen.ConversionAPI.ConversionStatus.Failed => Grpc.ConversionStatus.Failed,
+                GeometryUtilities.ConversionAPI.ConversionStatus.Succeeded => Grpc.ConversionStatus.Succeeded,
+                GeometryUtilities.ConversionAPI.ConversionStatus.Failed => Grpc.ConversionStatus.Failed,
                 _ => Grpc.ConversionStatus.Unknown
             };
         }
 
-        private static AutoGen.ConversionAPI.DataFormat InferSourceFormat(string filePath)
+        private static GeometryUtilities.ConversionAPI.DataFormat InferSourceFormat(string filePath)
         {
             var extension = Path.GetExtension(filePath).ToLowerInvariant();
             return extension switch
             {
-                ".obj" => AutoGen.ConversionAPI.DataFormat.OBJ,
-                ".stp" or ".step" => AutoGen.ConversionAPI.DataFormat.STEP,
-                ".ifc" => AutoGen.ConversionAPI.DataFormat.IFC,
-                ".meshbin" => AutoGen.ConversionAPI.DataFormat.Mesh,
-                ".ttmesh" => AutoGen.ConversionAPI.DataFormat.TTMESH,
-                ".smb" => AutoGen.ConversionAPI.DataFormat.SMB,
-                ".svf" => AutoGen.ConversionAPI.DataFormat.SVF,
-                _ => AutoGen.ConversionAPI.DataFormat.Unknown
+                ".obj" => GeometryUtilities.ConversionAPI.DataFormat.OBJ,
+                ".stp" or ".step" => GeometryUtilities.ConversionAPI.DataFormat.STEP,
+                ".ifc" => GeometryUtilities.ConversionAPI.DataFormat.IFC,
+                ".meshbin" => GeometryUtilities.ConversionAPI.DataFormat.Mesh,
+                ".ttmesh" => GeometryUtilities.ConversionAPI.DataFormat.TTMESH,
+                ".smb" => GeometryUtilities.ConversionAPI.DataFormat.SMB,
+                ".svf" => GeometryUtilities.ConversionAPI.DataFormat.SVF,
+                _ => GeometryUtilities.ConversionAPI.DataFormat.Unknown
             };
         }
 
-        private static AutoGen.ConversionAPI.DataFormat GetInternalTargetFormat(AutoGen.ConversionAPI.DataFormat sourceFormat)
+        private static GeometryUtilities.ConversionAPI.DataFormat GetInternalTargetFormat(GeometryUtilities.ConversionAPI.DataFormat sourceFormat)
         {
             return sourceFormat switch
             {
-                AutoGen.ConversionAPI.DataFormat.OBJ => AutoGen.ConversionAPI.DataFormat.TTMESH,
-                AutoGen.ConversionAPI.DataFormat.IFC or AutoGen.ConversionAPI.DataFormat.STEP => AutoGen.ConversionAPI.DataFormat.SMB,
-                AutoGen.ConversionAPI.DataFormat.SMB => AutoGen.ConversionAPI.DataFormat.TTMESH,
-                AutoGen.ConversionAPI.DataFormat.TTMESH or AutoGen.ConversionAPI.DataFormat.Mesh => AutoGen.ConversionAPI.DataFormat.TTMESH,
-                _ => AutoGen.ConversionAPI.DataFormat.TTMESH
+                GeometryUtilities.ConversionAPI.DataFormat.OBJ => GeometryUtilities.ConversionAPI.DataFormat.TTMESH,
+                GeometryUtilities.ConversionAPI.DataFormat.IFC or GeometryUtilities.ConversionAPI.DataFormat.STEP => GeometryUtilities.ConversionAPI.DataFormat.SMB,
+                GeometryUtilities.ConversionAPI.DataFormat.SMB => GeometryUtilities.ConversionAPI.DataFormat.TTMESH,
+                GeometryUtilities.ConversionAPI.DataFormat.TTMESH or GeometryUtilities.ConversionAPI.DataFormat.Mesh => GeometryUtilities.ConversionAPI.DataFormat.TTMESH,
+                _ => GeometryUtilities.ConversionAPI.DataFormat.TTMESH
             };
         }
 
-        private static AutoGen.ConversionAPI.DataFormat GetOutputTargetFormat(AutoGen.ConversionAPI.DataFormat sourceFormat)
+        private static GeometryUtilities.ConversionAPI.DataFormat GetOutputTargetFormat(GeometryUtilities.ConversionAPI.DataFormat sourceFormat)
         {
             return sourceFormat switch
             {
-                AutoGen.ConversionAPI.DataFormat.SMB => AutoGen.ConversionAPI.DataFormat.STEP,
-                AutoGen.ConversionAPI.DataFormat.Mesh => AutoGen.ConversionAPI.DataFormat.OBJ,
-                _ => AutoGen.ConversionAPI.DataFormat.OBJ
+                GeometryUtilities.ConversionAPI.DataFormat.SMB => GeometryUtilities.ConversionAPI.DataFormat.STEP,
+                GeometryUtilities.ConversionAPI.DataFormat.Mesh => GeometryUtilities.ConversionAPI.DataFormat.OBJ,
+                _ => GeometryUtilities.ConversionAPI.DataFormat.OBJ
             };
         }
 
         private static void PopulateBodyInfoFromTarget(
             AssetResultMsg msg,
-            AutoGen.ConversionAPI.FileTargetSpec fileTarget,
-            AutoGen.ConversionAPI.Client client)
+            GeometryUtilities.ConversionAPI.FileTargetSpec fileTarget,
+            GeometryUtilities.ConversionAPI.Client client)
         {
             PopulateBodyInfo(msg.BodyInfoList, msg.BodyInfoListFromTarget, fileTarget, client);
         }
 
         private static void PopulateBodyInfoFromTarget(
             ConversionResult msg,
-            AutoGen.ConversionAPI.FileTargetSpec fileTarget,
-            AutoGen.ConversionAPI.Client client)
+            GeometryUtilities.ConversionAPI.FileTargetSpec fileTarget,
+            GeometryUtilities.ConversionAPI.Client client)
         {
             PopulateBodyInfo(msg.BodyInfoList, msg.BodyInfoListFromTarget, fileTarget, client);
         }
@@ -1156,14 +1156,14 @@ namespace Autodesk.GeometryUtilitiesService.Services
         private static void PopulateBodyInfo(
             Google.Protobuf.Collections.RepeatedField<BodyInfoMsg> bodyInfoList,
             Google.Protobuf.Collections.RepeatedField<BodyInfoMsg> bodyInfoListFromTarget,
-            AutoGen.ConversionAPI.FileTargetSpec fileTarget,
-            AutoGen.ConversionAPI.Client client)
+            GeometryUtilities.ConversionAPI.FileTargetSpec fileTarget,
+            GeometryUtilities.ConversionAPI.Client client)
         {
             if (!string.IsNullOrEmpty(fileTarget.Path) && File.Exists(fileTarget.Path))
             {
                 try
                 {
-                    var bodyInfos = client.SourceBodyInfo(new AutoGen.ConversionAPI.FileSourceSpec { Path = fileTarget.Path });
+                    var bodyInfos = client.SourceBodyInfo(new GeometryUtilities.ConversionAPI.FileSourceSpec { Path = fileTarget.Path });
                     foreach (var bi in bodyInfos)
                     {
                         bodyInfoListFromTarget.Add(ToBodyInfoMsg(bi));
@@ -1180,7 +1180,7 @@ namespace Autodesk.GeometryUtilitiesService.Services
                 var outputBody = new BodyInfoMsg
                 {
                     Id = string.Empty,
-                    BodyType = fileTarget.TargetFormat == AutoGen.ConversionAPI.DataFormat.TTMESH ? 1 : 0,
+                    BodyType = fileTarget.TargetFormat == GeometryUtilities.ConversionAPI.DataFormat.TTMESH ? 1 : 0,
                 };
                 foreach (var style in fileTarget.Styles)
                 {
@@ -1203,12 +1203,12 @@ namespace Autodesk.GeometryUtilitiesService.Services
             }
         }
 
-        private static BodyInfoMsg ToBodyInfoMsg(AutoGen.ConversionAPI.BodyInfo bodyInfo)
+        private static BodyInfoMsg ToBodyInfoMsg(GeometryUtilities.ConversionAPI.BodyInfo bodyInfo)
         {
             return new BodyInfoMsg { Id = bodyInfo.BodyId ?? string.Empty, BodyType = (int)bodyInfo.Type };
         }
 
-        private static StyleInfoMsg ToStyleInfoMsg(AutoGen.PrimitivesAPI.StyleInfo style)
+        private static StyleInfoMsg ToStyleInfoMsg(GeometryUtilities.PrimitivesAPI.StyleInfo style)
         {
             return new StyleInfoMsg
             {
@@ -1222,14 +1222,14 @@ namespace Autodesk.GeometryUtilitiesService.Services
             };
         }
 
-        private static AutoGen.MeshAPI.Mesh ReconstructMesh(MeshDataMsg md)
+        private static GeometryUtilities.MeshAPI.Mesh ReconstructMesh(MeshDataMsg md)
         {
             return Services.Helpers.MeshHelpers.ReconstructMesh(md);
         }
 
-        private static void WriteMeshToFile(AutoGen.MeshAPI.Mesh mesh, string filePath)
+        private static void WriteMeshToFile(GeometryUtilities.MeshAPI.Mesh mesh, string filePath)
         {
-            AutoGen.MeshAPI.MeshIO.WriteTo(mesh, filePath);
+            GeometryUtilities.MeshAPI.MeshIO.WriteTo(mesh, filePath);
         }
     }
 }
