@@ -24,7 +24,7 @@ namespace Autodesk.DataExchange.UI.Core
 		private readonly ILogger logger;
 		private ConcurrentDictionary<string, BaseResponse> requestResponseMap;
 		private HttpListener server;
-		private CancellationTokenSource cancellationToken;
+		private CancellationTokenSource cancellationTokenSource;
 
 		/// <summary>
 		/// Constructor.
@@ -80,8 +80,8 @@ namespace Autodesk.DataExchange.UI.Core
 			server = new HttpListener();
 			server.Prefixes.Add(connectionString);
 			server.Start();
-			cancellationToken = new CancellationTokenSource();
-			var token = cancellationToken.Token;
+			cancellationTokenSource = new CancellationTokenSource();
+			var token = cancellationTokenSource.Token;
 			Task.Run(async () =>
 			{
 				while (!token.IsCancellationRequested)
@@ -122,11 +122,11 @@ namespace Autodesk.DataExchange.UI.Core
 		/// <returns>Task for asynchronous operation</returns>
 		public async Task StopAsync()
 		{
-			if (cancellationToken != null)
+			if (cancellationTokenSource != null)
 			{
-				cancellationToken.Cancel();
-				cancellationToken.Dispose();
-				cancellationToken = null;
+				cancellationTokenSource.Cancel();
+				cancellationTokenSource.Dispose();
+				cancellationTokenSource = null;
 			}
 
 			foreach (var connection in connections.Values)
