@@ -140,15 +140,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override bool Equals(object obj) => Equals(obj as BSurface);
 
-        public override int GetHashCode() => base.GetHashCode() ^ UDegree.GetHashCode() ^ VDegree.GetHashCode() ^ SequenceHash(UKnots) ^ SequenceHash(VKnots) ^ SequenceHash(ControlPoints) ^ SequenceHash(Weights);
-
-        private static int SequenceHash<T>(IEnumerable<T> items)
-        {
-            int hash = 17;
-            foreach (var item in items)
-                hash = unchecked(hash * 31 + (item == null ? 0 : item.GetHashCode()));
-            return hash;
-        }
+        public override int GetHashCode() => base.GetHashCode() ^ UDegree.GetHashCode() ^ VDegree.GetHashCode() ^ Hashing.SequenceHash(UKnots) ^ Hashing.SequenceHash(VKnots) ^ Hashing.SequenceHash(ControlPoints) ^ Hashing.SequenceHash(Weights);
 
         public static bool operator ==(BSurface left, BSurface right) => left is null ? right is null : left.Equals(right);
 

@@ -35,7 +35,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
 
         public override bool Equals(object obj) => Equals(obj as CompositeCurve);
 
-        public override int GetHashCode() => unchecked(Curves.Aggregate(base.GetHashCode(), (hash, curve) => hash * 31 + (curve?.GetHashCode() ?? 0)));
+        public override int GetHashCode() => base.GetHashCode() ^ Hashing.SequenceHash(Curves);
 
         public static bool operator ==(CompositeCurve left, CompositeCurve right) => left is null ? right is null : left.Equals(right);
 

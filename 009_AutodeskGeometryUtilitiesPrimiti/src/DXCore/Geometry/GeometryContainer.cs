@@ -72,28 +72,11 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI.DX
 
         public override int GetHashCode()
         {
-            unchecked
-            {
-                int hash = SequenceHash(Curves);
-                hash = hash * 31 + SequenceHash(Points);
-                hash = hash * 31 + SequenceHash(Surfaces);
-                hash = hash * 31 + SequenceHash(BReps);
-                hash = hash * 31 + SequenceHash(Meshes);
-                return hash;
-            }
-        }
-
-        private static int SequenceHash<T>(IEnumerable<T> items)
-        {
-            unchecked
-            {
-                int hash = 17;
-                foreach (var item in items)
-                {
-                    hash = hash * 31 + (item == null ? 0 : item.GetHashCode());
-                }
-                return hash;
-            }
+            return Hashing.SequenceHash(Curves) ^
+                   Hashing.SequenceHash(Points) ^
+                   Hashing.SequenceHash(Surfaces) ^
+                   Hashing.SequenceHash(BReps) ^
+                   Hashing.SequenceHash(Meshes);
         }
 
         public static bool operator ==(GeometryContainer left, GeometryContainer right)

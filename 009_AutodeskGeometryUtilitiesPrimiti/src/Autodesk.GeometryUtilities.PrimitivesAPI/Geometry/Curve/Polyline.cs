@@ -66,7 +66,7 @@ namespace Autodesk.GeometryUtilities.PrimitivesAPI
         {
             return base.GetHashCode() ^
                 Closed.GetHashCode() ^
-                Points.Aggregate(17, (h, p) => unchecked(h * 31 + EqualityComparer<Point3d>.Default.GetHashCode(p)));
+                Hashing.SequenceHash(Points);
         }
 
         /// <summary>
