@@ -46,6 +46,19 @@ public class TestHarnessTests(ConnectorFixture fixture)
     }
 
     [Fact]
+    public async Task UpdateExchange_WithoutAName_ChangesTheCopyOfTheModelItCreatedTheExchangeFrom()
+    {
+        var model = Path.Combine(fixture.Folder, "HarnessUnnamed.rvt");
+        File.WriteAllText(model, Host.SampleModel);
+
+        // (The exchange is created in the connector's built-in folder, a placeholder, where the local hub refuses its update.)
+        await Assert.ThrowsAnyAsync<Exception>(() => Harness.UpdateExchangeAsync(new[] { "Generic" }, null, model, "All"));
+        var copy = File.ReadAllText(Path.Combine(fixture.Folder, "HarnessUnnamed_copy.rvt"));
+        Assert.Contains("\"Window 2\"", copy);
+        Assert.DoesNotContain("\"Window 1\"", copy);
+    }
+
+    [Fact]
     public async Task LoadDataExchange_IntoANewProject_IsValidated()
     {
         var (id, collection) = await CreateAsync("HarnessLoaded");

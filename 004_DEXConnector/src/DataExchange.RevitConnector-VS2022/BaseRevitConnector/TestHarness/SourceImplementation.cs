@@ -35,6 +35,8 @@ namespace BaseRevitConnector.TestHarness
         private DocumentHandler? _openDocumentHandler = null;
         private ExternalEvent? _externalCloseDocumentEvent = null;
         private DocumentHandler? _closeDocumentHandler = null;
+        // set while UpdateExchange creates its exchange: the model stays open for the update's changes, and the update closes it
+        private bool _keepDocumentOpen = false;
         private readonly SignalRConnectionManager _manager;
 
         /// <summary>
@@ -201,7 +203,7 @@ namespace BaseRevitConnector.TestHarness
             finally
             {
                 // close the document if it was opened
-                if (isDocumentOpened)
+                if (isDocumentOpened && !_keepDocumentOpen)
                 {
                     try
                     {
@@ -305,8 +307,8 @@ namespace BaseRevitConnector.TestHarness
                         Model = request.Model
                     };
 
+                    isDocumentOpened = _keepDocumentOpen = true;
                     var createExchangeResponse = await CreateDataExchange(createDataExchangeRequest).ConfigureAwait(false);
-                    isDocumentOpened = true;
                     exchangeItem = new ExchangeItem()
                     {
                         ExchangeID = createExchangeResponse.ExchangeID,
@@ -477,6 +479,7 @@ namespace BaseRevitConnector.TestHarness
             }
             finally
             {
+                _keepDocumentOpen = false;
 
                 // close the document if it was opened
                 if (isDocumentOpened)
