@@ -297,4 +297,21 @@ public class GeometryUtilitiesCancellationTests
         Assert.True(clock.Elapsed < TimeSpan.FromSeconds(30));
         Assert.False(File.Exists(Path.Combine(client.Context.OutputDirectory, "part.ttmesh")));
     }
+
+    [Fact]
+    public void AConversionLeavesTheCallersCancelledSourceUsable()
+    {
+        string folder = GeometryUtilitiesTests.NewFolder();
+        var context = (Context)GeometryUtilitiesTests.NewClient(folder).Context;
+        context.RunInParallel = true;
+        using var cancellation = new CancellationTokenSource();
+        context.cancellationTokenSource = cancellation;
+        cancellation.Cancel();
+        var assets = new[] { new AssetInfo { Id = "obj", Path = GeometryUtilitiesTests.WriteObj(folder) } };
+
+        // Both calls with the same context stop at once; the source stays the caller's, not disposed under it.
+        Autodesk.GeometryUtilities.Internal.GeometryExchange.GetFileInfoForAssets(context, assets, null);
+        Autodesk.GeometryUtilities.Internal.GeometryExchange.GetFileInfoForAssets(context, assets, null);
+        Assert.True(cancellation.Token.IsCancellationRequested);
+    }
 }

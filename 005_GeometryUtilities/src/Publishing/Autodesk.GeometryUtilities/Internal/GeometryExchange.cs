@@ -225,7 +225,7 @@ namespace Autodesk.GeometryUtilities.Internal
             {
                 GeomUtilsLogger.Log(LogLevel.Warning, string.Format(ErrorMessages.GeometryExchangeFailedCancellationCleanup, e), null);
             }
-            context.cancellationTokenSource?.Dispose();
+            // (The context's cancellation source belongs to its caller, who may read or cancel it again: it is not disposed here.)
         }
 
         public static void ConvertGeometryAsset(Context context, AssetInfo asset, bool fileInfoOnly = false)
